@@ -1,0 +1,1587 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class LoadLevel : World
+{
+	private static bool header;
+
+	private static Stack<Block> blockStack;
+
+	private static Dictionary<int, Level> levelIDs;
+
+	private static Queue<RefLine> refLines;
+
+	private static bool randomize;
+
+	private static bool transformFlipH;
+
+	private static int transformRotation;
+
+	private static Draw.DS customLevelDrawStyle;
+
+	private static int customLevelPalette;
+
+	private static bool allWon;
+
+	public static void LoadWithFailsafe(string data)
+	{
+		try
+		{
+			LoadLevel.Load(data);
+			PauseMenu.CLErrorT = Time.time;
+		}
+		catch (Exception ex)
+		{
+			Debug.LogError("Exception when loading level: " + ex.ToString());
+			PauseMenu.CLErrorT = Time.time + 2f;
+			World.GoToHub();
+		}
+	}
+
+	public static void Load(string data)
+	{
+		World.levels.Clear();
+		World.blocks.Clear();
+		World.floors.Clear();
+		World.dummyBlock.OuterLevel = null;
+		World.fastTravelFloors.Clear();
+		World.playerBlocks.Clear();
+		Draw.FocusBlock = null;
+		Draw.MultiplePlayerFocusBlock = null;
+		Draw.MultiplePlayerFocusBlockForScreenshot = null;
+		Draw.infPossessableHack = false;
+		Draw.receptionPerformanceHack = false;
+		Draw.infExitPreviews.Clear();
+		Draw.infEnterVoidBandaid = false;
+		Break.floorToMove = null;
+		Particle.lastFrameFocusLevel = null;
+		Particle.lastFocusLevel = null;
+		UndoManager.Clear();
+		World.MoveCount = 0;
+		World.MovedSinceLevelLoad = false;
+		World.DefaultAttemptOrder();
+		World.shedEnabled = false;
+		World.innerPushEnabled = false;
+		World.WentToInfZone = false;
+		World.ResetInspect();
+		World.ResetWinState();
+		World.ResetMultiplePlayersState();
+		World.FirstLevelSinceStartup = false;
+		Block.DebugIDCounter = 0;
+
+		if (OnMobilePlatform())
+		{
+			TouchControls.ClearAndReloadButtons();
+		}
+		TouchControls.buttons.Clear();
+		TouchControls.DemoEndAnimT = 0f;
+
+		World.unlocking = false;
+		World.celebration = false;
+		World.celebrationT = celebrationStartT;
+		World.celebrationPlayedStartSound = false;
+		World.celebrationLevel = null;
+		World.celebrationNumLevels = 0;
+		header = true;
+		blockStack = new Stack<Block>();
+		levelIDs = new Dictionary<int, Level>();
+		refLines = new Queue<RefLine>();
+		customLevelPalette = -1;
+		World.customLevelMusic = -1;
+		allWon = SaveFile.AllWon(SaveFile.Current);
+		Draw.DrawStyle = Draw.DS.NORMAL;
+
+		string[] array = data.Split('\n');
+		List<string[]> list = new List<string[]>();
+		for (int i = 0; i < array.Length; i++)
+		{
+			string text = array[i];
+			text = text.TrimEnd('\n');
+			text = text.TrimEnd('\r');
+			list.Add(text.Split(' '));
+		}
+		SetRandomization(list);
+		for (int j = 0; j < list.Count; j++)
+		{
+			if (ParseLine(list[j]))
+			{
+				World.GoToHub();
+				return;
+			}
+		}
+		while (refLines.Count > 0)
+		{
+			ProcessRefLine(refLines.Dequeue());
+		}
+		World.ComputeBlockLists();
+		List<Block> list2 = World.FindPlayerBlocks();
+		CheckDesignMistakes(list2);
+		foreach (Level level in World.levels)
+		{
+			MaybeFillDonut(level);
+		}
+		CreateInfExitZones();
+		if (World.InHub())
+		{
+			DoHubModifications();
+			Hub.PositionPlayerOnHubStart(list2[0]);
+			Draw.receptionPerformanceHack = World.FindPlayerBlock().OuterLevel.hubAreaName == "Area_Reception";
+		}
+		World.ComputeBlockLists();
+		World.UpdateButtonsPressed();
+		World.UpdateCoveringButtonSounds(false);
+		Movement.DetectInfExitPreviews(list2[0]);
+		Autotile.DoAutotile();
+		foreach (Level level2 in World.levels)
+		{
+			ComputeLevelBorders(level2);
+		}
+		if (World.currentLevelName == "palettes")
+		{
+			Draw.Palette = 0;
+			ComputeBorderColors();
+		}
+		else if (randomize)
+		{
+			int num = UnityEngine.Random.Range(0, 10);
+			while (num == 5)
+			{
+				num = UnityEngine.Random.Range(0, 10);
+			}
+			ApplyPalette(num);
+		}
+		else if (World.currentLevelName == "custom_level")
+		{
+			if (customLevelPalette >= 0)
+			{
+				ApplyPalette(customLevelPalette);
+			}
+			else
+			{
+				Draw.Palette = 0;
+				ComputeBorderColors();
+			}
+		}
+		else
+		{
+			ApplyPalette(Hub.GetScenePalette(World.currentLevelName));
+		}
+		Draw.HueShift = (World.currentLevelName == "hue_shift");
+		Draw.hueOffsetT = 8.8f;
+		Draw.UpdateHueShift();
+		Particle.PreWarm();
+		if (World.InHub())
+		{
+			Block exitBlock = list2[0].OuterLevel.GetExitBlock();
+			if (exitBlock.OuterLevel != null)
+			{
+				Particle.lastFrameFocusLevel = exitBlock.OuterLevel;
+			}
+		}
+		if (!World.InHub())
+		{
+			World.RecentPuzzle = World.currentLevelName;
+		}
+		if (World.InHub())
+		{
+			World.FirstFrameInHub = true;
+		}
+		Draw.FlipH = false;
+		Draw.ZoomOutAnimFocusBlock = World.FindPlayerBlock().OuterLevel.GetExitBlock();
+		Draw.PerpetualZoomIn = (World.currentLevelName == "zoom_in_anim");
+		Draw.NumZoomOuts = 0;
+		Draw.UpdateCameraMode();
+		if (Draw.CameraMode == Draw.CM.PerpetualZoomOut)
+		{
+			Draw.PerpetualZoomOutPickNewBlock();
+		}
+		Draw.ZoomOutAnimT = 9f;
+		if (Draw.PerpetualZoomIn)
+		{
+			Draw.ZoomOutAnimT = 7f;
+		}
+		Draw.ResetCameraOffset();
+		Draw.TitleStuck = true;
+		Draw.TitleT = 0f;
+		World.TookScreenshot = false;
+		World.ControlsFadeT = 0f;
+		if (World.currentLevelName == "possess_ii_block_v2")
+		{
+			Draw.infPossessableHack = true;
+		}
+		World.levelJustWon = null;
+		if (World.ScreenshottingBlocks)
+		{
+			World.blocks.Sort((Block a, Block b) => ScreenshottingBlocksCompare(a, b));
+		}
+	}
+
+	private static int ScreenshottingBlocksCompare(Block a, Block b)
+	{
+		if (a.SubLevel == null || b.SubLevel == null)
+		{
+			return (a.SubLevel != null ? 0 : 1).CompareTo(b.SubLevel != null ? 0 : 1);
+		}
+		int num = BlockSortSubLevelInfEnter(a).CompareTo(BlockSortSubLevelInfEnter(b));
+		if (num != 0)
+		{
+			return num;
+		}
+		num = BlockSortSubLevel(a).CompareTo(BlockSortSubLevel(b));
+		if (num != 0)
+		{
+			return num;
+		}
+		num = ((a == a.SubLevel.GetExitBlock()) ? 0 : 1).CompareTo((b == b.SubLevel.GetExitBlock()) ? 0 : 1);
+		if (num != 0)
+		{
+			return num;
+		}
+		num = BlockSortInfExitNum(a).CompareTo(BlockSortInfExitNum(b));
+		if (num != 0)
+		{
+			return num;
+		}
+		num = (a.PlayerOrder + ((!a.IsPlayer) ? 100 : 0)).CompareTo(b.PlayerOrder + ((!b.IsPlayer) ? 100 : 0));
+		if (num != 0)
+		{
+			return num;
+		}
+		num = (a.Possessable ? 0 : 1).CompareTo(b.Possessable ? 0 : 1);
+		if (num != 0)
+		{
+			return num;
+		}
+		num = (a.FlipH ? 0 : 1).CompareTo(b.FlipH ? 0 : 1);
+		if (num != 0)
+		{
+			return num;
+		}
+		return a.DebugID.CompareTo(b.DebugID);
+	}
+
+	private static int BlockSortSubLevelInfEnter(Block a)
+	{
+		if (World.levels.IndexOf(a.SubLevel) == 0)
+		{
+			return -1;
+		}
+		int result = 1000;
+		foreach (Block current in a.SubLevel.BlocksWithThisAsTheirSubLevel)
+		{
+			if (current.IsSomeInfEnterBlock)
+			{
+				result = current.SomeInfEnterNum;
+			}
+		}
+		return result;
+	}
+
+	private static int BlockSortSubLevel(Block a)
+	{
+		if (a.SubLevel.FilledWithWalls)
+		{
+			return World.levels.Count;
+		}
+		if (World.InHub())
+		{
+			return -World.levels.IndexOf(a.SubLevel);
+		}
+		return World.levels.IndexOf(a.SubLevel);
+	}
+
+	private static int BlockSortInfExitNum(Block a)
+	{
+		int num = a.SubLevel.infExitBlocks.IndexOf(a);
+		if (num == -1)
+		{
+			return a.SubLevel.infExitBlocks.Count;
+		}
+		return num;
+	}
+
+	private static void SetRandomization(List<string[]> argss)
+	{
+		randomize = (SaveFile.Current.Randomize && !World.InHub());
+		bool flag = false;
+		for (int i = 0; i < argss.Count; i++)
+		{
+			string[] array = argss[i];
+			string text = array[0].TrimStart('\t');
+			if (!(text == "Block"))
+			{
+				if (text == "Ref" && Util.ParseBool(array[13]))
+				{
+					flag = true;
+					break;
+				}
+			}
+			else if (Util.ParseBool(array[14]))
+			{
+				flag = true;
+				break;
+			}
+		}
+		if (randomize)
+		{
+			do
+			{
+				transformFlipH = (UnityEngine.Random.Range(0, 2) == 1);
+				if (flag)
+				{
+					transformRotation = ((UnityEngine.Random.Range(0, 2) == 1) ? 2 : 0);
+				}
+				else
+				{
+					transformRotation = UnityEngine.Random.Range(0, 4);
+				}
+			}
+			while (!transformFlipH && transformRotation == 0);
+		}
+	}
+
+	private static bool ParseLine(string[] args)
+	{
+		if (header)
+		{
+			if (args[0] == "#")
+			{
+				header = false;
+			}
+			else if (args[0] == "version")
+			{
+				if (args[1] != "4")
+				{
+					Debug.LogError("Unsupported level version " + args[1]);
+					return true;
+				}
+			}
+			else if (args[0] == "attempt_order")
+			{
+				LoadLevel.ParseAttemptOrderStr(args[1]);
+				World.showAttemptOrder = true;
+			}
+			else if (args[0] == "shed")
+			{
+				World.shedEnabled = Util.ParseBool(args[1]);
+			}
+			else if (args[0] == "inner_push")
+			{
+				World.innerPushEnabled = Util.ParseBool(args[1]);
+			}
+			else if (args[0] == "draw_style")
+			{
+				if (args[1] == "tui")
+				{
+					Draw.DrawStyle = Draw.DS.TUI_COLOR;
+				}
+				else if (args[1] == "grid")
+				{
+					Draw.DrawStyle = Draw.DS.GRID;
+				}
+				else if (args[1] == "oldstyle" && !World.ScreenshottingBlocks)
+				{
+					Draw.DrawStyle = Draw.DS.QUICK_ANIM;
+				}
+			}
+			else if (args[0] == "custom_level_music")
+			{
+				World.customLevelMusic = int.Parse(args[1]);
+			}
+			else if (args[0] == "custom_level_palette")
+			{
+				customLevelPalette = int.Parse(args[1]);
+			}
+			return false;
+		}
+		int num = 0;
+		for (int i = 0; i < args[0].Length; i++)
+		{
+			if (args[0][i] != '\t')
+			{
+				break;
+			}
+			num++;
+		}
+		while (num < blockStack.Count)
+		{
+			blockStack.Pop();
+		}
+		args[0] = args[0].TrimStart('\t');
+		string text = args[0];
+		if (text == "Block")
+		{
+			int num5 = 1;
+			int x = int.Parse(args[num5++]);
+			int y = int.Parse(args[num5++]);
+			int uid = int.Parse(args[num5++]);
+			int width = int.Parse(args[num5++]);
+			int height = int.Parse(args[num5++]);
+			float hue = Util.ParseFloat(args[num5++]);
+			float sat = Util.ParseFloat(args[num5++]);
+			float val = Util.ParseFloat(args[num5++]);
+			float camZoomFactor = Util.ParseFloat(args[num5++]);
+			bool fillWithWalls = Util.ParseBool(args[num5++]);
+			bool isPlayer2 = Util.ParseBool(args[num5++]);
+			bool possessable2 = Util.ParseBool(args[num5++]);
+			int playerOrder2 = int.Parse(args[num5++]);
+			bool flipH = Util.ParseBool(args[num5++]);
+			bool infZone = Util.ParseBool(args[num5++]);
+			int num6 = int.Parse(args[num5++]);
+			Block block2 = new Block();
+			Level level = new Level();
+			level.Init(width, height);
+			level.CamZoomFactor = camZoomFactor;
+			if (blockStack.Count == 0)
+			{
+				if (num6 == 9)
+				{
+					Block block3 = LoadLevel.CreateInfZone();
+					block2.Init(block3.SubLevel.width / 2, block3.SubLevel.height / 2, block3.SubLevel, level);
+				}
+				else
+				{
+					block2.Init(x, y, null, level);
+				}
+				if (Draw.MultiplePlayerFocusBlock == null)
+				{
+					Draw.MultiplePlayerFocusBlock = block2;
+				}
+				Draw.MultiplePlayerFocusBlockForScreenshot = block2;
+				block2.SokobanReferenceColors = (World.currentLevelName == "sokoban");
+			}
+			else if (num6 == 6)
+			{
+				block2.Init(0, 0, null, level);
+				level.hubAreaName = "Area_Intro";
+			}
+			else if (infZone)
+			{
+				if (num6 == 11)
+				{
+					block2.Init(0, 0, null, level);
+				}
+				else
+				{
+					Block block4 = LoadLevel.CreateInfZone();
+					block2.Init(block4.SubLevel.width / 2, block4.SubLevel.height / 2, block4.SubLevel, level);
+				}
+			}
+			else
+			{
+				Level subLevel2 = blockStack.Peek().SubLevel;
+				Transform(ref x, ref y, subLevel2.width, subLevel2.height, num);
+				block2.Init(x, y, subLevel2, level);
+			}
+			if (num6 == 12)
+			{
+				Draw.MultiplePlayerFocusBlock = block2;
+			}
+			levelIDs[uid] = level;
+			block2.hue = hue;
+			block2.sat = sat;
+			block2.val = val;
+			block2.startHue = hue;
+			block2.startSat = sat;
+			block2.startVal = val;
+			block2.IsPlayer = isPlayer2;
+			block2.IsPlayerStart = isPlayer2;
+			block2.DrawIsPlayer = isPlayer2;
+			block2.PlayerOrder = playerOrder2;
+			block2.PlayerOrderStart = playerOrder2;
+			block2.FlipH = flipH;
+			block2.FlipHStart = flipH;
+			block2.Possessable = possessable2;
+			block2.SpecialEffect = num6;
+			if (fillWithWalls)
+			{
+				LoadLevel.FillLevelWithWalls(level);
+			}
+			if (World.InHub() && num == 1)
+			{
+				level.tempFTXpos = x;
+				level.tempFTYpos = y;
+			}
+			blockStack.Push(block2);
+		}
+		else if (text == "Wall")
+		{
+			int num2 = 1;
+			int num3 = int.Parse(args[num2++]);
+			int num4 = int.Parse(args[num2++]);
+			bool isPlayer = Util.ParseBool(args[num2++]);
+			bool possessable = Util.ParseBool(args[num2++]);
+			int playerOrder = int.Parse(args[num2++]);
+			string text2 = null;
+			if (World.InHub())
+			{
+				text2 = args[num2++];
+				if (text2 == "_")
+				{
+					text2 = null;
+				}
+			}
+			Level subLevel = blockStack.Peek().SubLevel;
+			Transform(ref num3, ref num4, subLevel.width, subLevel.height, num);
+			Block block = new Block();
+			block.Init(num3, num4, subLevel, null);
+			block.unlockerScene = text2;
+			block.Possessable = possessable;
+			block.IsPlayer = isPlayer;
+			block.IsPlayerStart = isPlayer;
+			block.DrawIsPlayer = isPlayer;
+			block.PlayerOrder = playerOrder;
+			block.PlayerOrderStart = playerOrder;
+		}
+		else if (text == "Floor")
+		{
+			int num7 = 1;
+			int num8 = int.Parse(args[num7++]);
+			int num9 = int.Parse(args[num7++]);
+			string text3 = args[num7++];
+			Level subLevel3 = blockStack.Peek().SubLevel;
+			Transform(ref num8, ref num9, subLevel3.width, subLevel3.height, num);
+			if (text3 == "Button")
+			{
+				Floor floor = new Floor();
+				floor.Init(num8, num9, subLevel3, Floor.FloorType.Button);
+			}
+			else if (text3 == "PlayerButton")
+			{
+				Floor floor = new Floor();
+				floor.Init(num8, num9, subLevel3, Floor.FloorType.PlayerButton);
+			}
+			else if (text3 == "Portal")
+			{
+				Floor floor = new Floor();
+				floor.Init(num8, num9, subLevel3, Floor.FloorType.LevelPortal);
+				floor.SceneName = args[num7++];
+				floor.portalSize = 1;
+				floor.jumpX = 3f;
+				floor.jumpY = 3f;
+				floor.jumpW = 7f;
+				floor.jumpH = 7f;
+				floor.Hard = Hub.puzzleData[floor.SceneName].hard;
+				floor.Won = SaveFile.IsLevelWon(floor.SceneName);
+			}
+			else if (text3 == "Info")
+			{
+				if (World.currentLevelName == "custom_level")
+				{
+					Floor floor = new Floor();
+					floor.Init(num8, num9, subLevel3, Floor.FloorType.Info);
+					floor.info = args[num7++].Replace("_", " ").Replace("\\n", "\n").Replace("\\\\", "\\");
+				}
+				else
+				{
+					string text4 = args[num7++];
+					if ((text4 != "Sign_100Percent" || allWon) && (text4 != "Sign_Congratulations" || SaveFile.Current.NexusUnlocked))
+					{
+						Floor floor = new Floor();
+						floor.Init(num8, num9, subLevel3, Floor.FloorType.Info);
+						floor.localizeInfo = true;
+						floor.info = text4;
+						if (text4 == "Sign_100Percent")
+						{
+							floor.hundredPercent = true;
+						}
+						if (text4 == "Sign_100Percent" || text4 == "Sign_Congratulations")
+						{
+							floor.star = true;
+						}
+					}
+				}
+			}
+			else if (text3 == "Break")
+			{
+				Floor floor = new Floor();
+				floor.Init(num8, num9, subLevel3, Floor.FloorType.BreakFloor);
+			}
+			else if (text3 == "FastTravel")
+			{
+				Floor floor = new Floor();
+				floor.Init(num8, num9, subLevel3, Floor.FloorType.FastTravel);
+				World.fastTravelFloors.Add(floor);
+			}
+			else if (text3 == "Gallery")
+			{
+				Floor floor = new Floor();
+				floor.Init(num8, num9, subLevel3, Floor.FloorType.GalleryFloor);
+			}
+			else if (text3 == "DemoEnd")
+			{
+				Floor floor = new Floor();
+				floor.Init(num8, num9, subLevel3, Floor.FloorType.DemoEnd);
+			}
+			else if (text3 == "Smile")
+			{
+				if (allWon)
+				{
+					Floor floor = new Floor();
+					floor.Init(num8, num9, subLevel3, Floor.FloorType.Smile);
+				}
+			}
+			else if (text3 == "Show")
+			{
+				if (allWon)
+				{
+					Floor floor = new Floor();
+					floor.Init(num8, num9, subLevel3, Floor.FloorType.Show);
+				}
+			}
+			else
+			{
+				Debug.LogWarning("Unrecognized floor type: " + text3);
+			}
+		}
+		else if (text == "Ref")
+		{
+			refLines.Enqueue(new RefLine
+			{
+				args = args,
+				parentBlock = blockStack.Peek(),
+				depth = num
+			});
+		}
+		return false;
+	}
+
+	private static void ProcessRefLine(RefLine line)
+	{
+		string[] args = line.args;
+		Block parentBlock = line.parentBlock;
+		int num = 1;
+		int num2 = int.Parse(args[num++]);
+		int num3 = int.Parse(args[num++]);
+		int num4 = int.Parse(args[num++]);
+		bool shouldReplaceExitBlock = Util.ParseBool(args[num++]);
+		bool isSomeInfExitBlock = Util.ParseBool(args[num++]);
+		int infExitNum = int.Parse(args[num++]);
+		bool isSomeInfEnterBlock = Util.ParseBool(args[num++]);
+		int someInfEnterNum = int.Parse(args[num++]);
+		int num5 = int.Parse(args[num++]);
+		bool isPlayer = Util.ParseBool(args[num++]);
+		bool possessable = Util.ParseBool(args[num++]);
+		int playerOrder = int.Parse(args[num++]);
+		bool flipH = Util.ParseBool(args[num++]);
+		bool infZone = Util.ParseBool(args[num++]);
+		int num6 = int.Parse(args[num++]);
+		string text = null;
+		if (World.InHub())
+		{
+			text = args[num++];
+			if (text == "_")
+			{
+				text = null;
+			}
+		}
+		Level level = LoadLevel.levelIDs[num4];
+		if (num6 == 10 && !SaveFile.Current.NexusUnlocked && !SaveFile.Current.UnlockPuzzles)
+		{
+			infZone = true;
+		}
+		Block block = new Block();
+		if (infZone)
+		{
+			Block block2 = LoadLevel.CreateInfZone();
+			block.Init(block2.SubLevel.width / 2, block2.SubLevel.height / 2, block2.SubLevel, level);
+		}
+		else
+		{
+			Level subLevel = parentBlock.SubLevel;
+			Transform(ref num2, ref num3, subLevel.width, subLevel.height, line.depth);
+			block.Init(num2, num3, subLevel, level);
+		}
+		if (num6 == 12)
+		{
+			Draw.MultiplePlayerFocusBlock = block;
+		}
+		block.hue = block.SubLevel.GetExitBlock().hue;
+		block.sat = block.SubLevel.GetExitBlock().sat;
+		block.val = block.SubLevel.GetExitBlock().val;
+		block.startHue = block.hue;
+		block.startSat = block.sat;
+		block.startVal = block.val;
+		if (num6 == 6)
+		{
+			shouldReplaceExitBlock = SaveFile.Current.NexusUnlocked;
+		}
+		if (shouldReplaceExitBlock)
+		{
+			Block exitBlock = level.GetExitBlock();
+			if (exitBlock.OuterLevel == null)
+			{
+				World.blocks.Remove(exitBlock);
+			}
+			level.SetExitBlock(block);
+			if (Draw.MultiplePlayerFocusBlock == exitBlock)
+			{
+				Draw.MultiplePlayerFocusBlock = block;
+				Draw.MultiplePlayerFocusBlockForScreenshot = block;
+			}
+		}
+		if (isSomeInfExitBlock)
+		{
+			while (level.infExitBlocks.Count < infExitNum + 1)
+			{
+				level.infExitBlocks.Add(null);
+			}
+			level.infExitBlocks[infExitNum] = block;
+			level.infExitBlockSet = true;
+			block.IsSomeInfExitBlock = true;
+		}
+		if (isSomeInfEnterBlock)
+		{
+			Level level2 = LoadLevel.levelIDs[num5];
+			level.InfEffect = true;
+			while (level2.infEnterBlocks.Count < someInfEnterNum + 1)
+			{
+				level2.infEnterBlocks.Add(null);
+			}
+			level2.infEnterBlocks[someInfEnterNum] = block;
+			if (block.IsSomeInfEnterBlock)
+			{
+				Debug.LogWarning("Block is marked as the inf enter target for 2 levels. This is not allowed and causes visual bugs.");
+			}
+			block.IsSomeInfEnterBlock = true;
+			block.SomeInfEnterNum = someInfEnterNum;
+			level2.infEnterBlockSet = true;
+		}
+		block.FlipH = flipH;
+		block.FlipHStart = flipH;
+		block.Possessable = possessable;
+		block.IsPlayer = isPlayer;
+		block.IsPlayerStart = isPlayer;
+		block.DrawIsPlayer = isPlayer;
+		block.PlayerOrder = playerOrder;
+		block.PlayerOrderStart = playerOrder;
+		block.SpecialEffect = num6;
+		if (text != null)
+		{
+			block.SubLevel.hubAreaName = text;
+			block.SubLevel.indexDisplayName = text;
+		}
+	}
+
+	private static void Transform(ref int x, ref int y, int w, int h, int depth)
+	{
+		if (!randomize)
+		{
+			return;
+		}
+		if (transformFlipH)
+		{
+			x = w - 1 - x;
+		}
+		int num = x;
+		int num2 = y;
+		if (transformRotation == 1)
+		{
+			x = num2;
+			y = w - 1 - num;
+			return;
+		}
+		if (transformRotation == 2)
+		{
+			x = w - 1 - num;
+			y = h - 1 - num2;
+			return;
+		}
+		if (transformRotation == 3)
+		{
+			x = w - 1 - num2;
+			y = num;
+		}
+	}
+
+	public static void ParseAttemptOrderStr(string order)
+	{
+		World.attemptOrder.Clear();
+		string[] array = order.Split(',');
+		for (int i = 0; i < array.Length; i++)
+		{
+			string text = array[i];
+			if (text.Contains("push"))
+			{
+				World.attemptOrder.Add(World.Attempt.Push);
+			}
+			else if (text.Contains("enter"))
+			{
+				World.attemptOrder.Add(World.Attempt.Enter);
+			}
+			else if (text.Contains("eat"))
+			{
+				World.attemptOrder.Add(World.Attempt.Eat);
+			}
+			else if (text.Contains("possess"))
+			{
+				World.attemptOrder.Add(World.Attempt.Possess);
+			}
+			else
+			{
+				Debug.LogWarning(string.Concat(new string[]
+				{
+					"Unrecognized attempt ",
+					text,
+					" in here: ",
+					order,
+					". Setting to default attempt order."
+				}));
+				World.DefaultAttemptOrder();
+				return;
+			}
+		}
+	}
+
+	public static Block CreateInfZone()
+	{
+		int num = 7;
+		int num2 = 7;
+		Level level = new Level();
+		Block block = new Block();
+		level.Init(num, num2);
+		level.InfEffect = true;
+		level.InfZone = true;
+		block.Init(0, 0, null, level);
+		block.hue = 0f;
+		block.sat = 0f;
+		block.val = 0.3f;
+		return block;
+	}
+
+	public static void CreateInfExitZone(Level level, int infExitNum)
+	{
+		Block block = LoadLevel.CreateInfZone();
+		Block block2 = new Block();
+		block2.Init(block.SubLevel.width / 2, block.SubLevel.height / 2, block.SubLevel, level);
+		Block exitBlock = level.GetExitBlock();
+		block2.hue = exitBlock.hue;
+		block2.sat = exitBlock.sat;
+		block2.val = exitBlock.val;
+		block2.startHue = exitBlock.hue;
+		block2.startSat = exitBlock.sat;
+		block2.startVal = exitBlock.val;
+		while (level.infExitBlocks.Count < infExitNum + 1)
+		{
+			level.infExitBlocks.Add(null);
+		}
+		level.infExitBlocks[infExitNum] = block2;
+		block2.IsSomeInfExitBlock = true;
+		block2.GeneratedInf = true;
+	}
+
+	public static void CreateInfExitZones()
+	{
+		List<Level> list = new List<Level>(World.levels);
+		foreach (Level lev in list)
+		{
+			if (!lev.infExitBlockSet && !lev.FilledWithWalls && !lev.InfZone)
+			{
+				LoadLevel.CreateInfExitZone(lev, 0);
+			}
+		}
+	}
+
+	public static void CreateInfEnterZone(Level level, int infEnterNum)
+	{
+		Block block = LoadLevel.CreateInfZone();
+		Block block2 = new Block();
+		Level level2 = new Level();
+		level2.Init(5, 5);
+		block2.Init(block.SubLevel.width / 2, block.SubLevel.height / 2, block.SubLevel, level2);
+		Block exitBlock = level.GetExitBlock();
+		block2.hue = exitBlock.hue;
+		block2.sat = exitBlock.sat;
+		block2.val = exitBlock.val;
+		block2.startHue = exitBlock.hue;
+		block2.startSat = exitBlock.sat;
+		block2.startVal = exitBlock.val;
+		while (level.infEnterBlocks.Count < infEnterNum + 1)
+		{
+			level.infEnterBlocks.Add(null);
+		}
+		level.infEnterBlocks[infEnterNum] = block2;
+		if (block.IsSomeInfEnterBlock)
+		{
+			Debug.LogWarning("Block is marked as the inf enter target for 2 levels. This is not allowed and causes visual bugs.");
+		}
+		block2.IsSomeInfEnterBlock = true;
+		block2.SomeInfEnterNum = infEnterNum;
+		block2.GeneratedInf = true;
+	}
+
+	public static void FillLevelWithWalls(Level level)
+	{
+		level.ResizeAndClear(1, 1);
+		Block block = new Block();
+		block.Init(0, 0, level, null);
+		level.FilledWithWalls = true;
+	}
+
+	public static void MaybeFillDonut(Level level)
+	{
+		if (level.FilledWithWalls || World.LevelIsInfZone(level) || level.floorList.Count > 0)
+		{
+			return;
+		}
+		for (int i = level.blockList.Count - 1; i >= 0; i--)
+		{
+			Block block = level.blockList[i];
+			bool flag = block.xpos == 0 || block.ypos == 0 || block.xpos == level.width - 1 || block.ypos == level.height - 1;
+			if (block.SubLevel != null || !flag || block.Possessable || block.IsPlayer)
+			{
+				return;
+			}
+		}
+		for (int j = 0; j < level.width; j++)
+		{
+			for (int k = 0; k < level.height; k++)
+			{
+				bool flag2 = j == 0 || k == 0 || j == level.width - 1 || k == level.height - 1;
+				if (flag2 && level.blocks[j, k] == null)
+				{
+					return;
+				}
+			}
+		}
+		LoadLevel.FillLevelWithWalls(level);
+	}
+
+	public static void ComputeLevelBorders(Level level)
+	{
+		level.leftWall = true;
+		level.rightWall = true;
+		level.upWall = true;
+		level.downWall = true;
+		for (int i = 0; i < level.height; i++)
+		{
+			Block block = level.blocks[0, i];
+			if (block == null || block.SubLevel != null)
+			{
+				level.leftWall = false;
+			}
+			block = level.blocks[level.width - 1, i];
+			if (block == null || block.SubLevel != null)
+			{
+				level.rightWall = false;
+			}
+		}
+		for (int j = 0; j < level.width; j++)
+		{
+			Block block = level.blocks[j, 0];
+			if (block == null || block.SubLevel != null)
+			{
+				level.downWall = false;
+			}
+			block = level.blocks[j, level.height - 1];
+			if (block == null || block.SubLevel != null)
+			{
+				level.upWall = false;
+			}
+		}
+	}
+
+	public static void ComputeBorderColors()
+	{
+		for (int i = 0; i < World.blocks.Count; i++)
+		{
+			Block block = World.blocks[i];
+			float sat = block.sat * 1.2f;
+			float val = block.val * 0.18f;
+			block.borderColor = Draw.HSVToRGBGUI(block.hue, sat, val, 1f);
+		}
+	}
+
+	public static void ApplyPalette(int paletteIndex)
+	{
+		Draw.Palette = paletteIndex;
+		Hub.Palette palette = Hub.palettes[paletteIndex];
+		if (!World.InHub())
+		{
+			foreach (Block block in World.blocks)
+			{
+				if (block.SubLevel != null && !block.SubLevel.InfZone)
+				{
+					Hub.HSV hSV;
+					if (block.startSat == 0f)
+					{
+						hSV = palette.root;
+					}
+					else if (block.startHue == 0.6f)
+					{
+						hSV = palette.blue;
+					}
+					else if (block.startHue == 0.4f)
+					{
+						hSV = palette.green;
+					}
+					else if (block.startHue == 0.1f)
+					{
+						hSV = palette.orange;
+					}
+					else if (block.startHue == 0.9f)
+					{
+						hSV = palette.player;
+					}
+					else
+					{
+						if (block.startHue != 0.55f)
+						{
+							continue;
+						}
+						hSV = palette.teal;
+					}
+					block.hue = hSV.hue;
+					block.sat = hSV.sat;
+					block.val = hSV.val;
+				}
+			}
+		}
+		ComputeBorderColors();
+	}
+
+	private static void CheckDesignMistakes(List<Block> players)
+	{
+		for (int i = 0; i < World.blocks.Count; i++)
+		{
+			Block block = World.blocks[i];
+			if (block.IsSomeInfEnterBlock && block != block.SubLevel.GetExitBlock())
+			{
+				Debug.LogWarning("Non-exit block marked as inf enter block");
+			}
+		}
+		if (players.Count == 0)
+		{
+			Debug.LogWarning("No player found");
+		}
+		if (players.Count > 1 && Draw.MultiplePlayerFocusBlock == null)
+		{
+			Debug.LogWarning("Multiple players, but multiple players focus block special effect not set");
+		}
+		for (int i = 1; i < players.Count; i++)
+		{
+			if (players[i].PlayerOrder == players[i - 1].PlayerOrder)
+			{
+				Debug.LogWarning("Multiple players with the same PlayerOrder");
+			}
+		}
+		if (World.InHub())
+		{
+			foreach (Level level in World.levels)
+			{
+				if (level.GetExitBlock().OuterLevel != null && !level.GetExitBlock().IsPlayer && (level.hubAreaName == "_" || level.hubAreaName == null || level.hubAreaName == ""))
+				{
+					Debug.LogWarning("Level has improperly set hub area name: " + level.hubAreaName);
+					Debug.Log(level.width);
+					Debug.Log(level.GetExitBlock().xpos);
+					Debug.Log(level.GetExitBlock().ypos);
+				}
+			}
+		}
+	}
+
+	private static void DoHubModifications()
+	{
+		void removeFastTravelFloor(Floor eb)
+		{
+			Level outerLevel = eb.OuterLevel;
+			outerLevel.floors[eb.xpos, eb.ypos] = null;
+			outerLevel.floorList.Remove(eb);
+			World.fastTravelFloors.Remove(eb);
+		}
+
+		bool flag = false;
+		if (!World.hubLoaded)
+		{
+			World.wallUnlockAnimPlayed.Clear();
+			World.celebrationPlayed.Clear();
+			World.hubLoaded = true;
+			flag = true;
+		}
+		Dictionary<string, Floor> dictionary = new Dictionary<string, Floor>();
+		List<Floor> list = new List<Floor>();
+		for (int i = 0; i < World.floors.Count; i++)
+		{
+			Floor floor = World.floors[i];
+			if (floor.Type == Floor.FloorType.LevelPortal)
+			{
+				dictionary[floor.SceneName] = floor;
+				list.Add(floor);
+			}
+		}
+		World.numAreasAllWon = 0;
+		Level level = null;
+		Level level2 = null;
+		Level level3 = null;
+		bool flag2 = true;
+		foreach (Level level4 in World.levels)
+		{
+			if (level4.hubAreaName != null)
+			{
+				bool flag3 = true;
+				bool flag4 = false;
+				foreach (Floor floor2 in level4.floorList)
+				{
+					if (floor2.Type == Floor.FloorType.LevelPortal)
+					{
+						flag4 = true;
+						if (!SaveFile.IsLevelWon(floor2.SceneName))
+						{
+							flag3 = false;
+							break;
+						}
+					}
+				}
+				if (!flag4)
+				{
+					flag3 = false;
+				}
+				if (flag3)
+				{
+					level4.hubShortcutWon = true;
+					World.numAreasAllWon++;
+					if (!World.celebrationPlayed.ContainsKey(level4.hubAreaName) && !flag)
+					{
+						World.celebration = true;
+						World.celebrationLevel = level4;
+						foreach (Floor floor2 in level4.floorList)
+						{
+							if (floor2.Type == Floor.FloorType.LevelPortal)
+							{
+								World.celebrationNumLevels++;
+								floor2.celebrationIndex = int.Parse(Hub.puzzleData[floor2.SceneName].referenceName) - 1;
+							}
+						}
+					}
+					World.celebrationPlayed[level4.hubAreaName] = true;
+				}
+				else
+				{
+					if (World.celebrationPlayed.ContainsKey(level4.hubAreaName))
+					{
+						World.celebrationPlayed.Remove(level4.hubAreaName);
+					}
+					if (level4.hubAreaName == "Area_Priority" || level4.hubAreaName == "Area_Extrude" || level4.hubAreaName == "Area_Push")
+					{
+						flag2 = false;
+					}
+				}
+				if (level4.hubAreaName == "Area_Appendix")
+				{
+					level = level4;
+				}
+				if (level4.hubAreaName == "Area_Index")
+				{
+					level2 = level4;
+				}
+				if (level4.hubAreaName == "Area_Reception")
+				{
+					level3 = level4;
+				}
+			}
+		}
+		if (!World.Demo)
+		{
+			if (flag2)
+			{
+				level.hubShortcutWon = true;
+			}
+			if (allWon)
+			{
+				level2.hubShortcutWon = true;
+				level3.hubShortcutWon = true;
+			}
+		}
+		bool flag5 = false;
+		for (int k = World.blocks.Count - 1; k >= 0; k--)
+		{
+			Block block = World.blocks[k];
+			if (block.SubLevel == null && block.unlockerScene != null)
+			{
+				bool flag6;
+				bool flag7 = false;
+				if (block.unlockerScene == "*clear")
+				{
+					flag6 = SaveFile.Current.NexusUnlocked;
+					flag7 = true;
+				}
+				else if (block.unlockerScene == "*clear_or_unlock_all")
+				{
+					flag6 = (SaveFile.Current.NexusUnlocked || SaveFile.Current.UnlockPuzzles);
+					flag7 = true;
+				}
+				else if (block.unlockerScene == "*all")
+				{
+					flag6 = allWon;
+					flag7 = true;
+					block.numRequired = Hub.puzzleData.Count;
+					block.numSolved = SaveFile.Current.LevelWon.Count;
+				}
+				else if (SaveFile.Current.UnlockPuzzles)
+				{
+					flag6 = true;
+				}
+				else
+				{
+					int num = 0;
+					int num2 = 0;
+					Level outerLevel = block.OuterLevel;
+					for (int j = 0; j < outerLevel.floorList.Count; j++)
+					{
+						Floor floor = outerLevel.floorList[j];
+						if (floor.Type == Floor.FloorType.LevelPortal)
+						{
+							if (Hub.puzzleData[floor.SceneName].hard == 0)
+							{
+								num++;
+							}
+							if (floor.Won)
+							{
+								num2++;
+							}
+						}
+					}
+					if (block.OuterLevel.hubAreaName == "Area_Swap")
+					{
+						num--;
+					}
+					if (block.OuterLevel.hubAreaName == "Area_Wall")
+					{
+						num--;
+					}
+					block.numSolvedUncapped = num2;
+					if (num2 > num)
+					{
+						num2 = num;
+					}
+					flag6 = (num2 >= num);
+					block.numRequired = num;
+					block.numSolved = num2;
+				}
+				bool flag8 = block.OuterLevel.hubAreaName == "Area_Center";
+				if (flag6)
+				{
+					if ((!World.wallUnlockAnimPlayed.ContainsKey(block.OuterLevel.hubAreaName) || (flag8 && flag5)) && !SaveFile.Current.UnlockPuzzles && !flag && !flag7)
+					{
+						block.Unlocking = true;
+						World.unlocking = true;
+						if (flag8)
+						{
+							if (flag5)
+							{
+								block.UnlockingSuppressSound = true;
+							}
+							flag5 = true;
+						}
+					}
+					else
+					{
+						block.OuterLevel.blocks[block.xpos, block.ypos] = null;
+						block.OuterLevel.blockList.Remove(block);
+						World.blocks.RemoveAt(k);
+					}
+					World.wallUnlockAnimPlayed[block.OuterLevel.hubAreaName] = true;
+				}
+				else if (World.wallUnlockAnimPlayed.ContainsKey(block.OuterLevel.hubAreaName) && block.unlockerScene[0] != '*')
+				{
+					World.wallUnlockAnimPlayed.Remove(block.OuterLevel.hubAreaName);
+				}
+				if (!LoadLevel.unlockableWalls.ContainsKey(block.unlockerScene))
+				{
+					LoadLevel.unlockableWalls[block.unlockerScene] = new List<UnlockableWall>();
+				}
+				LoadLevel.unlockableWalls[block.unlockerScene].Add(new UnlockableWall
+				{
+					wallX = block.xpos,
+					wallY = block.ypos,
+					open = flag6
+				});
+			}
+		}
+		if (World.levelsNewlyWon > 0)
+		{
+			for (int k = World.blocks.Count - 1; k >= 0; k--)
+			{
+				Block block = World.blocks[k];
+				if (block.SubLevel == null && block.unlockerScene != null && block.OuterLevel.hubAreaName == SaveFile.Current.RecentArea && block.unlockerScene[0] != '*')
+				{
+					block.Counting = true;
+					block.CountingTotalDelta = World.levelsNewlyWon - (block.numSolvedUncapped - block.numSolved);
+					block.CountingDelta = block.CountingTotalDelta;
+					World.counting = true;
+				}
+			}
+			World.levelsNewlyWon = 0;
+		}
+		for (int i = 0; i < list.Count; i++)
+		{
+			Floor floor3 = list[i];
+			Hub.PuzzleLineRef puzzleLineRef = Hub.puzzleLineRefs[floor3.SceneName];
+			List<Hub.PuzzleLine> toMe = puzzleLineRef.toMe;
+			if (floor3.Won || SaveFile.Current.UnlockPuzzles)
+			{
+				floor3.Unlocked = true;
+			}
+			else if (toMe.Count > 0 && SaveFile.IsLevelWon(toMe[0].from))
+			{
+				floor3.Unlocked = true;
+			}
+			else
+			{
+				bool flag9 = false;
+				Block exitBlock = floor3.OuterLevel.GetExitBlock();
+				if (exitBlock.OuterLevel != null)
+				{
+					flag9 = (exitBlock.OuterLevel.blocks[exitBlock.xpos, exitBlock.ypos + 1] == null || exitBlock.OuterLevel.blocks[exitBlock.xpos, exitBlock.ypos + 1].Unlocking);
+				}
+				if (flag9 || !(floor3.OuterLevel.hubAreaName != "Area_Intro"))
+				{
+					if (floor3.Hard == 1)
+					{
+						if (toMe.Count == 0)
+						{
+							floor3.Unlocked = true;
+						}
+						else
+						{
+							floor3.Unlocked = SaveFile.IsLevelWon(toMe[0].from);
+						}
+					}
+					else if (floor3.Hard == 2)
+					{
+						if (toMe.Count == 0)
+						{
+							bool flag13 = false;
+							foreach (Block block3 in floor3.OuterLevel.blockList)
+							{
+								if (block3.SubLevel == null && block3.unlockerScene != null && !block3.Unlocking)
+								{
+									flag13 = true;
+									break;
+								}
+							}
+							floor3.Unlocked = !flag13;
+						}
+						else
+						{
+							floor3.Unlocked = SaveFile.IsLevelWon(toMe[0].from);
+						}
+					}
+					else
+					{
+						int num3 = 0;
+						string text = floor3.SceneName;
+						while (true)
+						{
+							List<Hub.PuzzleLine> list2 = Hub.puzzleLineRefs[text].toMe;
+							if (list2.Count == 0)
+							{
+								break;
+							}
+							text = list2[0].from;
+							if (!SaveFile.IsLevelWon(text))
+							{
+								num3++;
+							}
+							if (Hub.puzzleData[text].hard != 0)
+							{
+								Debug.LogWarning("Invariant broken: non-core puzzle found as a requirement of core puzzle. " + text);
+							}
+						}
+						int num4 = 2;
+						if (floor3.OuterLevel.hubAreaName == "Area_Intro")
+						{
+							num4 = 0;
+						}
+						if (floor3.OuterLevel.hubAreaName == "Area_Priority")
+						{
+							num4 = 1;
+						}
+						if (floor3.OuterLevel.hubAreaName == "Area_Extrude")
+						{
+							num4 = 1;
+						}
+						if (floor3.OuterLevel.hubAreaName == "Area_Push")
+						{
+							num4 = 1;
+						}
+						floor3.Unlocked = (num3 <= num4);
+						floor3.LastUnlocked = (num3 == num4);
+					}
+				}
+			}
+		}
+		for (int i = 0; i < list.Count; i++)
+		{
+			Floor floor3 = list[i];
+			Hub.PuzzleLineRef puzzleLineRef = Hub.puzzleLineRefs[floor3.SceneName];
+			List<UnlockableWall> list3 = LoadLevel.unlockableWalls.ContainsKey(floor3.SceneName) ? LoadLevel.unlockableWalls[floor3.SceneName] : null;
+			List<Floor.UnlockLine> list4 = new List<Floor.UnlockLine>();
+			for (int num5 = 0; num5 <= 1; num5++)
+			{
+				foreach (Hub.PuzzleLine puzzleLine in puzzleLineRef.fromMe)
+				{
+					if (!puzzleLine.immediate)
+					{
+						bool flag10 = Hub.puzzleData[puzzleLine.to].hard != 0;
+						if ((num5 == 0) == flag10)
+						{
+							Floor floor4 = dictionary[puzzleLine.to];
+							Floor.UnlockLine unlockLine = new Floor.UnlockLine();
+							unlockLine.dx = floor4.xpos - floor3.xpos;
+							unlockLine.dy = floor4.ypos - floor3.ypos;
+							Floor.ComputeUnlockLineShape(floor3, floor4, unlockLine, false, list3);
+							unlockLine.lit = floor4.Unlocked;
+							unlockLine.thick = !flag10;
+							list4.Add(unlockLine);
+						}
+					}
+				}
+			}
+			if (LoadLevel.unlockableWalls.ContainsKey(floor3.SceneName))
+			{
+				foreach (UnlockableWall unlockableWall in LoadLevel.unlockableWalls[floor3.SceneName])
+				{
+					bool flag11 = false;
+					for (int num6 = -1; num6 <= 1; num6++)
+					{
+						for (int num7 = -1; num7 <= 1; num7++)
+						{
+							if (Mathf.Abs(num6) != Mathf.Abs(num7))
+							{
+								int num8 = unlockableWall.wallX + num6;
+								int num9 = unlockableWall.wallY + num7;
+								if (floor3.OuterLevel.InBounds(num8, num9))
+								{
+									Block block2 = floor3.OuterLevel.blocks[num8, num9];
+									if (block2 != null && block2.SubLevel != null)
+									{
+										Floor.UnlockLine unlockLine = new Floor.UnlockLine();
+										unlockLine.dx = num8 - floor3.xpos;
+										unlockLine.dy = num9 - floor3.ypos;
+										Floor.ComputeUnlockLineShape(floor3, null, unlockLine, true, list3);
+										unlockLine.lit = unlockableWall.open;
+										unlockLine.thick = true;
+										list4.Add(unlockLine);
+										flag11 = true;
+										break;
+									}
+								}
+							}
+						}
+						if (flag11)
+						{
+							break;
+						}
+					}
+					if (!flag11)
+					{
+						Debug.LogWarning("unlockable wall could not find nearby block. this should not happen");
+					}
+				}
+			}
+			string hubAreaName = floor3.OuterLevel.hubAreaName;
+			if (puzzleLineRef.toMe.Count == 0 && Hub.puzzleData[floor3.SceneName].hard == 0 && floor3.SceneName != World.FirstLevelName && hubAreaName != "Area_Challenge" && hubAreaName != "Area_Gallery" && hubAreaName != "Area_Priority" && hubAreaName != "Area_Extrude" && hubAreaName != "Area_Push")
+			{
+				Floor.UnlockLine unlockLine = new Floor.UnlockLine();
+				unlockLine.dx = 0;
+				unlockLine.dy = floor3.OuterLevel.height - floor3.ypos;
+				Floor.ComputeUnlockLineShape(floor3, null, unlockLine, false, list3);
+				unlockLine.lit = floor3.Unlocked;
+				unlockLine.thick = true;
+				list4.Add(unlockLine);
+			}
+			if (floor3.SceneName == World.LastLevelName)
+			{
+				int num10 = 3;
+				int num11 = -2;
+				Floor.UnlockLine unlockLine = new Floor.UnlockLine
+				{
+					dx = num10,
+					dy = num11
+				};
+				unlockLine.shape = Floor.LS.VertFirstL;
+				unlockLine.lastPortal = true;
+				unlockLine.lit = floor3.Won;
+				unlockLine.thick = true;
+				list4.Add(unlockLine);
+				if (SaveFile.Current.NexusUnlocked)
+				{
+					num10 = 4;
+					num11 = -1;
+					unlockLine = new Floor.UnlockLine
+					{
+						dx = num10,
+						dy = num11
+					};
+					unlockLine.shape = Floor.LS.HorizFirstL;
+					unlockLine.finishToReception = true;
+					unlockLine.lit = true;
+					unlockLine.thick = true;
+					list4.Add(unlockLine);
+				}
+			}
+			floor3.UnlockLines = list4.ToArray();
+		}
+		World.fastTravelFloors.Sort((Floor a, Floor b) => a.OuterLevel.tempFTYpos.CompareTo(b.OuterLevel.tempFTYpos));
+		World.fastTravelFloors.Reverse();
+		int num12 = 0;
+		for (int j2 = World.fastTravelFloors.Count - 1; j2 >= 0; j2--)
+		{
+			Floor floor5 = World.fastTravelFloors[j2];
+			Level outerLevel2 = floor5.OuterLevel;
+			bool flag12 = false;
+			foreach (Floor floor6 in outerLevel2.floorList)
+			{
+				if (floor6.Type == Floor.FloorType.LevelPortal && floor6.Unlocked)
+				{
+					flag12 = true;
+				}
+			}
+			if (flag12)
+			{
+				num12++;
+			}
+			if (!flag12 && (outerLevel2.hubAreaName != "Area_Reception" || (!SaveFile.Current.NexusUnlocked && !SaveFile.Current.UnlockPuzzles)))
+			{
+				removeFastTravelFloor(floor5);
+			}
+			else
+			{
+				floor5.OuterLevel.hubShowInTUI = true;
+			}
+		}
+		if (num12 < 3 && !SaveFile.Current.NexusUnlocked)
+		{
+			for (int num13 = World.fastTravelFloors.Count - 1; num13 >= 0; num13--)
+			{
+				removeFastTravelFloor(World.fastTravelFloors[num13]);
+			}
+			World.fastTravelFloors.Clear();
+		}
+		LoadLevel.unlockableWalls.Clear();
+		World.levels.Sort((Level a, Level b) => (a.tempFTYpos * 100 - a.tempFTXpos).CompareTo(b.tempFTYpos * 100 - b.tempFTXpos));
+		World.levels.Reverse();
+	}
+
+	private static Dictionary<string, List<UnlockableWall>> unlockableWalls = new Dictionary<string, List<UnlockableWall>>();
+
+	private struct RefLine
+	{
+		public string[] args;
+
+		public Block parentBlock;
+
+		public int depth;
+	}
+
+	public struct UnlockableWall
+	{
+		public int wallX;
+
+		public int wallY;
+
+		public bool open;
+	}
+}

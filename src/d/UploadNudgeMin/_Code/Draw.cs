@@ -1,0 +1,983 @@
+using System;
+using UnityEngine;
+using System.Linq;
+
+public partial class Draw : MonoBehaviour
+{
+    static void ProcessTicket(DrawTicket ticket) {
+        bool murdered = false;
+        if (ticket.depth >= 15) {
+            return;
+        }
+        // inside break, don't add drawn when animating breaking
+        if (ticket.type == DrawTicketType.Block && ticket.block.IsPlayer && ticket.depth == 1) {
+            if (World.State == World.WS.Break) {
+                if (Break.breakT == 0) {
+                    Break.blockXFrom = (float)ticket.x;
+                    Break.blockYFrom = (float)ticket.y;
+                    Break.blockWFrom = (float)ticket.width;
+                    Break.blockHFrom = (float)ticket.height;
+                }
+                return;
+            } else if (World.State == World.WS.FastTravel) {
+                if (FastTravel.moveT == 0) {
+                    FastTravel.blockXFrom = (float)ticket.x;
+                    FastTravel.blockYFrom = (float)ticket.y;
+                    FastTravel.blockWFrom = (float)ticket.width;
+                    FastTravel.blockHFrom = (float)ticket.height;
+                }
+                return;
+            }
+        }
+
+        EnableTicketClamp(ticket);
+        
+        // always canvas screen space
+        if (RectOnScreen(ticket.x, ticket.y, ticket.width, ticket.height) || ticket.type == DrawTicketType.LevelPortal) {
+            DrawThisTicket(ticket);
+        }
+
+        if (ticket.type != DrawTicketType.Block) {
+            return;
+        }
+
+        bool panicking = (maxDepthMovingBlocks != -1 && ticket.depth > maxDepthMovingBlocks);
+
+        bool shrinkingPerformanceHack = (iii && ticket.depth >= 1 && ticket.block.SpecialEffect == 13);
+
+        Level subLevel = ticket.block.SubLevel;
+
+        // blocks per tile in child level
+        double blocksPerTileInChildLevelScaleX = ticket.width / subLevel.width;
+        double blocksPerTileInChildLevelScaleY = ticket.height / subLevel.height;
+
+        double leftEdge = ticket.x - ticket.width / 2;
+        double topEdge = ticket.y + ticket.height / 2;
+
+        EnableClampAndStack(ticket.x - ticket.width / 2, ticket.y - ticket.height / 2, ticket.width, ticket.height);
+
+        // goals lock lines
+        Color colorTo = blackColor;
+        Color colorFrom = blackColor;
+        if (World.InHub()) {
+            double minScale = (ticket.width + ticket.height) / 2 / screenHeight;
+            colorTo = LineColor(ticket.block, true, minScale);
+            colorFrom = LineColor(ticket.block, false, minScale);
+        }
+        if (blocksPerTileInChildLevelScaleX >= minDrawSize || blocksPerTileInChildLevelScaleY >= minDrawSize) {
+            for (int pp = 0; pp <= 1; pp++) {
+                foreach (Floor floor in subLevel.floorList) {
+                    if (floor.Type == Floor.FloorType.LevelPortal && floor.UnlockLines.Length > 0) {
+                        int lx = floor.xpos;
+                        int ly = floor.ypos;
+                        if (ticket.flipH) {
+                            lx = subLevel.width - 1 - lx;
+                        }
+
+                        double childXD = leftEdge + (lx + 0.5f) * blocksPerTileInChildLevelScaleX;
+                        double childYD = topEdge - (ly + 0.5f) * blocksPerTileInChildLevelScaleY;
+                        DrawPortalLines(floor, childXD, childYD, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY, lx, ly, colorTo, colorFrom, pp == 1);
+                    }
+                }
+            }
+        }
+
+        if (blocksPerTileInChildLevelScaleX >= minDrawSize || blocksPerTileInChildLevelScaleY >= minDrawSize)
+        {
+            for (int k = 0; k <= 1; k++)
+            {
+                foreach (var floor2 in subLevel.floorList)
+                {
+                    if ((floor2.Type != Floor.FloorType.LevelPortal || (!floor2.Unlocked || floor2.Won)) != (k == 0))
+                    {
+                        continue;
+                    }
+
+                    int floorX = floor2.xpos;
+                    int floorY = floor2.ypos;
+
+                    if (ticket.flipH)
+                        floorX = subLevel.width - 1 - floorX;
+
+                    double floorChildX = leftEdge + (floorX + 0.5f) * blocksPerTileInChildLevelScaleX;
+                    double childYD = topEdge - (floorY + 0.5f) * blocksPerTileInChildLevelScaleY;
+
+                    double drawWidth = blocksPerTileInChildLevelScaleX;
+                    double drawHeight = blocksPerTileInChildLevelScaleY;
+
+                    if (floor2.Type == Floor.FloorType.LevelPortal)
+                    {
+                        drawWidth *= 2;
+                        drawHeight *= 2;
+                    }
+
+                    if (!RectOnScreen(floorChildX, childYD, drawWidth, drawHeight))
+                    {
+                        continue;
+                    }
+
+                    DrawOrEnqueueFloor(floor2, floorChildX, childYD, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY, ticket);
+                }
+            }
+        }
+
+        // only draw particles when there is enough time whatever
+        // it might be an in level above, but still draw its particles
+        // because most of the time they are zoomed in
+        if (!(Controls.devShrinkScreenDown || DrawStyle == DS.QUICK_ANIM || murdered || panicking || shrinkingPerformanceHack) && !Prefs.DisableParticles)
+        {
+            if (!receptionPerformanceHack || (
+                ((subLevel.hubAreaName != "Area_Index")) &&
+                (ticket.block.OuterLevel == null || ticket.block.OuterLevel.hubAreaName != "Area_Index")))
+            {
+                foreach (var particle2 in subLevel.particles)
+                {
+                    // particles that show up afterwards, not part of the drawing, just rendering nicety
+                    // e.g. crescendo
+                    if (particle2.celebration)
+                        continue;
+
+                    double particleWidth = ticket.width * particle2.size;
+                    double particleHeight = ticket.height * particle2.size;
+
+
+
+                    if (particleWidth < minDrawSizeParticles && particleHeight < minDrawSizeParticles)
+                        continue;
+
+
+                    double particleX2 = ticket.width * particle2.x;
+                    double particleY2 = ticket.height * particle2.y;
+
+                    if (ticket.flipH)
+                        particleX2 *= -1;
+
+                    SetDrawRect(ticket.x - particleWidth / 2 + particleX2, ticket.y - particleHeight / 2 + particleY2, particleWidth, particleHeight);
+                    DrawTexture(instance.FullWhiteTex, particle2.color);
+                }
+            }
+        }
+
+        // block shadows
+        if (!(panicking || shrinkingPerformanceHack))
+        {
+            for (int l = 0; l < subLevel.blockList.Count; l++)
+            {
+                var block2 = subLevel.blockList[l];
+
+                // we must filter out the block we just possessed
+                // this currently happens every time we possess something
+                // as its possession might pull in somethign new that wasnt visible in the drawlist before
+                // and then when the possession has not happend yet, we still have this new thing glued to
+                // the cursor and it ends up drawn over the player block because things here are always drawn
+                // under
+                if (murdered && block2.SubLevel != null)
+                    continue;
+
+                // #block shadows are better, but only really work for walls
+                // due to their static nature
+                // what is the fastest thing to determine if a block is static?
+                // its position never changes (but its height / width does change)
+                // in the interest of shipping faster, we approximate the above by 
+                // just determining if a wall is going to get drawn
+                if (block2.DrawIsPlayer && World.State == World.WS.FastTravel)
+                    continue;
+
+                if (block2.SubLevel != null || !WallShadowCull(block2))
+                {
+                    double scaleX = blocksPerTileInChildLevelScaleX * block2.DrawXScale;
+                    double scaleY = blocksPerTileInChildLevelScaleY * block2.DrawYScale;
+                    if (scaleX >= minDrawSize || scaleY >= minDrawSize)
+                    {
+                        int bx = block2.xpos;
+                        int by = block2.ypos;
+                        double drawOffsetX = block2.DrawXOffset * blocksPerTileInChildLevelScaleX;
+                        double drawOffsetY = block2.DrawYOffset * blocksPerTileInChildLevelScaleY;
+                        if (ticket.flipH)
+                        {
+                            bx = subLevel.width - 1 - bx;
+                            drawOffsetX *= -1;
+                        }
+
+                        double childShadowX = leftEdge + (bx + 0.5f) * blocksPerTileInChildLevelScaleX + drawOffsetX;
+                        double childShadowY = topEdge - (by + 0.5f) * blocksPerTileInChildLevelScaleY + drawOffsetY;
+
+                        if (ShouldSimpleSlide(ticket, block2))
+                        {
+                            scaleX = blocksPerTileInChildLevelScaleX;
+                            scaleY = blocksPerTileInChildLevelScaleY;
+
+                            float xs2 = 1.0f;
+                            float ys2 = 1.0f;
+
+                            bool slideX = block2.xpos == 0 || block2.xpos == subLevel.width - 1;
+                            bool slideY = block2.ypos == 0 || block2.ypos == subLevel.height - 1;
+
+                            if (slideX && slideY)
+                            {
+                                if (Mathf.Abs(block2.DrawXOffset) > Mathf.Abs(block2.DrawYOffset))
+                                    slideY = false;
+                                else
+                                    slideX = false;
+                            }
+
+                            if (slideX && block2.DrawXOffset != 0)
+                            {
+                                // the scale is sitting on the wall behind so 
+                                // get rid of all offset
+                                childShadowX -= drawOffsetX;
+                                childShadowY -= drawOffsetY;
+
+                                // move block by width times how offset it was
+                                // and times 1-animt/animlength
+                                double offsetX = Mathf.Lerp(Mathf.Sign(block2.DrawXOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleX;
+                                if (ticket.flipH)
+                                    offsetX *= -1;
+
+                                childShadowX += offsetX;
+
+                                SquishySlideX(out xs2, out ys2, AnimT / AnimLength);
+                            }
+
+                            if (slideY && block2.DrawYOffset != 0)
+                            {
+                                // the scale is sitting on the wall behind
+                                childShadowX -= drawOffsetX;
+                                childShadowY -= drawOffsetY;
+
+                                double offsetY = Mathf.Lerp(Mathf.Sign(block2.DrawYOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleY;
+
+                                childShadowY += offsetY;
+
+                                SquishySlideY(out xs2, out ys2, AnimT / AnimLength);
+
+                            }
+
+                            scaleX *= xs2;
+                            scaleY *= ys2;
+                        }
+                        DrawBlockShadow(childShadowX, childShadowY, scaleX, scaleY, block2, ticket.flipH, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY);
+                    }
+                }
+            }
+        }
+
+        EnableTicketClamp(ticket);
+
+        double minScale2 = (blocksPerTileInChildLevelScaleX + blocksPerTileInChildLevelScaleY) / 2 / screenHeight;
+        if (World.ScreenshottingBlocks)
+            minScale2 *= 0.7f;
+
+        Color wallColor = ComputeWallColor(ticket.block, minScale2, ticket.depth, ticket.cloneFade);
+
+        //this is a hack if eyes jump exists here it will not be rendered.  Only if it is possessed, only in a certain version of shrinking, etc.
+        //basically just blocking it from drawing from inside another shrink?  As if that was possible?
+        bool eyesJumpHack = true;
+        if (Hub.puzzleData.ContainsKey(World.currentLevelName)) {
+            eyesJumpHack = !Hub.puzzleData[World.currentLevelName].eyesJump;
+        }
+
+        // WALLS
+        for (int l = 0; l < subLevel.blockList.Count; l++)
+        {
+            var block2 = subLevel.blockList[l];
+
+            if (murdered && block2.SubLevel != null)
+                continue;
+
+
+            //to hide eyes jump
+            if ((Controls.devShrinkScreenDown && !World.ScreenshottingBlocks && block2.DrawIsPlayer && block2.PlayerOrder == 0 && block2.SubLevel != null && block2.SubLevel.FilledWithWalls && eyesJumpHack) && (FocusBlock == null || !FocusBlock.IsPlayer || World.ScreenshottingBlocks))
+                continue;
+
+
+
+            if (panicking & block2.Moving)
+                continue;
+
+            double scaleX2 = blocksPerTileInChildLevelScaleX * block2.DrawXScale;
+            double scaleY2 = blocksPerTileInChildLevelScaleY * block2.DrawYScale;
+
+            if (scaleX2 < minDrawSize && scaleY2 < minDrawSize)
+                continue;
+
+            int moveX = block2.xpos;
+            int moveY = block2.ypos;
+            double moveOffsetX = block2.DrawXOffset * blocksPerTileInChildLevelScaleX;
+            double moveOffsetY = block2.DrawYOffset * blocksPerTileInChildLevelScaleY;
+            if (ticket.flipH)
+            {
+                moveX = subLevel.width - 1 - moveX;
+                moveOffsetX *= -1;
+            }
+
+            double childX = leftEdge + (moveX + 0.5f) * blocksPerTileInChildLevelScaleX + moveOffsetX;
+            double childY = topEdge - (moveY + 0.5f) * blocksPerTileInChildLevelScaleY + moveOffsetY;
+
+            if (!RectOnScreen(childX, childY, scaleX2 * 3, scaleY2 * 3))
+                continue;
+
+            if (subLevel.width % 2 == 0 && moveX == subLevel.width / 2 - 1)
+                scaleX2 += 0.5f;
+
+            if (subLevel.height % 2 == 0 && moveY == subLevel.height / 2 - 1)
+                scaleY2 += 0.5f;
+
+            if (clamp && !(childX + scaleX2 / 2 > clampRect.xMin - 2 && childX - scaleX2 / 2 < clampRect.xMax + 2 && childY + scaleY2 / 2 > clampRect.yMin - 2 && childY - scaleY2 / 2 < clampRect.yMax + 2))
+                continue;
+
+            bool simpleSlide = ShouldSimpleSlide(ticket, block2);
+            if (simpleSlide)
+            {
+                scaleX2 = blocksPerTileInChildLevelScaleX;
+                scaleY2 = blocksPerTileInChildLevelScaleY;
+
+                float xs2 = 1.0f;
+                float ys2 = 1.0f;
+
+                bool slideX = block2.xpos == 0 || block2.xpos == subLevel.width - 1;
+                bool slideY = block2.ypos == 0 || block2.ypos == subLevel.height - 1;
+
+                if (slideX && slideY)
+                {
+                    if (Mathf.Abs(block2.DrawXOffset) > Mathf.Abs(block2.DrawYOffset))
+                        slideY = false;
+                    else
+                        slideX = false;
+                }
+
+                if (slideX && block2.DrawXOffset != 0)
+                {
+                    // the scale is sitting on the wall behind so 
+                    // get rid of all offset
+                    childX -= moveOffsetX;
+                    childY -= moveOffsetY;
+
+                    // move block by width times how offset it was
+                    // and times 1-animt/animlength
+                    double offsetX2 = Mathf.Lerp(Mathf.Sign(block2.DrawXOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleX;
+                    if (ticket.flipH)
+                        offsetX2 *= -1;
+
+                    childX += offsetX2;
+
+                    SquishySlideX(out xs2, out ys2, AnimT / AnimLength);
+                }
+
+                if (slideY && block2.DrawYOffset != 0)
+                {
+                    // the scale is sitting on the wall behind
+                    childX -= moveOffsetX;
+                    childY -= moveOffsetY;
+
+                    double offsetY = Mathf.Lerp(Mathf.Sign(block2.DrawYOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleY;
+
+                    childY += offsetY;
+
+                    SquishySlideY(out xs2, out ys2, AnimT / AnimLength);
+
+                }
+
+                scaleX2 *= xs2;
+                scaleY2 *= ys2;
+            }
+
+            // goal blocks and player blocks without levels do get drawn here
+            // also covers walls
+            if (block2.SubLevel == null)
+            {
+                // simple slide is true when sliding and entirely static, not spikes etc
+                if (simpleSlide)
+                {
+                    // the scale isn't great inside this wall
+                    // so just redraw a backing
+                    EnableClampAndStack(ticket.x - ticket.width / 2, ticket.y - ticket.height / 2, ticket.width, ticket.height);
+                }
+
+                DrawWall(childX, childY, scaleX2, scaleY2, block2, ticket.flipH, wallColor);
+
+                // draw goal faces that are the non moving kind,
+                // note there is a separate bit for the faces on the sliding walls because
+                // they need to show up on top of the walls
+                if (block2.Possessable || block2.IsPlayer)
+                {
+                    DrawFace((float)childX, (float)childY, (float)scaleX2, (float)scaleY2, block2, ticket.flipH, false, false);
+                }
+
+                if (simpleSlide)
+                    EnableTicketClamp(ticket);
+            }
+            else
+            {
+                DrawTicket newTicket = new DrawTicket
+                {
+                    type = DrawTicketType.BlockBacking,
+                    block = block2,
+                    x = childX,
+                    y = childY,
+                    width = scaleX2,
+                    height = scaleY2,
+                    staticWidth = blocksPerTileInChildLevelScaleX,
+                    staticHeight = blocksPerTileInChildLevelScaleY,
+                    flipH = !(ticket.flipH == block2.FlipH),
+                    phantom = ticket.phantom,
+                    depth = ticket.depth + 1,
+                    clamp = ticket.clamp,
+                    clampX = ticket.clampX,
+                    clampY = ticket.clampY,
+                    clampWidth = ticket.clampWidth,
+                    clampHeight = ticket.clampHeight,
+                };
+                newTicket.parents = new Block[ticket.parents.Length + 1];
+                for (int i = 0; i < ticket.parents.Length; i++) {
+                    newTicket.parents[i + 1] = ticket.parents[i];
+                }
+                newTicket.parents[0] = ticket.block;
+                if (simpleSlide) {
+                    StackClampTicket(ref newTicket, ticket.x, ticket.y, ticket.width, ticket.height);
+                }
+
+                if (block2.Moving && block2.Anim == Block.AnimType.BUMP)
+                {
+                    qBump.Enqueue(newTicket);
+                }
+                else if (block2.Moving)
+                {
+                    if (newTicket.phantom)
+                    {
+                        qPhantMove.Enqueue(newTicket);
+                    }
+                    else if (block2.DrawXScaleStart < 1)
+                    {
+                        qMoveSmall.Enqueue(newTicket);
+                    }
+                    else
+                    {
+                        qMove.Enqueue(newTicket);
+                    }
+                }
+                else
+                {
+                    qStill.Enqueue(newTicket);
+                }
+            }
+        }
+
+        if (!(DrawStyle == DS.QUICK_ANIM || murdered || panicking)) {
+            // WALLS AND THINGS walls there are the phantoms and so forth, not part of the source
+            // although for issue of cloning not being the source, maybe should include this too
+            foreach (var phant in subLevel.phantoms)
+            {
+                // don't draw the just exited from
+                if (phant.exitedFrom == ticket.block && DrawStyle != DS.GRID)
+                    continue;
+
+                double scaleX3 = blocksPerTileInChildLevelScaleX * phant.xScale;
+                double scaleY3 = blocksPerTileInChildLevelScaleY * phant.yScale;
+
+                if (scaleX3 < minDrawSize && scaleY3 < minDrawSize)
+                    continue;
+
+                int phantX = phant.xpos;
+                int phantY = phant.ypos;
+                double offX = phant.x * blocksPerTileInChildLevelScaleX;
+                double offY = phant.y * blocksPerTileInChildLevelScaleY;
+                if (ticket.flipH)
+                {
+                    phantX = subLevel.width - 1 - phantX;
+                    offX *= -1;
+                }
+
+                double phantChildX = leftEdge + (phantX + 0.5f) * blocksPerTileInChildLevelScaleX + offX;
+                double phantChildY = topEdge - (phantY + 0.5f) * blocksPerTileInChildLevelScaleY + offY;
+
+                if (!RectOnScreen(phantChildX, phantChildY, scaleX3 * 3, scaleY3 * 3))
+                    continue;
+
+                if (clamp && !(phantChildX + scaleX3 / 2 > clampRect.xMin - 2 && phantChildX - scaleX3 / 2 < clampRect.xMax + 2 && phantChildY + scaleY3 / 2 > clampRect.yMin - 2 && phantChildY - scaleY3 / 2 < clampRect.yMax + 2))
+                    continue;
+
+                bool simpleSlide = phant.exiting || (phant.face && phant.faceBlockForJustEnteredArray != null && phant.faceBlockForJustEnteredArray.justEnteredArray != null && phant.faceBlockForJustEnteredArray.justEnteredArray[0] != ticket.block);
+
+                if (simpleSlide)
+                {
+                    scaleX3 = blocksPerTileInChildLevelScaleX;
+                    scaleY3 = blocksPerTileInChildLevelScaleY;
+
+                    float xs3 = 1.0f;
+                    float ys3 = 1.0f;
+
+                    if (phant.exitingDX != 0)
+                    {
+                        // the scale is sitting on the wall behind so 
+                        // get rid of all offset
+                        phantChildX -= offX;
+                        phantChildY -= offY;
+
+                        double offsetX3 = Mathf.Lerp(0, Mathf.Sign(phant.xTo), phant.animT / phant.animLength) * blocksPerTileInChildLevelScaleX;
+                        if (ticket.flipH)
+                            offsetX3 *= -1;
+                        phantChildX += offsetX3;
+
+                        SquishySlideX(out xs3, out ys3, AnimT / AnimLength);
+                    }
+                    if (phant.exitingDY != 0)
+                    {
+                        phantChildX -= offX;
+                        phantChildY -= offY;
+
+                        double offsetY2 = Mathf.Lerp(0, Mathf.Sign(phant.yTo), phant.animT / phant.animLength) * blocksPerTileInChildLevelScaleY;
+
+                        phantChildY += offsetY2;
+
+                        SquishySlideY(out xs3, out ys3, AnimT / AnimLength);
+                    }
+
+                    scaleX3 *= xs3;
+                    scaleY3 *= ys3;
+                }
+
+                if (phant.face)
+                {
+
+                    DrawTicket newTicket = new DrawTicket
+                    {
+                        type = DrawTicketType.Face,
+                        block = phant.block,
+                        x = phantChildX,
+                        y = phantChildY,
+                        width = scaleX3,
+                        height = scaleY3,
+                        flipH = !(!(ticket.flipH == phant.block.FlipH) == phant.block.FlipH),
+                        facePhantom = true,
+                        depth = ticket.depth + 1,
+                        clamp = ticket.clamp,
+                        clampX = ticket.clampX,
+                        clampY = ticket.clampY,
+                        clampWidth = ticket.clampWidth,
+                        clampHeight = ticket.clampHeight,
+                    };
+                    if (simpleSlide) {
+                        StackClampTicket(ref newTicket, ticket.x, ticket.y, ticket.width, ticket.height);
+                    }
+                    qFace.Enqueue(newTicket);
+                }
+                else
+                {
+                    // sub level==null, block,
+                    if (phant.block.SubLevel == null)
+                    {
+                        // simple slide is true when sliding and entirely static, not spikes etc
+                        if (simpleSlide)
+                        {
+                            // the scale isn't great inside this wall
+                            // so just redraw a backing
+                            EnableClampAndStack(ticket.x - ticket.width / 2, ticket.y - ticket.height / 2, ticket.width, ticket.height);
+                        }
+                        DrawWall(phantChildX, phantChildY, scaleX3, scaleY3, phant.block, ticket.flipH, wallColor);
+                        if (phant.block.Possessable || phant.block.IsPlayer)
+                        {
+                            DrawFace((float)phantChildX, (float)phantChildY, (float)scaleX3, (float)scaleY3, phant.block, ticket.flipH, false, false);
+                        }
+
+                        if (simpleSlide)
+                            EnableTicketClamp(ticket);
+                    }
+                    else
+                    {
+                        DrawTicket newTicket = new DrawTicket
+                        {
+                            type = DrawTicketType.BlockBacking,
+                            block = phant.block,
+                            x = phantChildX,
+                            y = phantChildY,
+                            width = scaleX3,
+                            height = scaleY3,
+                            staticWidth = blocksPerTileInChildLevelScaleX,
+                            staticHeight = blocksPerTileInChildLevelScaleY,
+                            flipH = !(ticket.flipH == !(phant.block.FlipH == phant.block.FadeFlipH)), // has to alter FlipH but not FadeFlipH -- for some reason
+                            phantom = true,
+                            depth = ticket.depth + 1,
+                            clamp = ticket.clamp,
+                            clampX = ticket.clampX,
+                            clampY = ticket.clampY,
+                            clampWidth = ticket.clampWidth,
+                            clampHeight = ticket.clampHeight,
+                        };
+                        newTicket.parents = new Block[ticket.parents.Length + 1];
+                        for (int i = 0; i < ticket.parents.Length; i++)
+                        {
+                            newTicket.parents[i + 1] = ticket.parents[i];
+                        }
+                        newTicket.parents[0] = ticket.block;
+                        if (simpleSlide)
+                        {
+                            StackClampTicket(ref newTicket, ticket.x, ticket.y, ticket.width, ticket.height);
+                        }
+                        qPhant.Enqueue(newTicket);
+                    }
+                }
+            }
+        }
+
+        // draw particles if world has some as part of a celebrate etc,
+        // just after all the walls are drawn
+        if (World.InHub() && !Prefs.DisableParticles) {
+            EnableClampAndStack(ticket.x - ticket.width / 2, ticket.y - ticket.height / 2, ticket.width, ticket.height);
+            foreach (var particle in subLevel.particles) {
+                if (!particle.celebration)
+                    continue;
+
+                double particleWidth = ticket.width * particle.size;
+                double particleHeight = ticket.height * particle.size;
+
+
+
+                if (particleWidth < minDrawSizeParticles && particleHeight < minDrawSizeParticles)
+                    continue;
+
+
+                double particleX = ticket.width * particle.x;
+                double particleY = ticket.height * particle.y;
+
+                if (ticket.flipH)
+                    particleX *= -1;
+
+                SetDrawRect(ticket.x - particleWidth / 2 + particleX, ticket.y - particleHeight / 2 + particleY, particleWidth, particleHeight);
+                DrawTexture(instance.FullWhiteTex, particle.color);
+            }
+            EnableTicketClamp(ticket);
+        }
+
+        if (ticket.block.SpecialEffect == 8) {
+            DrawGlyphs(ticket);
+        }
+
+        // always do mixed border, improves artifacting
+        // although for shinkying do backdrop absolutely
+        if (!iii || ticket.depth < 2 || ticket.block.SpecialEffect != 13) {
+            DrawBlockBorder(ticket.x, ticket.y, ticket.width, ticket.height, ticket.staticWidth, ticket.staticHeight, ticket.block, ticket.flipH, ticket.depth);
+        }
+
+        // normal faces
+        // player blocks shouldn't look like they disappear so they go in the level above
+        if (DrawStyle != DS.GRID || ticket.depth != 0 || World.State == World.WS.FastTravel)
+        {
+            if (ticket.block.IsPlayer || ticket.block.Possessable)
+            {
+                DrawTicket newTicket = new DrawTicket
+                {
+                    type = DrawTicketType.Face,
+                    block = ticket.block,
+                    x = ticket.x,
+                    y = ticket.y,
+                    width = ticket.width,
+                    height = ticket.height,
+                    flipH = !(ticket.flipH == ticket.block.FlipH),
+                    depth = ticket.depth,
+                    clamp = ticket.clamp,
+                    clampX = ticket.clampX,
+                    clampY = ticket.clampY,
+                    clampWidth = ticket.clampWidth,
+                    clampHeight = ticket.clampHeight,
+                    cloneFade = ticket.cloneFade,
+                };
+
+                bool duringFastTravel = ticket.block.DrawIsPlayer && !Controls.devShrinkScreenDown;
+                if (ticket.phantom)
+                {
+                    qPhantFace.Enqueue(newTicket);
+                }
+                else if (duringFastTravel)
+                {
+                    qFace.Enqueue(newTicket);
+                }
+                else
+                {
+                    qPossessable.Enqueue(newTicket);
+                }
+            }
+
+            if (ticket.block.IsSomeInfExitBlock || ticket.block.IsSomeInfEnterBlock)
+            {
+                if (!iii || ticket.depth < 2 || ticket.block.SpecialEffect != 13) {
+                    DrawTicket newTicket = new DrawTicket
+                    {
+                        type = DrawTicketType.InfEffect,
+                        block = ticket.block,
+                        x = ticket.x,
+                        y = ticket.y,
+                        width = ticket.width,
+                        height = ticket.height,
+                        flipH = !(ticket.flipH == ticket.block.FlipH),
+                        depth = ticket.depth,
+                        clamp = ticket.clamp,
+                        clampX = ticket.clampX,
+                        clampY = ticket.clampY,
+                        clampWidth = ticket.clampWidth,
+                        clampHeight = ticket.clampHeight,
+                        cloneFade = ticket.cloneFade,
+                    };
+                    qInfEffect.Enqueue(newTicket);
+                }
+            }
+
+
+            if (ticket.block.FlipH || ticket.block.FadeFlipH || ticket.block.SpecialEffect == 2 || ticket.block.SpecialEffect == 3 || ticket.cloneFade) {
+                DrawTicket newTicket = new DrawTicket {
+                    type = DrawTicketType.FlipShine,
+                    x = ticket.x,
+                    y = ticket.y,
+                    width = ticket.width,
+                    height = ticket.height,
+                    block = ticket.block,
+                    flipH = ticket.flipH,
+                    depth = ticket.depth,
+                    clamp = ticket.clamp,
+                    clampX = ticket.clampX,
+                    clampY = ticket.clampY,
+                    clampWidth = ticket.clampWidth,
+                    clampHeight = ticket.clampHeight,
+                    cloneFade = ticket.cloneFade,
+                };
+                StackClampTicket(ref newTicket, ticket.x, ticket.y, ticket.width, ticket.height);
+                qShine.Enqueue(newTicket);
+            }
+        }
+
+        // inspect hover glows - static
+        if (ticket.block.InspectHover && ticket.depth == 1 && World.State != World.WS.Paused) {
+            DrawTicket newTicket = new DrawTicket {
+                type = DrawTicketType.InspectHover,
+                x = ticket.x,
+                y = ticket.y,
+                width = ticket.width,
+                height = ticket.height,
+                depth = ticket.depth,
+                clamp = ticket.clamp,
+                clampX = ticket.clampX,
+                clampY = ticket.clampY,
+                clampWidth = ticket.clampWidth,
+                clampHeight = ticket.clampHeight,
+            };
+            qLev.Enqueue(newTicket);
+        }
+
+        // printing area names
+        if (World.InHub()) {
+            DrawTicket newTicket = new DrawTicket {
+                type = DrawTicketType.AreaName,
+                x = ticket.x,
+                y = ticket.y,
+                width = ticket.width,
+                height = ticket.height,
+                block = ticket.block,
+                flipH = ticket.flipH,
+                depth = ticket.depth,
+                clamp = ticket.clamp,
+                clampX = ticket.clampX,
+                clampY = ticket.clampY,
+                clampWidth = ticket.clampWidth,
+                clampHeight = ticket.clampHeight,
+            };
+            StackClampTicket(ref newTicket, ticket.x, ticket.y, ticket.width, ticket.height);
+            qInfo.Enqueue(newTicket);
+        }
+    }
+
+    static void DrawThisTicket(DrawTicket ticket) {
+        if (ticket.type == DrawTicketType.Block) {
+            DrawBlock(ticket);
+        } else if (ticket.type == DrawTicketType.Face) {
+            DrawFace((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.block, ticket.facePhantom, ticket.flipH, ticket.cloneFade);
+        } else if (ticket.type == DrawTicketType.FlipShine) {
+            DrawFlipShine(ticket.x, ticket.y, ticket.width, ticket.height, ticket.block, ticket.flipH, ticket.cloneFade, ticket.depth);
+        } else if (ticket.type == DrawTicketType.InfEffect) {
+            DrawInfEffect(ticket.x, ticket.y, ticket.width, ticket.height, ticket.block, ticket.cloneFade);
+        } else if (ticket.type == DrawTicketType.LevelPortal) {
+            DrawPortal((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.floor);
+        } else if (ticket.type == DrawTicketType.LevelPortalMarker) {
+            DrawPortalMarker((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.floor);
+        } else if (ticket.type == DrawTicketType.InspectHover) {
+            DrawInspectHover(ticket.x, ticket.y, ticket.width, ticket.height);
+        } else if (ticket.type == DrawTicketType.Info) {
+            DrawInfo(ticket.x, ticket.y, ticket.width, ticket.height, ticket.floor);
+        } else if (ticket.type == DrawTicketType.DemoEnd) {
+            DrawDemoEnd(ticket.floor.AnimT);
+        } else if (ticket.type == DrawTicketType.AreaName) {
+            DrawAreaName(ticket);
+        } else if (ticket.type == DrawTicketType.QuickAnimButton) {
+            if (ticket.floor.Type == Floor.FloorType.Normal) {
+                DrawButton((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.floor, false, false, neutralColor);
+            } else {
+                DrawButton((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.floor, true, false, neutralColor);
+            }
+        } else {
+            return;
+        }
+    }
+
+    // want to ignore the walls up to and including the edge of the level
+    static bool WallShadowCull(Block block) {
+        Level level = block.OuterLevel;
+        int x = block.xpos;
+        int y = block.ypos;
+
+        return
+            (x == level.width - 1 || BlockIsWallAndNotNull(level.blocks[x + 1, y])) &&
+            (y == 0 || BlockIsWallAndNotNull(level.blocks[x, y - 1])) &&
+            (x == level.width - 1 || y == 0 || BlockIsWallAndNotNull(level.blocks[x + 1, y - 1]));
+
+    }
+
+    static bool BlockIsWallAndNotNull(Block block) {
+        return block != null && block.SubLevel == null;
+    }
+
+    static void SquishySlideX(out float xs, out float ys, float time) {
+        time = Util.QuadParabola(time);
+
+        var margin_width = 0.2f;
+        var new_ys = Mathf.Lerp(1, 1 - margin_width, time);
+        var new_xs = Mathf.Lerp(1, 1 + (margin_width / 2), time);
+
+        xs = new_xs;
+        ys = new_ys;
+    }
+
+    static void SquishySlideY(out float xs, out float ys, float time) {
+        time = Util.QuadParabola(time);
+
+        var margin_width = 0.2f;
+        var new_ys = Mathf.Lerp(1, 1 - margin_width, time);
+        var new_xs = Mathf.Lerp(1, 1 + (margin_width / 2), time);
+
+        xs = new_ys;
+        ys = new_xs;
+    }
+
+
+    static void DrawOrEnqueueFloor(Floor floor, double childX, double childY, double staticChildWidth, double staticChildHeight, DrawTicket ticket) {
+        if (floor.Type == Floor.FloorType.Normal) {
+            if (DrawStyle == DS.QUICK_ANIM) {
+                qQuickAnimButtons.Enqueue(new DrawTicket {
+                    type = DrawTicketType.QuickAnimButton,
+                    x = childX,
+                    y = childY,
+                    width = staticChildWidth,
+                    height = staticChildHeight,
+                    floor = floor,
+                    depth = ticket.depth + 1,
+                });
+            } else {
+                DrawButton((float)childX, (float)childY, (float)staticChildWidth, (float)staticChildHeight, floor, false, false, neutralColor);
+            }
+        } else if (floor.Type == Floor.FloorType.PlayerButton) {
+            if (DrawStyle == DS.QUICK_ANIM) {
+                qQuickAnimButtons.Enqueue(new DrawTicket {
+                    type = DrawTicketType.QuickAnimButton,
+                    x = childX,
+                    y = childY,
+                    width = staticChildWidth,
+                    height = staticChildHeight,
+                    floor = floor,
+                    depth = ticket.depth + 1,
+                });
+            } else {
+                DrawButton((float)childX, (float)childY, (float)staticChildWidth, (float)staticChildHeight, floor, true, false, neutralColor);
+            }
+        } else if (floor.Type == Floor.FloorType.BreakFloor) {
+            double minScale = (ticket.width + ticket.height) / 2 / screenHeight;
+            Color lineColor = LineColor(ticket.block, true, minScale);
+            DrawBreakFloor((float)childX, (float)childY, (float)staticChildWidth, (float)staticChildHeight, floor, lineColor);
+        } else if (floor.Type == Floor.FloorType.GalleryFloor) {
+            double minScale = (ticket.width + ticket.height) / 2 / screenHeight;
+            Color lineColor = LineColor(ticket.block, true, minScale);
+            DrawGalleryFloor((float)childX, (float)childY, (float)staticChildWidth, (float)staticChildHeight, floor, lineColor);
+        } else if (floor.Type == Floor.FloorType.FastTravel) {
+            double minScale = (ticket.width + ticket.height) / 2 / screenHeight;
+            if (Controls.devAchShrink)
+                minScale *= 0.3f;
+            if (Controls.devAchFocus)
+                minScale *= 0.3f;
+            Color lineColor = LineColor(ticket.block, true, minScale);
+            DrawFastTravel((float)childX, (float)childY, (float)staticChildWidth, (float)staticChildHeight, floor, lineColor);
+        } else if (floor.Type == Floor.FloorType.LevelPortal) {
+            qStill.Enqueue(new DrawTicket {
+                type = DrawTicketType.LevelPortal,
+                x = childX,
+                y = childY,
+                width = staticChildWidth,
+                height = staticChildHeight,
+                floor = floor,
+                depth = ticket.depth + 1,
+                clamp = ticket.clamp,
+                clampX = ticket.clampX,
+                clampY = ticket.clampY,
+                clampWidth = ticket.clampWidth,
+                clampHeight = ticket.clampHeight,
+            });
+            qPortalMarker.Enqueue(new DrawTicket {
+                type = DrawTicketType.LevelPortalMarker,
+                x = childX,
+                y = childY,
+                width = staticChildWidth,
+                height = staticChildHeight,
+                floor = floor,
+                depth = ticket.depth + 1,
+                clamp = ticket.clamp,
+                clampX = ticket.clampX,
+                clampY = ticket.clampY,
+                clampWidth = ticket.clampWidth,
+                clampHeight = ticket.clampHeight,
+            });
+
+            DrawPortalShadow(childX, childY, staticChildWidth, staticChildHeight, floor, ticket.flipH, staticChildWidth, staticChildHeight);
+        } else if (floor.Type == Floor.FloorType.Info) {
+            double minScale = (ticket.width + ticket.height) / 2 / screenHeight;
+            Color lineColor = LineColor(ticket.block, true, minScale);
+            DrawButton((float)childX, (float)childY, (float)staticChildWidth, (float)staticChildHeight, floor, false, true, lineColor);
+            qInfo.Enqueue(new DrawTicket {
+                type = DrawTicketType.Info,
+                x = childX,
+                y = childY,
+                width = staticChildWidth,
+                height = staticChildHeight,
+                floor = floor,
+                depth = ticket.depth + 1,
+                clamp = ticket.clamp,
+                clampX = ticket.clampX,
+                clampY = ticket.clampY,
+                clampWidth = ticket.clampWidth,
+                clampHeight = ticket.clampHeight,
+            });
+        } else if (floor.Type == Floor.FloorType.Smile) {
+            double minScale = (ticket.width + ticket.height) / 2 / screenHeight;
+            Color lineColor = LineColor(ticket.block, true, minScale);
+            DrawSmileFloor(childX, childY, staticChildWidth, staticChildHeight, floor, lineColor);
+        } else if (floor.Type == Floor.FloorType.Show) {
+            //Copy of break
+            double minScale = (ticket.width + ticket.height) / 2 / screenHeight;
+            Color lineColor = LineColor(ticket.block, true, minScale);
+            DrawBreakFloor((float)childX, (float)childY, (float)staticChildWidth, (float)staticChildHeight, floor, lineColor);
+        } else if (floor.Type == Floor.FloorType.DemoEnd) {
+            double minScale = (ticket.width + ticket.height) / 2 / screenHeight;
+            Color lineColor = LineColor(ticket.block, true, minScale);
+            DrawButton((float)childX, (float)childY, (float)staticChildWidth, (float)staticChildHeight, floor, false, true, lineColor);
+            qHighFloor.Enqueue(new DrawTicket {
+                type = DrawTicketType.DemoEnd,
+                x = childX,
+                y = childY,
+                width = staticChildWidth,
+                height = staticChildHeight,
+                floor = floor,
+                depth = ticket.depth + 1,
+                clamp = ticket.clamp,
+                clampX = ticket.clampX,
+                clampY = ticket.clampY,
+                clampWidth = ticket.clampWidth,
+                clampHeight = ticket.clampHeight,
+            });
+        }
+    }
+}
