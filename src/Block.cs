@@ -41,6 +41,7 @@ public class Block
     public int WallBigFlipBL;
     public int WallBigFlipBR;
     public int SpecialEffect;
+    public static class SE { public const int FlipH = 2; }
     public bool SokobanReferenceColors;
     public float hue;
     public float sat;

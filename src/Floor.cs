@@ -164,7 +164,7 @@ public class Floor
         {
             if (OuterLevel == World.celebrationLevel)
             {
-                if (!celebrationPopped && World.celebrationT / World.celebrationDeltaT * (World.celebrationNumLevels - 1) >= celebrationIndex)
+                if (!celebrationPopped && World.celebrationT / World.celebrationLength * (World.celebrationNumLevels - 1) >= celebrationIndex)
                 {
                     celebrationPopped = true;
 

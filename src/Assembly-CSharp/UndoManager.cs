@@ -319,7 +319,7 @@ public class UndoManager : MonoBehaviour
                 {
                     if(m.block.IsPlayer)
                     {
-                        Projection.DoBumpAnim(m.block, m.dx, m.dy);
+                        Projection.DoBumpAnim(m.block, m.dx, m.dy, false);
                         m.block.AnimLength = t.AnimLength;
                     }
                     else

@@ -328,7 +328,7 @@ public partial class Draw : MonoBehaviour {
           }
         }
         else if (fl != null) {
-          if(fl.Type == Floor.FloorType.Plain) {
+          if(fl.Type == Floor.FloorType.Button) {
             c = "_";
             c1 = whiteColor;
           }

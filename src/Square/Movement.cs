@@ -12,6 +12,7 @@ public class Movement {
         Slide = 0,
         Enter = 1,
         Exit = 2,
+        Creation = 3,
     }
 
     public struct Move {
@@ -169,7 +170,7 @@ public class Movement {
                     Achievements.Achieve("ACH_OH_DEAR");
                 }
 
-                if ((Draw.DrawStyle == Draw.DS.ROT && Draw.FlipH != originalCameraFlipH) || (Draw.DrawStyle == Draw.DS.QUICK_ANIM && World.FindPlayerBlock().FlipH != originalPlayerBlockFlipH)) {
+                if ((Draw.DrawStyle == Draw.DS.NORMAL && Draw.FlipH != originalCameraFlipH) || (Draw.DrawStyle == Draw.DS.QUICK_ANIM && World.FindPlayerBlock().FlipH != originalPlayerBlockFlipH)) {
                     Movement.dxLast *= -1;
                 }
             }
@@ -1507,7 +1508,7 @@ public class Movement {
             }
         }
 
-        if (Draw.DrawStyle == Draw.DS.ROT && Draw.FlipH) {
+        if (Draw.DrawStyle == Draw.DS.NORMAL && Draw.FlipH) {
             dx *= -1;
         }
 

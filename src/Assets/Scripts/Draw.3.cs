@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-using static Full_Screen_Square;
 using static Util;
 
 public partial class Draw : MonoBehaviour {
@@ -549,6 +548,7 @@ public partial class Draw : MonoBehaviour {
 		PerpetualZoomOut,
 		Title,
 		SpecificBlock,
+		Pop,
 	}
 
 	private static float drawOffsetXScaleStart = 1f;

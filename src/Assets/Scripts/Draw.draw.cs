@@ -188,23 +188,6 @@ public partial class Draw : MonoBehaviour
         return ((float)screenWidth/(float)screenHeight) < 1.51f;
     }
 
-    // void BG particles
-    public class VoidParticle
-    {
-        public float x;
-        public float y;
-        public float direction;
-        public float speed;
-        public Color color;
-
-        public float dSizeT;
-        public float sizeT;
-        public float dDirection;
-        public float size;
-        public float maxSizeScale;
-        public float nextChange;
-    }
-
     static void InitVoid()
     {
         voidParticles.Clear();

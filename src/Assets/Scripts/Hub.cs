@@ -276,7 +276,7 @@ public class Hub
         }
         if (World.RecentPuzzle != null)
         {
-            Floor[] array = World.floors;
+            List<Floor> array = World.floors;
             foreach (Floor floor2 in array) {
                 if (!(floor2.SceneName != World.RecentPuzzle)) {
                     ComputeDelta(floor2);

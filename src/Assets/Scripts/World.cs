@@ -813,10 +813,10 @@ public class World : MonoBehaviour
 				{
 					State = WS.Playing;
 					
-					Block playerBlock = FindPlayerBlock();
-					UnlockAllRepositionAreaName = playerBlock.OuterLevel.hubAreaName;
-					UnlockAllRepositionX = playerBlock.xpos;
-					UnlockAllRepositionY = playerBlock.ypos - 1;
+					Block creditsPlayerBlock = FindPlayerBlock();
+					UnlockAllRepositionAreaName = creditsPlayerBlock.OuterLevel.hubAreaName;
+					UnlockAllRepositionX = creditsPlayerBlock.xpos;
+					UnlockAllRepositionY = creditsPlayerBlock.ypos - 1;
 					
 					GoToHub();
 					
@@ -1529,7 +1529,7 @@ public class World : MonoBehaviour
 			
 			Block b = f.OuterLevel.blocks[f.xpos, f.ypos];
 			
-			if (f.Type == Floor.FloorType.Exit)
+			if (f.Type == Floor.FloorType.Button)
 			{
 				if (b == null || b.IsPlayer || b.SubLevel == null)
 					ButtonsSatisfied = false;
@@ -1571,7 +1571,7 @@ public class World : MonoBehaviour
 			{
 				Floor f = floors[i];
 				
-				if (f.Type == Floor.FloorType.Exit)
+				if (f.Type == Floor.FloorType.Button)
 					f.AnimT = 0f;
 			}
 		}

@@ -497,7 +497,7 @@ public class Controls
                 if (hover && lmbPressed && buttonTouching == i && !leftButtonTouching)
                 {
 
-                    if (b.textButtonType == TouchControls.TextButtonType.SteamPage)
+                    if (b.textButtonType == TouchControls.TextButtonType.Wishlist)
                         PauseMenu.OpenSteamStorePage();
                     if (b.textButtonType == TouchControls.TextButtonType.MailingList)
                         UnityEngine.Application.OpenURL("https://www.puzzlegame.example#mc_embed_signup_scroll");

@@ -165,7 +165,7 @@ public class Projection
         block.AnimT = 0f;
         block.Moving = true;
 
-        block.UpdateAnimation();
+        block.UpdateAnimation(false, false);
     }
     public static void DoNudgeAnim(Block block, bool horiz, float length) {
         block.Moving = true;
@@ -217,7 +217,7 @@ public class Projection
         block.AnimLength = length;
         block.AnimT = 0f;
         block.Moving = true;
-        block.UpdateAnimation();
+        block.UpdateAnimation(false, false);
     }
     public static float ComputeAnimLength() {
         var af = new Dictionary<Block, int>();
@@ -251,7 +251,7 @@ public class Projection
 
         Draw.UpdateCameraMode();
 
-        if (Draw.CameraMode == Draw.CM.COMPLEX)
+        if (Draw.CameraMode == Draw.CM.Synced)
             return EnterLengths[Prefs.EnterSpeedIndex];
 
         return EnterLengths[0];

@@ -10,7 +10,7 @@ public partial class Draw : MonoBehaviour
             return;
         }
         // inside break, don't add drawn when animating breaking
-        if (ticket.type == DrawTicketType.Block && ticket.block.IsPlayer && ticket.depth == 1) {
+        if (ticket.type == DrawTicketType.BlockBacking && ticket.block.IsPlayer && ticket.depth == 1) {
             if (World.State == World.WS.Break) {
                 if (Break.breakT == 0) {
                     Break.blockXFrom = (float)ticket.x;
@@ -37,7 +37,7 @@ public partial class Draw : MonoBehaviour
             DrawThisTicket(ticket);
         }
 
-        if (ticket.type != DrawTicketType.Block) {
+        if (ticket.type != DrawTicketType.BlockBacking) {
             return;
         }
 
@@ -786,7 +786,7 @@ public partial class Draw : MonoBehaviour
     }
 
     static void DrawThisTicket(DrawTicket ticket) {
-        if (ticket.type == DrawTicketType.Block) {
+        if (ticket.type == DrawTicketType.BlockBacking) {
             DrawBlock(ticket);
         } else if (ticket.type == DrawTicketType.Face) {
             DrawFace((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.block, ticket.facePhantom, ticket.flipH, ticket.cloneFade);
@@ -807,7 +807,7 @@ public partial class Draw : MonoBehaviour
         } else if (ticket.type == DrawTicketType.AreaName) {
             DrawAreaName(ticket);
         } else if (ticket.type == DrawTicketType.QuickAnimButton) {
-            if (ticket.floor.Type == Floor.FloorType.Normal) {
+            if (ticket.floor.Type == Floor.FloorType.Button) {
                 DrawButton((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.floor, false, false, neutralColor);
             } else {
                 DrawButton((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.floor, true, false, neutralColor);
@@ -858,7 +858,7 @@ public partial class Draw : MonoBehaviour
 
 
     static void DrawOrEnqueueFloor(Floor floor, double childX, double childY, double staticChildWidth, double staticChildHeight, DrawTicket ticket) {
-        if (floor.Type == Floor.FloorType.Normal) {
+        if (floor.Type == Floor.FloorType.Button) {
             if (DrawStyle == DS.QUICK_ANIM) {
                 qQuickAnimButtons.Enqueue(new DrawTicket {
                     type = DrawTicketType.QuickAnimButton,
