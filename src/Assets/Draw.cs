@@ -791,6 +791,36 @@ public partial class Draw : MonoBehaviour {
       drawRect.y += symbolSpacingY + symbolHeightY;
     }
   }
+
+  // facePhantom: the player's eyes travelling on their own (possessing, jumping into a portal)
+  private static void DrawFace(float x, float y, float w, float h, Block block, bool flipH, bool facePhantom, bool cloneFade) {
+    bool playerFace = facePhantom || block.DrawIsPlayer;
+    if (!playerFace && !block.Possessable) {
+      return; //Eyes have left this block
+    }
+    bool small = w <= 200;
+    Texture eye;
+    if (!playerFace) {
+      eye = small ? instance.PossessEyeSmall : instance.PossessEye;
+    }
+    else if (block.FaceAnimT < Projection.BumpLengthNormal) { //Shut for a moment after a bump
+      eye = small ? instance.EyeClosedSmall : instance.EyeClosed;
+    }
+    else {
+      eye = small ? instance.EyeOpenSmall : instance.EyeOpen;
+    }
+    Color col = neutralColor;
+    if (cloneFade) {
+      col.a *= 1 - Draw.AnimT / Draw.AnimLength;
+    }
+    float eyeX = flipH ? -block.eyeXOffset : block.eyeXOffset;
+    SetDrawRect(x - w / 2 + eyeX * w, y - h / 2 + block.eyeYOffset * h, w, h);
+    DrawTexture(eye, col);
+    if (playerFace && World.smile) {
+      SetDrawRect(x - w / 2, y - h / 2, w, h);
+      DrawTexture(flipH ? instance.SmileMouthFlip : instance.SmileMouth, col);
+    }
+  }
   
   private static float ComputeBorderThicknessBlock(float width, float height, Block block, float staticWidth, float staticHeight) {
     if (block.Moving && block.Anim != Block.AnimType.ENTER_EXIT

@@ -686,6 +686,26 @@ public partial class Draw : MonoBehaviour
 		}
 		return "";
 	}
+	static void DrawAreaName(DrawTicket ticket)
+	{
+		// the index shows the name of the area whose block the player stands under
+		Level level = ticket.block.SubLevel;
+		string area = level.hubAreaName == "Area_Index" ? level.indexDisplayName : level.hubAreaName;
+		if (!ShouldDisplayAreaName(area) || level.hubAreaNameT <= 0)
+		{
+			return;
+		}
+		string text = _(area);
+		if (World.Demo && demoAreaName(area) != "")
+		{
+			text = demoAreaName(area) + ". " + text;
+		}
+		float h = (float)ticket.height;
+		SetDrawRect(ticket.x - ticket.width / 2, ticket.y - h / 2, ticket.width, h * 0.2f);
+		Color col = Color.white;
+		col.a = level.hubAreaNameT;
+		DrawText(text, col, TextAnchor.MiddleCenter, (int)(h * 0.08f), SquareFont.Main);
+	}
 	static void DrawControlsText(float focusX, float focusY, float focusW, float focusH, float centeredSize)
 	{
 		if (World.OnMobilePlatform())

@@ -789,7 +789,7 @@ public partial class Draw : MonoBehaviour
         if (ticket.type == DrawTicketType.BlockBacking) {
             DrawBlock(ticket);
         } else if (ticket.type == DrawTicketType.Face) {
-            DrawFace((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.block, ticket.facePhantom, ticket.flipH, ticket.cloneFade);
+            DrawFace((float)ticket.x, (float)ticket.y, (float)ticket.width, (float)ticket.height, ticket.block, ticket.flipH, ticket.facePhantom, ticket.cloneFade);
         } else if (ticket.type == DrawTicketType.FlipShine) {
             DrawFlipShine(ticket.x, ticket.y, ticket.width, ticket.height, ticket.block, ticket.flipH, ticket.cloneFade, ticket.depth);
         } else if (ticket.type == DrawTicketType.InfEffect) {
@@ -815,6 +815,13 @@ public partial class Draw : MonoBehaviour
         } else {
             return;
         }
+    }
+
+    // a child that entered this level through another block (e.g. a clone of this one) has a projection
+    // that only fits that block, so here it just slides in from the edge, like the exiting phantoms
+    static bool ShouldSimpleSlide(DrawTicket ticket, Block child) {
+        return child.Moving && child.Anim == Block.AnimType.ENTER_EXIT && child.justEnteredArray != null
+            && child.justEnteredArray[0].SubLevel == child.OuterLevel && child.justEnteredArray[0] != ticket.block;
     }
 
     // want to ignore the walls up to and including the edge of the level
