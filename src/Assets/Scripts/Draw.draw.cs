@@ -183,6 +183,135 @@ public partial class Draw : MonoBehaviour
         return (int)(GetFocusFractPause() * screenSmallestDimension * 0.075f * 0.64f);
     }
 
+    public static void DrawPauseMenu()
+    {
+        PauseMenu.M menu = PauseMenu.Menu;
+        bool languageMenu = menu == PauseMenu.M.Language || menu == PauseMenu.M.LanguageStartup;
+        bool slotMenu = menu == PauseMenu.M.SaveSlot || menu == PauseMenu.M.EraseChoose;
+        bool keysMenu = menu == PauseMenu.M.KeyboardControls || menu == PauseMenu.M.GamepadControls;
+        int fontSize = PauseMenuFontSize();
+        float lineHeight = fontSize * 1.6f;
+        float alpha = menu == PauseMenu.M.LanguageStartup ? 1f : Util.QuadOut(PauseMenu.zoomT);
+        Color white = new Color(1f, 1f, 1f, alpha);
+
+        string OnOff(bool on)
+        {
+            return on ? _("Menu_On") : _("Menu_Off");
+        }
+
+        string Value(string id)
+        {
+            switch (id)
+            {
+                case "Menu_MusicVolume": return Prefs.MusicVolume.ToString();
+                case "Menu_SoundVolume": return Prefs.SoundVolume.ToString();
+                case "Menu_RepeatInputDelay":
+                    if (Prefs.MoveDelay > 500 || TestLocalization.repeatInputDelayOff)
+                        return _("Menu_Off");
+                    return string.Format(_("Menu_Milliseconds"), Prefs.MoveDelay);
+                case "Menu_EnterSpeed": return Projection.EnterSpeedNames[Prefs.EnterSpeedIndex];
+                case "Menu_AllowSkippingAnimation": return OnOff(Prefs.AllowSkippingAnimation);
+                case "Menu_InstantZoom": return OnOff(Prefs.InstantZoom);
+                case "Menu_DisableParticles": return OnOff(Prefs.DisableParticles);
+                case "Menu_Grid": return OnOff(Prefs.Grid);
+                case "Menu_LeftHand": return OnOff(Prefs.LeftHand);
+                case "Menu_Randomize": return OnOff(SaveFile.Current.Randomize);
+                case "Menu_RandomizeMusic": return OnOff(SaveFile.Current.RandomizeMusic);
+                case "Menu_UnlockPuzzles": return OnOff(SaveFile.Current.UnlockPuzzles);
+            }
+            return null;
+        }
+
+        // darken what is behind the menu
+        if (menu != PauseMenu.M.LanguageStartup)
+        {
+            SetDrawRect(0, 0, screenWidth, screenHeight);
+            DrawTexture(instance.FullWhiteTex, new Color(0f, 0f, 0f, 0.5f * alpha));
+        }
+
+        string title;
+        if (menu == PauseMenu.M.Pause || menu == PauseMenu.M.Show)
+            title = _("Menu_Paused");
+        else if (languageMenu)
+            title = LanguageSettingName();
+        else
+            title = _("Menu_" + menu);
+
+        // text between the title and the options
+        string note = null;
+        if (menu == PauseMenu.M.Tips)
+            note = _("Tip_" + PauseMenu.tipIndex);
+        else if (menu == PauseMenu.M.CustomLevels && Time.time < PauseMenu.CLErrorT)
+            note = _("Menu_CustomLevelError");
+        else if (menu == PauseMenu.M.CustomLevels && PauseMenu.OptionNames.Count == 0)
+            note = string.Format(_("Menu_NoCustomLevels"), PauseMenu.RootCustomLevelsDir());
+        else if (keysMenu)
+            note = _("Menu_RebindHint");
+        int noteLines = note == null ? 0 : 3;
+
+        // long lists scroll to keep the selected option in view
+        var options = PauseMenu.OptionNames;
+        int shown = Mathf.Max(1, Mathf.Min(options.Count, (int)(screenHeight * 0.7f / lineHeight) - 2 - noteLines));
+        int first = Util.ClampInt(PauseMenu.Select - shown / 2, 0, Mathf.Max(0, options.Count - shown));
+
+        float x = -PauseMenu.GetControlsOffset();
+        float y = screenHeight / 2f - (shown + 2 + noteLines) * lineHeight / 2f + PauseMenu.GetLanguageStartupOffset(true);
+        SetDrawRect(x, y, screenWidth, lineHeight);
+        DrawText(title, white, TextAnchor.MiddleCenter, (int)(fontSize * 1.25f), SquareFont.Main);
+        y += lineHeight * 2;
+        if (note != null)
+        {
+            SetDrawRect(x + screenWidth * 0.2f, y, screenWidth * 0.6f, lineHeight * noteLines);
+            DrawText(note, white, TextAnchor.MiddleCenter, fontSize, SquareFont.Main);
+            y += lineHeight * noteLines;
+        }
+
+        for (int i = first; i < first + shown && i < options.Count; i++)
+        {
+            string id = options[i];
+            bool selected = i == PauseMenu.Select;
+            string text;
+            if (languageMenu)
+                text = _("Language_Name", id);
+            else if (slotMenu && i < PauseMenu.slotData.Length)
+                text = SlotString(PauseMenu.slotData[i], i);
+            else if (menu == PauseMenu.M.CustomLevels)
+                text = id;
+            else if (id == "Menu_Language")
+                text = LanguageSettingName();
+            else if (id.StartsWith("Control_"))
+            {
+                bool rebinding = selected && (Controls.rebindOp != null || TestLocalization.rebinding);
+                string group = menu == PauseMenu.M.GamepadControls ? "Gamepad" : "Keyboard&Mouse";
+                text = _(id) + ": " + (rebinding ? _("Menu_PressKey") : Controls.BindingDisplay(id.Substring(8), group));
+            }
+            else
+            {
+                text = _(id);
+                string value = Value(id);
+                if (value != null)
+                    text += ": " + value;
+            }
+
+            if (selected)
+            {
+                SetDrawRect(x + screenWidth * 0.25f, y, screenWidth * 0.5f, lineHeight);
+                DrawTexture(instance.FullWhiteTex, new Color(1f, 1f, 1f, 0.15f * alpha));
+            }
+            SetDrawRect(x, y, screenWidth, lineHeight);
+            DrawText(text, selected ? white : new Color(1f, 1f, 1f, 0.6f * alpha), TextAnchor.MiddleCenter, fontSize, SquareFont.Main);
+            y += lineHeight;
+        }
+    }
+
+    public static void DrawNumWon()
+    {
+        int fontSize = PauseMenuFontSize();
+        Color color = new Color(1f, 1f, 1f, 0.6f * Util.QuadOut(PauseMenu.zoomT));
+        SetDrawRect(0, screenHeight - fontSize * 3f, screenWidth - fontSize, fontSize * 2f);
+        DrawText(string.Format(_("Menu_NumWon"), SaveFile.Current.LevelWon.Count), color, TextAnchor.MiddleRight, fontSize, SquareFont.Main);
+    }
+
     public static bool UseScreenSpaceControls()
     {
         return ((float)screenWidth/(float)screenHeight) < 1.51f;
