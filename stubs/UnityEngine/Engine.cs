@@ -49,7 +49,7 @@ namespace UnityEngine
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
 		// where Unity's Linux player keeps a game's data: ~/.config/unity3d/<company>/<product>
-		public static string persistentDataPath => Environment.GetEnvironmentVariable("HOME") + "/.config/unity3d/Patrick Traynor/Patrick's Parabox";
+		public static string persistentDataPath => Environment.GetEnvironmentVariable("HOME") + "/.config/unity3d/DefaultCompany/Game";
 
 		// the language of the LANG locale (e.g. "fr_FR.UTF-8")
 		public static SystemLanguage systemLanguage
