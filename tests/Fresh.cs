@@ -26,22 +26,22 @@ public static class Fresh
 		}
 	}
 
-	// Called first in each test: outside a fresh load, runs this same test inside one and returns true.
-	public static bool Outside([CallerMemberName] string test = null)
+	// Called first in each test (with a theory's arguments): outside a fresh load, runs this same test inside one and returns true.
+	public static bool Outside(object[] args = null, [CallerMemberName] string test = null)
 	{
 		if (inside)
 			return false;
 		home = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(home);
-		try { Run(new StackFrame(1).GetMethod().DeclaringType, test); }
+		try { Run(new StackFrame(1).GetMethod().DeclaringType, test, args); }
 		finally { Directory.Delete(home, true); }
 		return true;
 	}
 
 	// Runs another method of the same test class in a new load of the game, on the same data folder: a restart.
-	public static void Restart(Type testClass, string method) => Run(testClass, method);
+	public static void Restart(Type testClass, string method) => Run(testClass, method, null);
 
-	static void Run(Type testClass, string method)
+	static void Run(Type testClass, string method, object[] args)
 	{
 		Environment.SetEnvironmentVariable("HOME", home);
 		var load = new Context();
@@ -52,7 +52,7 @@ public static class Fresh
 			fresh.GetField(nameof(inside), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 			fresh.GetField(nameof(home), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, home);
 			Type type = tests.GetType(testClass.FullName);
-			type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(Activator.CreateInstance(type), null);
+			type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(Activator.CreateInstance(type), args);
 		}
 		catch (TargetInvocationException e)
 		{

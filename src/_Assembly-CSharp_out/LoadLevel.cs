@@ -74,7 +74,10 @@ public class LoadLevel : World
 		{
 			TouchControls.ClearAndReloadButtons();
 		}
-		TouchControls.buttons.Clear();
+		else
+		{
+			TouchControls.buttons.Clear();
+		}
 		TouchControls.DemoEndAnimT = 0f;
 
 		World.unlocking = false;
