@@ -79,11 +79,11 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void APrefsFileWithMissingLinesGivesTheirDefaults()
+	public void APrefsFileWithMissingOrCutLinesGivesTheirDefaults()
 	{
 		if (Fresh.Outside()) return;
 		Directory.CreateDirectory(Game.Data);
-		File.WriteAllText(Data("prefs.txt"), "Language=FR\nMusicVolume=30\nSoundVol");
+		File.WriteAllText(Data("prefs.txt"), "Language=FR\nMusicVolume=30\nMoveDelay=\nSoundVol");
 		Game.Start(null);
 		Assert.Equal(("FR", 30, 100, 150), (Prefs.Language, Prefs.MusicVolume, Prefs.SoundVolume, Prefs.MoveDelay));
 	}

@@ -55,10 +55,10 @@ public class Prefs
             switch (line.Substring(0, eq))
             {
                 case "Language": Language = value; break;
-                case "MusicVolume": MusicVolume = int.Parse(value); break;
-                case "SoundVolume": SoundVolume = int.Parse(value); break;
-                case "MoveDelay": MoveDelay = int.Parse(value); break;
-                case "EnterSpeedIndex": EnterSpeedIndex = int.Parse(value); break;
+                case "MusicVolume": MusicVolume = Int(value, MusicVolume); break;
+                case "SoundVolume": SoundVolume = Int(value, SoundVolume); break;
+                case "MoveDelay": MoveDelay = Int(value, MoveDelay); break;
+                case "EnterSpeedIndex": EnterSpeedIndex = Int(value, EnterSpeedIndex); break;
                 case "AllowSkippingAnimation": AllowSkippingAnimation = Util.ParseBool(value); break;
                 case "DisableParticles": DisableParticles = Util.ParseBool(value); break;
                 case "InstantZoom": InstantZoom = Util.ParseBool(value); break;
@@ -85,6 +85,12 @@ public class Prefs
             writer.WriteLine("LeftHand=" + Bool(LeftHand));
             Controls.WriteRebinds(writer);
         }
+    }
+
+    // a line cut short keeps the default
+    static int Int(string value, int fallback)
+    {
+        return int.TryParse(value, out int v) ? v : fallback;
     }
 
     static string Bool(bool b)

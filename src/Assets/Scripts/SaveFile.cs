@@ -70,7 +70,7 @@ public class SaveFile
                 case "NexusUnlocked": data.NexusUnlocked = Util.ParseBool(value); break;
                 case "UnlockPuzzles": data.UnlockPuzzles = Util.ParseBool(value); break;
                 case "RecentArea": data.RecentArea = value; break;
-                case "Playtime": data.Playtime = Util.ParseFloat(value); break;
+                case "Playtime": float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out data.Playtime); break;
                 case "Randomize": data.Randomize = Util.ParseBool(value); break;
                 case "RandomizeMusic": data.RandomizeMusic = Util.ParseBool(value); break;
                 case "won": data.LevelWon.Add(value); break;
