@@ -39,9 +39,9 @@ public static class Game
 	}
 
 	// Writes a level into the custom levels folder and loads it through the pause menu.
-	public static void Play(string name, string level)
+	public static void Play(string name, string level, string header = "version 4\n#\n")
 	{
-		File.WriteAllText(Path.Combine(PauseMenu.RootCustomLevelsDir(), name), "version 4\n#\n" + level.Replace("\n    ", "\n").Trim() + "\n");
+		File.WriteAllText(Path.Combine(PauseMenu.RootCustomLevelsDir(), name), header + level.Trim() + "\n");
 		Press("escape");
 		Choose("Menu_Extras");
 		Choose("Menu_CustomLevels");

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Xunit;
 
 // Moving, pushing, entering, possessing, clones, infinite exit/enter, several players, undo/redo/restart,
@@ -19,17 +18,6 @@ public class MoveTests
 	static Level Root0 => World.levels[0];
 	static Block At(int x, int y) => Root0.blocks[x, y];
 	static Block Me => Game.PlayerBlock;
-
-	// A level file written whole (its own header), loaded through the pause menu as Game.Play does.
-	static void PlayFile(string name, string text)
-	{
-		File.WriteAllText(Path.Combine(PauseMenu.RootCustomLevelsDir(), name), text);
-		Game.Press("escape");
-		Game.Choose("Menu_Extras");
-		Game.Choose("Menu_CustomLevels");
-		Game.Choose(name);
-		Game.Frames(60);
-	}
 
 	static void AssertAt(Block b, Level level, int x, int y)
 	{
@@ -149,7 +137,7 @@ public class MoveTests
 	{
 		if (Fresh.Outside()) return;
 		Game.Start();
-		PlayFile("undo.txt", "version 4\ninner_push 1\n#\n" + Root(5, 3) + Sub(1, 1, 1) + P(0, 1, d: 2) + Wall(2, 1, 2));
+		Game.Play("undo.txt", Root(5, 3) + Sub(1, 1, 1) + P(0, 1, d: 2) + Wall(2, 1, 2), "version 4\ninner_push 1\n#\n");
 		Block b = At(1, 1);
 		Game.Press("rightArrow");
 		Player.Frame("rightArrow");
@@ -215,7 +203,7 @@ public class MoveTests
 		if (Fresh.Outside(new object[] { outside, shed, expected })) return;
 		Game.Start();
 		string level = Root(4, 3) + Sub(1, 1, 1) + P(2, 1, d: 2) + (outside == "Box" ? Box(2, 1, 2) : Wall(2, 1));
-		PlayFile("leave.txt", "version 4\n" + (shed ? "shed 1\n" : "") + "#\n" + level);
+		Game.Play("leave.txt", level, "version 4\n" + (shed ? "shed 1\n" : "") + "#\n");
 		Block b = At(1, 1), thing = At(2, 1);
 		Game.Press("rightArrow");
 		Assert.Equal(expected, $"{(Me.OuterLevel == Root0 ? "out" : "in")} {Me.xpos},{Me.ypos} block {b.xpos}");
@@ -255,7 +243,7 @@ public class MoveTests
 	{
 		if (Fresh.Outside()) return;
 		Game.Start();
-		PlayFile("old.txt", "version 3\n#\n" + Root(2, 1) + P(0, 0));
+		Game.Play("old.txt", Root(2, 1) + P(0, 0), "version 3\n#\n");
 		Assert.True(World.InHub());
 		Assert.Equal(World.WS.Playing, World.State);
 		Assert.True(PauseMenu.CLErrorT <= UnityEngine.Time.time);
