@@ -228,15 +228,7 @@ public class TestLocalization
         else if(index == 38)
         {
             World.GoToHub();
-            World.State = World.WS.Credits;
-            Draw.creditsT = 0.0f;
-            Draw.creditsDownReleased = false;
-            Draw.creditsUpReleased = false;
-            World.CreditsFromPause = true;
-            Draw.ConstructCreditsString();
-            if(Draw.DrawStyle == Draw.DS.QUICK_ANIM) {
-                Draw.DrawStyle = Draw.DS.NORMAL;
-            }
+            PauseMenu.StartCredits();
         }
 
         else if(index == 39)

@@ -443,14 +443,7 @@ public class PauseMenu
 				break;
 			case "Menu_Credits":
 				FMODSquare.PlayMenuSelect();
-				World.State = World.WS.Credits;
-				Draw.creditsT = 0f;
-				Draw.creditsDownReleased = false;
-				Draw.creditsUpReleased = false;
-				World.CreditsFromPause = true;
-				Draw.ConstructCreditsString();
-				if (Draw.DrawStyle == Draw.DS.QUICK_ANIM)
-					Draw.DrawStyle = Draw.DS.NORMAL;
+				StartCredits();
 				break;
 			case "Menu_ResetAllControls":
 			case "Menu_ResetControls":
@@ -506,6 +499,19 @@ public class PauseMenu
 				Toggle(id);
 				break;
 		}
+	}
+
+	// the credits, from the pause menu
+	public static void StartCredits()
+	{
+		World.State = World.WS.Credits;
+		Draw.creditsT = 0f;
+		Draw.creditsDownReleased = false;
+		Draw.creditsUpReleased = false;
+		World.CreditsFromPause = true;
+		Draw.ConstructCreditsString();
+		if (Draw.DrawStyle == Draw.DS.QUICK_ANIM)
+			Draw.DrawStyle = Draw.DS.NORMAL;
 	}
 
 	// start the game afresh on the current save slot, as at startup
