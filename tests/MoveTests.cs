@@ -30,13 +30,13 @@ public class MoveTests
 	{
 		if (Fresh.Outside()) return;
 		Game.Start();
-		Game.Play("push.txt", Root(5, 1) + P(0, 0) + Box(1, 0, 1) + Box(2, 0, 2) + Wall(4, 0));
+		Game.Play("push.txt", Root(7, 1) + P(0, 0) + Box(1, 0, 1) + Box(2, 0, 2) + Wall(6, 0));
 		Block a = At(1, 0), b = At(2, 0);
 		Game.Press("rightArrow");
 		Assert.Equal((1, 2, 3), (Me.xpos, a.xpos, b.xpos));
-		Game.Press("rightArrow");
-		Assert.Equal((1, 2, 3), (Me.xpos, a.xpos, b.xpos));
-		Assert.Single(UndoManager.past);
+		Game.Press("rightArrow 60"); // held: the move repeats (Prefs.MoveDelay) until the wall stops it
+		Assert.Equal((3, 4, 5), (Me.xpos, a.xpos, b.xpos));
+		Assert.Equal(3, UndoManager.past.Count);
 	}
 
 	// A block at the root's edge can't be pushed (the root has no outside): the player enters it, then walks out.

@@ -1,8 +1,7 @@
+using System;
 using System.Linq;
 using FMODUnity;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
 using Xunit;
 
 // Issue 11, jobs 8-12: credits, inspect, the draw-style/palette/slow-motion keys, the localization test mode,
@@ -18,28 +17,8 @@ public class ScreenTests
 		Player.Frame();
 	}
 
-	// a key pressed while another is held, then released
-	static void Chord(string held, string key)
-	{
-		Player.Frame(held, key);
-		Player.Frame();
-	}
-
-	static void Click(ButtonControl button)
-	{
-		button.SetPressed(true);
-		Player.Frame();
-		button.SetPressed(false);
-		Game.Frames(40);
-	}
-
-	// the mouse over the middle of a screen point; y from the top, as Draw's rects are
-	static void MouseAt(double x, double y)
-	{
-		Mouse.current.position.x.SetValue((float)x);
-		Mouse.current.position.y.SetValue((float)(Screen.height - y));
-		Player.Frame();
-	}
+	// the mouse to a screen point; y from the top, as Draw's rects are
+	static void MouseAt(double x, double y) => Game.Press(FormattableString.Invariant($"mouse {x} {Screen.height - y}"));
 
 	static string[] Labels() => Graphics.calls.Where(c => c.text != null).Select(c => c.text).ToArray();
 
@@ -72,9 +51,9 @@ public class ScreenTests
 		double w = Draw.blockWLast, h = Draw.blockHLast;
 		MouseAt(Draw.blockXLast - w / 2 + 3.5 * w / 5, Draw.blockYLast + h / 2 - 3.5 * h / 5); // over cell (3,3)
 		Assert.True(room.blocks[3, 3].InspectHover);
-		Click(Mouse.current.leftButton);
+		Game.Press("leftButton");
 		Assert.Same(room.blocks[3, 3], World.InspectBlock);
-		Click(Mouse.current.rightButton);
+		Game.Press("scroll -1"); // the wheel backs out
 		Assert.Same(room.GetExitBlock(), World.InspectBlock);
 	}
 
@@ -105,10 +84,10 @@ public class ScreenTests
 	{
 		if (Fresh.Outside()) return;
 		Game.Start();
-		Chord("l", "c");
+		Game.Press("l+c");
 		Assert.False(TestLocalization.active); // only with the debug keys on
 		World.DebugKeysEnabled = true;
-		Chord("l", "c");
+		Game.Press("l+c");
 		Assert.True(TestLocalization.active);
 		// screens 0-23 are the full game's 24 fast-travel areas: this hub has fewer, so the walk takes those it has, then goes on from 23
 		for (int i = 1; i < World.fastTravelFloors.Count; i++)
@@ -122,7 +101,7 @@ public class ScreenTests
 		Assert.All(new[] { "SaveFile_FileAllClear", "Tip_4", "Menu_PressKey", "Menu_BreakMusic" }, id => Assert.True(Localization.TestUsed.ContainsKey(id), id));
 		Tap("c");
 		Assert.Equal("FR", Prefs.Language);
-		Chord("l", "c");
+		Game.Press("l+c");
 		Assert.False(TestLocalization.active);
 		Assert.Equal(("EN", 100, World.WS.Playing), (Prefs.Language, Prefs.MusicVolume, World.State));
 		Assert.True(World.InHub());
@@ -164,7 +143,7 @@ public class ScreenTests
 		var undo = TouchControls.buttons.First(b => b.type == TouchControls.ButtonType.Undo);
 		TouchControls.GetButtonBounds(undo, out float x, out float y, out float w, out float h);
 		MouseAt(x + w / 2, y + h / 2);
-		Click(Mouse.current.leftButton);
+		Game.Press("leftButton");
 		Assert.Equal(0, Game.PlayerBlock.xpos);
 	}
 

@@ -1,7 +1,9 @@
 // The part of Unity that this game needs as its host: it builds the scene's one object, sends the scripts'
-// messages each frame and feeds the keyboard from standard input (one Input System key name a line).
+// messages each frame and feeds the keyboard and mouse from standard input (one input a line, see Press). The renderer
+// is a stand-in, so it shows the screen as the text that the last frame's labels drew.
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -21,9 +23,10 @@ public static class Player
 		Start();
 		var lines = new BlockingCollection<string>();
 		new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l.Trim()); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+		string shown = "";
 		while (!Application.quitRequested)
 		{
-			if (lines.TryTake(out string key, (int)(Step * 1000))) Press(key);
+			if (lines.TryTake(out string line, (int)(Step * 1000))) { Press(line); shown = Show(shown); }
 			else if (lines.IsCompleted) break;
 			else Frame();
 		}
@@ -65,12 +68,21 @@ public static class Player
 		}
 	}
 
-	// One frame, as Unity runs it, with these keys held.
+	// The screen's text on one line, printed when it isn't what was printed last.
+	static string Show(string shown)
+	{
+		string text = string.Join(" | ", Graphics.calls.Where(c => !string.IsNullOrWhiteSpace(c.text)).Select(c => c.text.Trim().Replace('\n', ' ')));
+		if (text != shown) Console.WriteLine(text);
+		return text;
+	}
+
+	// One frame, as Unity runs it, with these keys and mouse buttons held.
 	public static void Frame(params string[] held)
 	{
 		Graphics.calls.Clear();
 		Time.Advance(Step);
 		foreach (KeyControl k in Keyboard.current.allKeys) k.SetPressed(held.Contains(k.name));
+		foreach (ButtonControl b in new[] { Mouse.current.leftButton, Mouse.current.rightButton }) b.SetPressed(held.Contains(b.name));
 		Scene.SendMessage("Update");
 		MonoBehaviour.StepCoroutines();
 		Scene.SendMessage("LateUpdate");
@@ -78,10 +90,28 @@ public static class Player
 		Scene.SendMessage("OnGUI");
 	}
 
-	// A key pressed for one frame and released, then frames for its animation to finish.
-	public static void Press(string key)
+	// One input line: keys or mouse buttons held together ("leftShift+equals") for one frame or a number of them
+	// ("digit9 120"), "mouse X Y" moves the mouse (the Input System's pixels), "scroll N" turns the wheel for one frame;
+	// then all is released, and frames follow for the animation to finish.
+	public static void Press(string line)
 	{
-		Frame(key);
+		string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		string[] held = new string[0];
+		int frames = 1;
+		if (words.Length == 3 && words[0] == "mouse")
+		{
+			Mouse.current.position.x.SetValue(float.Parse(words[1], CultureInfo.InvariantCulture));
+			Mouse.current.position.y.SetValue(float.Parse(words[2], CultureInfo.InvariantCulture));
+		}
+		else if (words.Length == 2 && words[0] == "scroll")
+			Mouse.current.scroll.y.SetValue(float.Parse(words[1], CultureInfo.InvariantCulture));
+		else if (words.Length > 0)
+		{
+			held = words[0].Split('+');
+			if (words.Length > 1) frames = int.Parse(words[1]);
+		}
+		for (int i = 0; i < frames && !Application.quitRequested; i++) Frame(held);
+		Mouse.current.scroll.y.SetValue(0);
 		for (int i = 0; i < FramesPerKey && !Application.quitRequested; i++) Frame();
 	}
 }
