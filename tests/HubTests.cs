@@ -10,8 +10,10 @@ public class HubTests
 {
 	// routes from the hub areas' start square (3,5) and the puzzles' solutions
 	const string ToFirstPuzzle = "D D L", ToCarry = "D R", ToEmptyArea = "D D D D", ToFastTravel = "L L", ToBreak = "L L",
-		ToGallery = "L L", ToShow = "D R", FirstPuzzle = "R R D R U U R D", Carry = "R R R R R U R D L D D";
-	const string AllWon = "won=first_puzzle\nwon=enter\nwon=exit\nwon=carry\nwon=empty\nwon=tunnel\nwon=ref\nwon=hop\n";
+		ToGallery = "L L", ToShow = "D R", FirstPuzzle = "R R D R U U R D", Carry = "R R R R R U R D L D D",
+		Last = "D R R U U R R U U";
+	const string AllButLast = "won=first_puzzle\nwon=enter\nwon=exit\nwon=carry\nwon=empty\nwon=tunnel\nwon=ref\nwon=hop\n",
+		AllWon = AllButLast + "won=iii\n";
 
 	static string SavePath => Path.Combine(Game.Data, "save0.txt");
 
@@ -138,7 +140,7 @@ public class HubTests
 		Start("RecentArea=Area_Enter\nattempted=first_puzzle\n");
 		Keys(ToBreak);
 		Assert.Equal(World.WS.Break, World.State);
-		Assert.Equal(8, Break.breakBlocks.Count); // one per portal of the hub
+		Assert.Equal(9, Break.breakBlocks.Count); // one per portal of the hub
 		Until(() => Break.transitionT >= 1);
 		(float x, float y) = (Break.playerX, Break.playerY);
 		Game.Press("leftArrow");
@@ -172,6 +174,35 @@ public class HubTests
 		Assert.Equal(("Area_Index", (4, 4)), (Area, Pos));
 	}
 
+	// the hub's end: once the last puzzle is won, its finish starts the end zoom, then the credits, neither skipped the first time
+	[Fact]
+	public void WinningTheLastPuzzleAndStandingOnTheFinishEndsTheGameWithTheCreditsThenBackInTheHub()
+	{
+		if (Fresh.Outside()) return;
+		Start("RecentArea=Area_Empty\n" + AllButLast);
+		Assert.DoesNotContain(World.fastTravelFloors, f => f.OuterLevel.hubAreaName == "Area_Reception");
+		Keys("D D D R"); // onto the finish, with the last puzzle not won
+		Assert.False(World.EndZoom || World.ButtonsSatisfied);
+		Keys("L L L U U");
+		Assert.Equal("iii", World.currentLevelName);
+		Keys(Last);
+		Until(() => World.InHub() && !World.celebration); // the area is won
+		Assert.Equal(("Area_Empty", (1, 3)), (Area, Pos));
+		Keys("D R R R");
+		Assert.True(World.EndZoom && World.FirstEndZoom);
+		Game.Press("escape"); // no pause in the first end zoom
+		Until(() => World.State == World.WS.Credits, 1200);
+		Assert.True(SaveFile.Current.NexusUnlocked && Achieved("ACH_GAME_CLEAR"));
+		Assert.Contains("NexusUnlocked=1", File.ReadAllLines(SavePath));
+		Game.Press("escape"); // nor a skip of the credits
+		Assert.Equal(World.WS.Credits, World.State);
+		for (int i = 0; i < 3000 && World.State == World.WS.Credits; i++)
+			Player.Frame("y"); // held, redo scrolls them faster
+		Assert.Equal(World.WS.Playing, World.State);
+		Assert.Equal(("Area_Empty", (4, 1)), (Area, Pos)); // below the finish
+		Assert.Contains(World.fastTravelFloors, f => f.OuterLevel.hubAreaName == "Area_Reception");
+	}
+
 	[Fact]
 	public void WalkingTheLevelsScreenshotsEachPuzzleAndTheDevKeyTakesAScreenshot()
 	{
@@ -195,10 +226,10 @@ public class HubTests
 	{
 		if (Fresh.Outside()) return;
 		foreach ((string save, string expected) in new[] {
-			("won=carry", "+-++--++ wall ft3"), // enter waits for first_puzzle, the wall for every puzzle of its area, Area_Empty for the wall
-			("won=first_puzzle", "++++--++ wall ft3"),
-			("won=exit\nwon=carry", "+-++++++ ft4"),
-			("UnlockPuzzles=1", "++++++++ ft5") }) // the bonus setting opens all, and keeps Reception's fast travel
+			("won=carry", "+-++---++ wall ft3"), // enter waits for first_puzzle, the wall for every puzzle of its area, Area_Empty for the wall
+			("won=first_puzzle", "++++---++ wall ft3"),
+			("won=exit\nwon=carry", "+-+++++++ ft4"),
+			("UnlockPuzzles=1", "+++++++++ ft5") }) // the bonus setting opens all, and keeps Reception's fast travel
 		{
 			Directory.CreateDirectory(Game.Data);
 			File.WriteAllText(SavePath, save + "\n");
