@@ -44,6 +44,7 @@ public static class Fresh
 	static void Run(Type testClass, string method, object[] args)
 	{
 		Environment.SetEnvironmentVariable("HOME", home);
+		Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8"); // the system language, unless a test sets another
 		var load = new Context();
 		try
 		{

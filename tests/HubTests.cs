@@ -174,6 +174,25 @@ public class HubTests
 		Assert.Equal(("Area_Index", (4, 4)), (Area, Pos));
 	}
 
+	// show mode, for a game on show (a developer's switch, as the debug keys): shift with = switches the bonus "unlock
+	// puzzles"; two idle minutes erase the save and reset the settings, but keep the language
+	[Fact]
+	public void ShowModeUnlocksPuzzlesOnShiftEqualsAndAnIdleResetKeepsTheLanguage()
+	{
+		if (Fresh.Outside()) return;
+		Directory.CreateDirectory(Game.Data);
+		File.WriteAllText(Path.Combine(Game.Data, "prefs.txt"), "Language=FR\nMusicVolume=30\n");
+		File.WriteAllText(SavePath, "won=first_puzzle\n");
+		World.ShowMode = true;
+		Game.Start(null);
+		Game.Press("leftShift+equals");
+		Assert.True(SaveFile.Current.UnlockPuzzles);
+		Game.Frames((int)(World.ShowModeIdleCutoff * 60));
+		Assert.False(SaveFile.Current.UnlockPuzzles || SaveFile.IsLevelWon("first_puzzle"));
+		Assert.Equal(("FR", 100), (Prefs.Language, Prefs.MusicVolume));
+		Assert.Contains(UnityEngine.Graphics.calls, c => c.text == "Un jeu de Jordan Vale"); // the title, in French
+	}
+
 	// the hub's end: once the last puzzle is won, its finish starts the end zoom, then the credits, neither skipped the first time
 	[Fact]
 	public void WinningTheLastPuzzleAndStandingOnTheFinishEndsTheGameWithTheCreditsThenBackInTheHub()

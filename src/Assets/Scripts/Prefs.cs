@@ -22,7 +22,8 @@ public class Prefs
 
     public static void DefaultPrefs()
     {
-        Language = "Default";
+        if (Language == null)
+            Language = "Default"; // not chosen yet (World.Awake asks); once chosen, a reset keeps it
         MusicVolume = 100;
         SoundVolume = 100;
         MoveDelay = 150;
