@@ -12,8 +12,9 @@ public class HubTests
 	const string ToFirstPuzzle = "D D L", ToCarry = "D R", ToEmptyArea = "D D D D", ToFastTravel = "L L", ToBreak = "L L",
 		ToGallery = "L L", ToShow = "D R", FirstPuzzle = "R R D R U U R D", Carry = "R R R R R U R D L D D",
 		Last = "D R R U U R R U U";
-	const string AllButLast = "won=first_puzzle\nwon=enter\nwon=exit\nwon=carry\nwon=empty\nwon=tunnel\nwon=ref\nwon=hop\n",
-		AllWon = AllButLast + "won=iii\n";
+	static string AllWon => string.Concat(File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Resources", "puzzle_data.txt"))
+		.Select(l => "won=" + l.Split(' ')[0] + "\n"));
+	static string AllButLast => AllWon.Replace("won=iii\n", "");
 
 	static string SavePath => Path.Combine(Game.Data, "save0.txt");
 
@@ -140,7 +141,7 @@ public class HubTests
 		Start("RecentArea=Area_Enter\nattempted=first_puzzle\n");
 		Keys(ToBreak);
 		Assert.Equal(World.WS.Break, World.State);
-		Assert.Equal(9, Break.breakBlocks.Count); // one per portal of the hub
+		Assert.Equal(28, Break.breakBlocks.Count); // one per portal of the hub
 		Until(() => Break.transitionT >= 1);
 		(float x, float y) = (Break.playerX, Break.playerY);
 		Game.Press("leftArrow");
@@ -238,17 +239,19 @@ public class HubTests
 		Assert.Equal(1 + Hub.puzzleNamesForWalking.Length, Directory.GetFiles(Game.Data, "screenshot_*.png").Length);
 	}
 
-	// the hub's unlock rules, from the save at start: portals open (+) or locked (-) in puzzle_data order, the wall
-	// before Area_Empty, the fast travel floors kept, the show floor. Each case is a start of the game on that save.
+	// the hub's unlock rules, from the save at start: portals open (+) or locked (-) in puzzle_data order (the first
+	// areas', then those below Reception's wall), the wall before Area_Empty, the fast travel floors kept, the show floor.
+	// Each case is a start of the game on that save.
 	[Fact]
 	public void HubUnlockRules()
 	{
 		if (Fresh.Outside()) return;
 		foreach ((string save, string expected) in new[] {
-			("won=carry", "+-++---++ wall ft3"), // enter waits for first_puzzle, the wall for every puzzle of its area, Area_Empty for the wall
-			("won=first_puzzle", "++++---++ wall ft3"),
-			("won=exit\nwon=carry", "+-+++++++ ft4"),
-			("UnlockPuzzles=1", "+++++++++ ft5") }) // the bonus setting opens all, and keeps Reception's fast travel
+			("won=carry", "+-++---++ ------------------- wall ft3"), // enter waits for first_puzzle, the wall for every puzzle of its area, Area_Empty for the wall
+			("won=first_puzzle", "++++---++ ------------------- wall ft3"),
+			("won=exit\nwon=carry", "+-+++++++ ------------------- ft4"),
+			("NexusUnlocked=1", "+-++---++ +++++++++++++++++++ wall ft23"), // the game finished opens Reception's wall, and its fast travel
+			("UnlockPuzzles=1", "+++++++++ +++++++++++++++++++ ft24") }) // the bonus setting opens all, and keeps Reception's fast travel
 		{
 			Directory.CreateDirectory(Game.Data);
 			File.WriteAllText(SavePath, save + "\n");
@@ -260,7 +263,7 @@ public class HubTests
 	void HubState()
 	{
 		Game.Start();
-		File.WriteAllText(Path.Combine(Game.Data, "hub_state"), new string(Hub.puzzleNamesSorted.Select(n => Portal(n).Unlocked ? '+' : '-').ToArray())
+		File.WriteAllText(Path.Combine(Game.Data, "hub_state"), new string(Hub.puzzleNamesSorted.Select(n => Portal(n).Unlocked ? '+' : '-').ToArray()).Insert(9, " ")
 			+ (AreaLevel("Area_Enter").blocks[3, 2] != null ? " wall" : "") + " ft" + World.fastTravelFloors.Count
 			+ (World.floors.Any(f => f.Type == Floor.FloorType.Show) ? " show" : ""));
 	}

@@ -87,18 +87,14 @@ public class ScreenTests
 		Game.Press("l+c");
 		Assert.False(TestLocalization.active); // only with the debug keys on
 		World.DebugKeysEnabled = true;
+		Game.Play("room.txt", Room); // started outside the hub, its first screen loads the hub with the bonus "unlock puzzles" it sets
 		Game.Press("l+c");
 		Assert.True(TestLocalization.active);
-		// screens 0-23 are the full game's 24 fast-travel areas: this hub has fewer, so the walk takes those it has, then goes on from 23
-		for (int i = 1; i < World.fastTravelFloors.Count; i++)
-			Tap("n");
-		Assert.Equal(World.fastTravelFloors.Count - 1, FastTravel.FTIndex);
-		TestLocalization.index = 23;
-		for (int i = 23; i < TestLocalization.maxIndex; i++)
+		for (int i = 0; i < TestLocalization.maxIndex; i++)
 			Tap("n");
 		Assert.Equal((TestLocalization.maxIndex, PauseMenu.M.BreakMusic), (TestLocalization.index, PauseMenu.Menu));
-		// texts that only its screens show: the slot kinds, a menu tip, a rebind waiting for its key
-		Assert.All(new[] { "SaveFile_FileAllClear", "Tip_4", "Menu_PressKey", "Menu_BreakMusic" }, id => Assert.True(Localization.TestUsed.ContainsKey(id), id));
+		// texts that only its screens show: the slot kinds, a menu tip, a rebind waiting for its key, the tips area, the demo's end
+		Assert.All(new[] { "SaveFile_FileAllClear", "Tip_4", "Menu_PressKey", "Menu_BreakMusic", "Sign_Tips", "DemoEnd_ThankYou" }, id => Assert.True(Localization.TestUsed.ContainsKey(id), id));
 		Tap("c");
 		Assert.Equal("FR", Prefs.Language);
 		Game.Press("l+c");
