@@ -7,13 +7,13 @@ public static class Game
 {
 	public static string Data => Application.persistentDataPath;
 
-	// Starts the game; with a language, as a later start that already has it saved in the prefs.
-	public static void Start(string language = "EN")
+	// Starts the game, with the Player's arguments; with a language, as a later start that already has it saved in the prefs.
+	public static void Start(string language = "EN", params string[] args)
 	{
 		Directory.CreateDirectory(Data);
 		if (language != null)
 			File.WriteAllText(Path.Combine(Data, "prefs.txt"), "Language=" + language + "\n");
-		Player.Start();
+		Player.Start(args);
 		Frames(90);
 	}
 

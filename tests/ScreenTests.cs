@@ -126,14 +126,17 @@ public class ScreenTests
 		Assert.Equal(new[] { 0f, 1f }, moves.Select(m => m.GetParameter("Push")));
 	}
 
+	// the Player as a phone held upright: a swipe moves, a drag too short to count doesn't, a touch button undoes
 	[Fact]
-	public void ATouchButtonUndoesAMove()
+	public void OnAPhoneASwipeMovesAndATouchButtonUndoes()
 	{
 		if (Fresh.Outside()) return;
-		World.devOnMobilePlatform = true;
-		Game.Start();
+		Game.Start("EN", "android");
+		Assert.Equal((1080, 1920), (Draw.screenWidth, Draw.screenHeight));
 		Game.Play("room.txt", Room);
-		Game.Press("rightArrow");
+		Game.Press("mouse 400 960", "drag 700 960");
+		Assert.Equal(1, Game.PlayerBlock.xpos);
+		Game.Press("drag 750 960");
 		Assert.Equal(1, Game.PlayerBlock.xpos);
 		Assert.Contains(TouchControls.buttons, b => b.type == TouchControls.ButtonType.Undo);
 		var undo = TouchControls.buttons.First(b => b.type == TouchControls.ButtonType.Undo);

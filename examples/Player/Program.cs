@@ -16,11 +16,12 @@ public static class Player
 {
 	public const float Step = 1f / 60f;
 	public const int FramesPerKey = 40; // a move's animation ends well within this
+	public const int DragFrames = 10;
 	public static GameObject Scene;
 
-	public static int Main()
+	public static int Main(params string[] args)
 	{
-		Start();
+		Start(args);
 		var lines = new BlockingCollection<string>();
 		new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l.Trim()); lines.CompleteAdding(); }) { IsBackground = true }.Start();
 		string shown = "";
@@ -35,8 +36,15 @@ public static class Player
 	}
 
 	// Unity loads the scene: one GameObject with World, Draw, FMODSquare and PlayerInput, a child Camera, Draw's art.
-	public static void Start()
+	// With "android", as Unity's player on an Android phone held upright.
+	public static void Start(params string[] args)
 	{
+		if (args.Contains("android"))
+		{
+			Application.platform = RuntimePlatform.Android;
+			Screen.width = 1080;
+			Screen.height = 1920;
+		}
 		Scene = new GameObject("World");
 		new GameObject("Camera").AddComponent<Camera>().gameObject.SetParent(Scene);
 		Scene.AddComponent<World>();
@@ -91,8 +99,9 @@ public static class Player
 	}
 
 	// One input line: keys or mouse buttons held together ("leftShift+equals") for one frame or a number of them
-	// ("digit9 120"), "mouse X Y" moves the mouse (the Input System's pixels), "scroll N" turns the wheel for one frame;
-	// then all is released, and frames follow for the animation to finish.
+	// ("digit9 120"), "mouse X Y" moves the mouse (the Input System's pixels), "drag X Y" presses the left button where
+	// the mouse is and holds it while the mouse moves to X Y over DragFrames frames (a swipe), "scroll N" turns the wheel
+	// for one frame; then all is released, and frames follow for the animation to finish.
 	public static void Press(string line)
 	{
 		string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -102,6 +111,19 @@ public static class Player
 		{
 			Mouse.current.position.x.SetValue(float.Parse(words[1], CultureInfo.InvariantCulture));
 			Mouse.current.position.y.SetValue(float.Parse(words[2], CultureInfo.InvariantCulture));
+		}
+		else if (words.Length == 3 && words[0] == "drag")
+		{
+			float x = Mouse.current.position.x.ReadValue(), y = Mouse.current.position.y.ReadValue();
+			float toX = float.Parse(words[1], CultureInfo.InvariantCulture), toY = float.Parse(words[2], CultureInfo.InvariantCulture);
+			Frame("leftButton"); // pressed where the mouse is
+			for (int i = 1; i <= DragFrames && !Application.quitRequested; i++)
+			{
+				Mouse.current.position.x.SetValue(Mathf.Lerp(x, toX, (float)i / DragFrames));
+				Mouse.current.position.y.SetValue(Mathf.Lerp(y, toY, (float)i / DragFrames));
+				Frame("leftButton");
+			}
+			frames = 0;
 		}
 		else if (words.Length == 2 && words[0] == "scroll")
 			Mouse.current.scroll.y.SetValue(float.Parse(words[1], CultureInfo.InvariantCulture));

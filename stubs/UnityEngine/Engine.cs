@@ -46,7 +46,7 @@ namespace UnityEngine
 		public static int targetFrameRate = -1;
 		public static bool isFocused = true;
 		public static bool quitRequested;
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer; // the host sets the one it runs as
 
 		// where Unity's Linux player keeps a game's data: ~/.config/unity3d/<company>/<product>
 		public static string persistentDataPath => Environment.GetEnvironmentVariable("HOME") + "/.config/unity3d/DefaultCompany/Game";
