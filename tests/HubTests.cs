@@ -9,9 +9,9 @@ using Xunit;
 public class HubTests
 {
 	// routes from the hub areas' start square (3,5) and the puzzles' solutions
-	const string ToFirstPuzzle = "D D L", ToCarry = "D R", ToEmptyArea = "D D D D", ToFastTravel = "L L", ToBreak = "L L",
-		ToGallery = "L L", ToShow = "D R", FirstPuzzle = "R R D R U U R D", Carry = "R R R R R U R D L D D",
-		Last = "D R R U U R R U U";
+	const string ToFirstPuzzle = "D D L", ToCarry = "D R", ToSide = "D D R R", ToEmptyArea = "D D D D", ToChallenge = "D L",
+		ToFastTravel = "L L", ToBreak = "L L", ToGallery = "L L", ToShow = "D R", FirstPuzzle = "R R D R U U R D",
+		Carry = "R R R R R U R D L D D", Side = "U R D", Challenge = "R U", Last = "D R R U U R R U U";
 	static string AllWon => string.Concat(File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Resources", "puzzle_data.txt"))
 		.Select(l => "won=" + l.Split(' ')[0] + "\n"));
 	static string AllButLast => AllWon.Replace("won=iii\n", "");
@@ -75,7 +75,7 @@ public class HubTests
 	}
 
 	[Fact]
-	public void APortalLeadsIntoItsPuzzleAndBackAndWinningTheAreaOpensItsWallWithACelebration()
+	public void APortalLeadsIntoItsPuzzleAndBackAndWinningTheAreasCorePuzzlesOpensItsWall()
 	{
 		if (Fresh.Outside()) return;
 		Start("RecentArea=Area_Enter\nwon=exit\n");
@@ -91,21 +91,49 @@ public class HubTests
 
 		Keys("R " + Carry);
 		Until(() => World.InHub());
-		Assert.True(AreaLevel("Area_Enter").blocks[3, 2].Unlocking && World.celebration);
-		// the portals pop one by one over World.celebrationLength: the last one (carry, E2) at its end
-		float lastPopT = float.NaN;
-		Until(() =>
-		{
-			if (float.IsNaN(lastPopT) && Portal("carry").celebrationPopped)
-				lastPopT = World.celebrationT;
-			return !World.celebration;
-		});
-		Assert.True(Portal("exit").celebrationPopped);
-		Assert.InRange(lastPopT, World.celebrationLength, World.celebrationLength + 0.05f);
-		Assert.Null(AreaLevel("Area_Enter").blocks[3, 2]);
+		Assert.True(AreaLevel("Area_Enter").blocks[3, 2].Unlocking && !World.celebration); // the side puzzle not won
+		Until(() => AreaLevel("Area_Enter").blocks[3, 2] == null);
 		Keys("U " + ToEmptyArea);
 		Assert.Equal("Area_Empty", Area);
 		Assert.True(Portal("empty").Unlocked);
+	}
+
+	// the side puzzle (hard 2) opens once no closed wall is left in its area; won, it wins the area: a celebration
+	[Fact]
+	public void WinningTheSidePuzzleWinsItsAreaWithACelebrationAndSetsItsAchievement()
+	{
+		if (Fresh.Outside()) return;
+		Start("RecentArea=Area_Enter\nwon=exit\nwon=carry\n");
+		Keys(ToSide);
+		Assert.Equal("side", World.currentLevelName);
+		Keys(Side);
+		Until(() => World.InHub());
+		Assert.True(World.celebration);
+		// the portals pop one by one over World.celebrationLength: the last one (side, E3) at its end
+		float lastPopT = float.NaN;
+		Until(() =>
+		{
+			if (float.IsNaN(lastPopT) && Portal("side").celebrationPopped)
+				lastPopT = World.celebrationT;
+			return !World.celebration;
+		});
+		Assert.True(Portal("exit").celebrationPopped && Portal("carry").celebrationPopped);
+		Assert.InRange(lastPopT, World.celebrationLength, World.celebrationLength + 0.05f);
+		Assert.True(Achieved("ACH_SIDE_PUZZLE") && !Achieved("ACH_CHALLENGE_PUZZLE"));
+	}
+
+	// the challenge puzzle (hard 1) of Area_Challenge, below Reception's wall: open once its area is
+	[Fact]
+	public void WinningTheChallengePuzzleSetsItsAchievement()
+	{
+		if (Fresh.Outside()) return;
+		Start("RecentArea=Area_Challenge\nNexusUnlocked=1\n");
+		Keys(ToChallenge);
+		Assert.Equal("challenge", World.currentLevelName);
+		Keys(Challenge);
+		Until(() => World.InHub());
+		Game.Frames(1);
+		Assert.True(SaveFile.IsLevelWon("challenge") && Achieved("ACH_CHALLENGE_PUZZLE") && !Achieved("ACH_SIDE_PUZZLE"));
 	}
 
 	[Fact]
@@ -141,7 +169,7 @@ public class HubTests
 		Start("RecentArea=Area_Enter\nattempted=first_puzzle\n");
 		Keys(ToBreak);
 		Assert.Equal(World.WS.Break, World.State);
-		Assert.Equal(28, Break.breakBlocks.Count); // one per portal of the hub
+		Assert.Equal(29, Break.breakBlocks.Count); // one per portal of the hub
 		Until(() => Break.transitionT >= 1);
 		(float x, float y) = (Break.playerX, Break.playerY);
 		Game.Press("leftArrow");
@@ -247,11 +275,11 @@ public class HubTests
 	{
 		if (Fresh.Outside()) return;
 		foreach ((string save, string expected) in new[] {
-			("won=carry", "+-++---++ ------------------- wall ft3"), // enter waits for first_puzzle, the wall for every puzzle of its area, Area_Empty for the wall
-			("won=first_puzzle", "++++---++ ------------------- wall ft3"),
-			("won=exit\nwon=carry", "+-+++++++ ------------------- ft4"),
-			("NexusUnlocked=1", "+-++---++ +++++++++++++++++++ wall ft23"), // the game finished opens Reception's wall, and its fast travel
-			("UnlockPuzzles=1", "+++++++++ +++++++++++++++++++ ft24") }) // the bonus setting opens all, and keeps Reception's fast travel
+			("won=carry", "+-++----++ ------------------- wall ft3"), // enter waits for first_puzzle, the wall for its area's core puzzles, Area_Empty and the side puzzle for the wall
+			("won=first_puzzle", "++++----++ ------------------- wall ft3"),
+			("won=exit\nwon=carry", "+-++++++++ ------------------- ft4"), // the wall open with the side puzzle not won
+			("NexusUnlocked=1", "+-++----++ +++++++++++++++++++ wall ft23"), // the game finished opens Reception's wall, and its fast travel, and the challenge puzzle with its area
+			("UnlockPuzzles=1", "++++++++++ +++++++++++++++++++ ft24") }) // the bonus setting opens all, and keeps Reception's fast travel
 		{
 			Directory.CreateDirectory(Game.Data);
 			File.WriteAllText(SavePath, save + "\n");
@@ -263,7 +291,7 @@ public class HubTests
 	void HubState()
 	{
 		Game.Start();
-		File.WriteAllText(Path.Combine(Game.Data, "hub_state"), new string(Hub.puzzleNamesSorted.Select(n => Portal(n).Unlocked ? '+' : '-').ToArray()).Insert(9, " ")
+		File.WriteAllText(Path.Combine(Game.Data, "hub_state"), new string(Hub.puzzleNamesSorted.Select(n => Portal(n).Unlocked ? '+' : '-').ToArray()).Insert(10, " ")
 			+ (AreaLevel("Area_Enter").blocks[3, 2] != null ? " wall" : "") + " ft" + World.fastTravelFloors.Count
 			+ (World.floors.Any(f => f.Type == Floor.FloorType.Show) ? " show" : ""));
 	}
