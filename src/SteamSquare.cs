@@ -50,6 +50,7 @@ public class SteamSquare {
             Debug.Log("OnUserStatsRecieved finished successfully");
         } else {
             Debug.LogWarning("OnUserStatsReceived non-ok result: " + pCallback.m_eResult.ToString());
+            requestedStats = false; // ask again on the next update
         }
     }
 

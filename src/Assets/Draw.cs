@@ -888,6 +888,7 @@ public partial class Draw : MonoBehaviour {
     }
 
     if(DrawStyle == DS.QUICK_ANIM && !infBorders) {
+      Draw.hubBorderThicknessHack = false;
       return;
     }
     float borderThickness = ComputeBorderThicknessBlock((float)width, (float)height, block, (float)staticWidth, (float)staticHeight);

@@ -1401,6 +1401,7 @@ public class Movement {
                     continue;
                 }
 
+                innerPusher.OuterLevel = outerLevel;
                 innerPusher.xpos = 0;
                 innerPusher.ypos = 0;
 

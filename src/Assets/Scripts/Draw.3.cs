@@ -524,7 +524,7 @@ public partial class Draw : MonoBehaviour {
 			int index = shuffleTo[i];
 			int x = index % 46;
 			int y = Mathf.FloorToInt(index / 46);
-			sb.xTo = intCoordToFloatPos(x + 0.5f);
+			sb.xTo = intCoordToFloatPos(x);
 			sb.yTo = intCoordToFloatPos(y);
 			sb.xStart = sb.xTo;
 			sb.yStart = sb.yTo;

@@ -743,7 +743,7 @@ public partial class Draw : MonoBehaviour {
                 SetDrawRect(arrowX - arrowWidth/2, arrowY - arrowYOffset - arrowHeight/2, arrowWidth, arrowHeight);
                 DrawTexture(instance.UpArrow, neutralColor);
             }
-            if (Gallery.index < instance.GalleryTex.Length - 1) {
+            if (Gallery.index < Gallery.images.Length - 1) {
                 SetDrawRect(arrowX - arrowWidth/2, arrowY + arrowYOffset - arrowHeight/2, arrowWidth, arrowHeight);
                 DrawTexture(instance.DownArrow, neutralColor);
             }

@@ -1116,7 +1116,7 @@ public class World : MonoBehaviour
 				// complete level
 				if (EGWVideo)
 				{
-					EGWVideoIndex++;
+					EGWVideoIndex = (EGWVideoIndex + 1) % EGWVideoLevelNames.Length;
 					GoToLevel(EGWVideoLevelNames[EGWVideoIndex]);
 				}
 				else if (currentLevelName == "custom_level")
@@ -1462,6 +1462,7 @@ public class World : MonoBehaviour
 					trailerEndIndex = 0;
 					trailerEndPlayer = false;
 					trailerEndFlashCount = -1;
+					trailerEndLevels.Clear();
 				}
 				
 				trailerEndT += Time.deltaTime;
