@@ -4,7 +4,7 @@ using System.Linq;
 using Steamworks;
 using Xunit;
 
-// The hub (issue 11 jobs 4, 5, 6, 13): puzzles won from their portals, walls, fast travel, break, gallery, show,
+// The hub: puzzles won from their portals, walls, fast travel, break, gallery, show,
 // walking the levels, screenshots; then the hub's unlock rules (LoadLevel.DoHubModifications).
 public class HubTests
 {

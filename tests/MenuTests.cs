@@ -4,7 +4,7 @@ using FMODUnity;
 using UnityEngine;
 using Xunit;
 
-// Issue 11, job 7: the pause menu, driven by keys.
+// The pause menu, driven by keys.
 public class MenuTests
 {
 	// a 5x5 room: the player at (0,1), a box at (2,1)

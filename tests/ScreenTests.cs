@@ -4,7 +4,7 @@ using FMODUnity;
 using UnityEngine;
 using Xunit;
 
-// Issue 11, jobs 8-12: credits, inspect, the draw-style/palette/slow-motion keys, the localization test mode,
+// Credits, inspect, the draw-style/palette/slow-motion keys, the localization test mode,
 // music and sounds, touch buttons, drawing.
 public class ScreenTests
 {
