@@ -911,12 +911,12 @@ public class Movement {
             return false;
         }
 
-        bool originalTempFlipH = false;
+        bool toggledTempFlipH = false;
 
         if (toEnter.TempFlipH) {
             dx *= -1;
             block.TempFlipH = !block.TempFlipH;
-            originalTempFlipH = true;
+            toggledTempFlipH = true;
         }
 
         int targetX;
@@ -969,7 +969,7 @@ public class Movement {
 
         bool success = AttemptToMoveToSpot(block, toEnter.SubLevel, targetX, targetY, dx, dy, Movement.MoveType.Enter);
 
-        if (!success && originalTempFlipH) {
+        if (!success && toggledTempFlipH) {
             block.TempFlipH = !block.TempFlipH;
         }
 
@@ -1014,12 +1014,12 @@ public class Movement {
             return false;
         }
 
-        bool originalTempFlipH = false;
+        bool toggledTempFlipH = false;
 
         if (exit.FlipH) {
             dx *= -1;
             block.TempFlipH = !block.TempFlipH;
-            originalTempFlipH = true;
+            toggledTempFlipH = true;
         }
 
         int newxpos = exit.xpos + dx;
@@ -1070,7 +1070,7 @@ public class Movement {
             }
         }
 
-        if (!success && originalTempFlipH) {
+        if (!success && toggledTempFlipH) {
             block.TempFlipH = !block.TempFlipH;
         }
 
