@@ -55,13 +55,13 @@ public class Particle {
     }
 
     public static void Update() {
-        var oldViewT = particleT;
+        var oldParticleT = particleT;
         particleT += Time.deltaTime;
 
-        bool shouldSpawnBlockParticles = !(Mathf.Floor(particleT / blockPeriod) == Mathf.Floor(oldViewT / blockPeriod));
-        bool shouldSpawnWallParticles = Mathf.Floor(particleT / wallPeriod) != Mathf.Floor(oldViewT / wallPeriod) && World.InHub();
-        bool shouldSpawnPortalParticles = Mathf.Floor(particleT / portalPeriod) != Mathf.Floor(oldViewT / portalPeriod) && World.InHub();
-        bool shouldSpawnLevelParticles = Mathf.Floor(particleT / levelPeriod) != Mathf.Floor(oldViewT / levelPeriod) && World.InHub();
+        bool shouldSpawnBlockParticles = !(Mathf.Floor(particleT / blockPeriod) == Mathf.Floor(oldParticleT / blockPeriod));
+        bool shouldSpawnWallParticles = Mathf.Floor(particleT / wallPeriod) != Mathf.Floor(oldParticleT / wallPeriod) && World.InHub();
+        bool shouldSpawnPortalParticles = Mathf.Floor(particleT / portalPeriod) != Mathf.Floor(oldParticleT / portalPeriod) && World.InHub();
+        bool shouldSpawnLevelParticles = Mathf.Floor(particleT / levelPeriod) != Mathf.Floor(oldParticleT / levelPeriod) && World.InHub();
 
         bool inHub = World.InHub();
 
@@ -84,9 +84,9 @@ public class Particle {
         for (int i = 0; i < World.levels.Count; i++) {
             Level level = World.levels[i];
 
-            bool blockAndWall = shouldSpawnBlockParticles || shouldSpawnWallParticles;
+            bool blockOrWall = shouldSpawnBlockParticles || shouldSpawnWallParticles;
 
-            if (blockAndWall) {
+            if (blockOrWall) {
                 for (int j = 0; j < level.blockList.Count; j++) {
                     Block block = level.blockList[j];
 
@@ -160,11 +160,11 @@ public class Particle {
         part.val = block.val;
 
         if (block.SubLevel == null) {
-            Block block2 = level.GetExitBlock();
+            Block exitBlock = level.GetExitBlock();
 
-            part.hue = block2.hue;
-            part.sat = block2.sat;
-            part.val = block2.val;
+            part.hue = exitBlock.hue;
+            part.sat = exitBlock.sat;
+            part.val = exitBlock.val;
         }
 
         float bufferX = part.size / 2f, bufferY = part.size / 2f;
@@ -349,12 +349,12 @@ public class Particle {
     public static void SpawnCelebrationEdgeParticles(Level level) {
         int perSide = 4;
 
-        float delta = 0.05f;
+        float startSize = 0.05f;
         float deltaSize = -0.09f, deltaSizeRand = -0.045f;
 
         for (int i = 0; i < perSide; i++) {
-            float off = 0.05f, margin = (i + 0.5f)/perSide - 0.5f;
-            float sz = 0.5f + delta * 0.3f;
+            float off = 0.05f, along = (i + 0.5f)/perSide - 0.5f;
+            float edge = 0.5f + startSize * 0.3f;
             
             float axisDriftMax = 0.22f;
             float outwardMax = 0.35f;
@@ -363,36 +363,36 @@ public class Particle {
             float slowDown = 0.985f;
 
             Particle p1 = CreateCelebrationEdgeParticle(level);
-            p1.x = margin + UnityEngine.Random.Range(-off, off);
-            p1.y = sz;
-            p1.size = delta;
+            p1.x = along + UnityEngine.Random.Range(-off, off);
+            p1.y = edge;
+            p1.size = startSize;
             p1.deltaSize = UnityEngine.Random.Range(deltaSize, deltaSizeRand);
             p1.deltaX = UnityEngine.Random.Range(-axisDriftMax, axisDriftMax);
             p1.deltaY = -UnityEngine.Random.Range(outwardMin, outwardMax);
             p1.slowDown = slowDown;
 
             Particle p2 = CreateCelebrationEdgeParticle(level);
-            p2.x = margin + UnityEngine.Random.Range(-off, off);
-            p2.y = -sz;
-            p2.size = delta;
+            p2.x = along + UnityEngine.Random.Range(-off, off);
+            p2.y = -edge;
+            p2.size = startSize;
             p2.deltaSize = UnityEngine.Random.Range(deltaSize, deltaSizeRand);
             p2.deltaX = UnityEngine.Random.Range(-axisDriftMax, axisDriftMax);
             p2.deltaY = UnityEngine.Random.Range(outwardMin, outwardMax);
             p2.slowDown = slowDown;
 
             Particle p3 = CreateCelebrationEdgeParticle(level);
-            p3.x = sz;
-            p3.y = margin + UnityEngine.Random.Range(-off, off);
-            p3.size = delta;
+            p3.x = edge;
+            p3.y = along + UnityEngine.Random.Range(-off, off);
+            p3.size = startSize;
             p3.deltaSize = UnityEngine.Random.Range(deltaSize, deltaSizeRand);
             p3.deltaX = -UnityEngine.Random.Range(outwardMax * 0.3f, outwardMax);
             p3.deltaY = UnityEngine.Random.Range(-axisDriftMax, axisDriftMax);
             p3.slowDown = slowDown;
 
             Particle p4 = CreateCelebrationEdgeParticle(level);
-            p4.x = -sz;
-            p4.y = margin + UnityEngine.Random.Range(-off, off);
-            p4.size = delta;
+            p4.x = -edge;
+            p4.y = along + UnityEngine.Random.Range(-off, off);
+            p4.size = startSize;
             p4.deltaSize = UnityEngine.Random.Range(deltaSize, deltaSizeRand);
             p4.deltaX = UnityEngine.Random.Range(outwardMax * 0.3f, outwardMax);
             p4.deltaY = UnityEngine.Random.Range(-axisDriftMax, axisDriftMax);
