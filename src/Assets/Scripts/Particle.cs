@@ -60,7 +60,6 @@ public class Particle {
 
         bool shouldSpawnBlockParticles = !(Mathf.Floor(particleT / blockPeriod) == Mathf.Floor(oldParticleT / blockPeriod));
         bool shouldSpawnWallParticles = Mathf.Floor(particleT / wallPeriod) != Mathf.Floor(oldParticleT / wallPeriod) && World.InHub();
-        bool shouldSpawnPortalParticles = Mathf.Floor(particleT / portalPeriod) != Mathf.Floor(oldParticleT / portalPeriod) && World.InHub();
         bool shouldSpawnLevelParticles = Mathf.Floor(particleT / levelPeriod) != Mathf.Floor(oldParticleT / levelPeriod) && World.InHub();
 
         bool inHub = World.InHub();
