@@ -189,8 +189,8 @@ public class Projection
         block.AnimLength = GetBumpLength();
         block.DrawXScaleStart = 1f;
         block.DrawYScaleStart = 1f;
-        block.DrawXOffsetStart = (float)dx;
-        block.DrawYOffsetStart = (float)(-dy);
+        block.DrawXOffsetStart = dx;
+        block.DrawYOffsetStart = -dy;
 
         if (Draw.DrawStyle == Draw.DS.QUICK_ANIM) {
             bool horiz = dx != 0;
