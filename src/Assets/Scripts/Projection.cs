@@ -220,26 +220,26 @@ public class Projection
         block.UpdateAnimation(false, false);
     }
     public static float ComputeAnimLength() {
-        var af = new Dictionary<Block, int>();
+        var netEnters = new Dictionary<Block, int>();
         foreach (var move in Movement.moves) {
             if (move.moveType == Movement.MoveType.Enter) {
-                if (af.ContainsKey(move.block))
-                    af[move.block]++;
+                if (netEnters.ContainsKey(move.block))
+                    netEnters[move.block]++;
                 else
-                    af[move.block] = 1;
+                    netEnters[move.block] = 1;
             }
             if (move.moveType == Movement.MoveType.Exit) {
-                if (af.ContainsKey(move.block))
-                    af[move.block]--;
+                if (netEnters.ContainsKey(move.block))
+                    netEnters[move.block]--;
                 else
-                    af[move.block] = -1;
+                    netEnters[move.block] = -1;
             }
         }
-        foreach (var kv in af) {
+        foreach (var kv in netEnters) {
             if (kv.Value != 0)
                 return GetEnterLength();
         }
-        if (af.Count > 0) {
+        if (netEnters.Count > 0) {
             return GetEnterLength();
         }
         return SlideLength;
