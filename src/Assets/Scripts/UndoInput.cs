@@ -103,7 +103,7 @@ public class UndoInput
         Block player = World.FindPlayerBlock();
         
         bool Rotated = World.TransitionXPosOffset != 0;
-        Projection.DoSquishInPlace(player, Rotated, 0.125f);
+        Projection.DoSquishInPlace(player, Rotated, Projection.UndoSquishLength);
         World.Transitioning = false;
         World.TransitionCounter = 0.0f;
         World.ResetInspect();
