@@ -102,8 +102,8 @@ public class UndoInput
 
         Block player = World.FindPlayerBlock();
         
-        bool Rotated = World.TransitionXPosOffset != 0;
-        Projection.DoSquishInPlace(player, Rotated, Projection.UndoSquishLength);
+        bool horiz = World.TransitionXPosOffset != 0;
+        Projection.DoSquishInPlace(player, horiz, Projection.UndoSquishLength);
         World.Transitioning = false;
         World.TransitionCounter = 0.0f;
         World.ResetInspect();
