@@ -33,7 +33,7 @@ public partial class Draw : MonoBehaviour {
 	}
 
 
-	private static float[] fileInOffsets = new float[2077];
+	private static float[] fileInOffsets = new float[numBlocks];
 
 
 	private static float oceanLength = 11.0f;
@@ -42,10 +42,10 @@ public partial class Draw : MonoBehaviour {
 
 
 	private static float shuffleLength = 13f;
-	private static float[] shuffleOffsets = new float[2077];
-	private static int[] shuffleFrom = new int[2077];
-	private static int[] shuffleTo = new int[2077];
-	public static int[] shuffleColorTargets = new int[2077];
+	private static float[] shuffleOffsets = new float[numBlocks];
+	private static int[] shuffleFrom = new int[numBlocks];
+	private static int[] shuffleTo = new int[numBlocks];
+	public static int[] shuffleColorTargets = new int[numBlocks];
 	private enum Shuffle {
 		Standard,
 		Random,
@@ -59,9 +59,9 @@ public partial class Draw : MonoBehaviour {
 	private static float titleInLength = 11f;
 	private static float titleHoldLength = 0f;
 	private static float titleOutLength = 8f;
-	private static float[] titleOffsets = new float[2077];
-	private static Vector2Int[] titlePos = new Vector2Int[2077];
-	private static Vector2[] titleFloatPos = new Vector2[2077];
+	private static float[] titleOffsets = new float[numBlocks];
+	private static Vector2Int[] titlePos = new Vector2Int[numBlocks];
+	private static Vector2[] titleFloatPos = new Vector2[numBlocks];
 
 
 	private static float pulseLengthA = 2f;
@@ -74,11 +74,11 @@ public partial class Draw : MonoBehaviour {
 	private static void ShowInit() {
 		showBlocks = new ShowBlock[numBlocks];
 		for(int i=0; i<showBlocks.Length; i++) {
-			int xInt = i % 46;
-			int yInt = Mathf.FloorToInt(i / 46);
+			int xInt = i % cols;
+			int yInt = Mathf.FloorToInt(i / cols);
 			ShowBlock sb = new ShowBlock {
-				w = 1/(float)46,
-				h = 1/(float)46,
+				w = 1/(float)cols,
+				h = 1/(float)rows,
 				xInt = xInt,
 				yInt = yInt,
 			};
@@ -122,8 +122,8 @@ public partial class Draw : MonoBehaviour {
 			shuffleFrom[i] = i;
 			shuffleTo[i] = i;
 			ShowBlock sb = showBlocks[i];
-			int xInt = i % 46;
-			int yInt = Mathf.FloorToInt(i / 46);
+			int xInt = i % cols;
+			int yInt = Mathf.FloorToInt(i / cols);
 			sb.xTo = intCoordToFloatPos(xInt);
 			sb.yTo = intCoordToFloatPos(yInt);
 			sb.xFrom = sb.xTo;
@@ -298,8 +298,8 @@ public partial class Draw : MonoBehaviour {
 				sb.y = sb.yStart + amt*oceanDir;
 			}
 			else if(show == S.Pulse) {
-				int xInt = index % 46;
-				int yInt = Mathf.FloorToInt(index / 46);
+				int xInt = index % cols;
+				int yInt = Mathf.FloorToInt(index / cols);
 				float distX = (xInt + 1f)/45f - 0.5f;
 				float distY = (yInt + 0f)/45f - 0.5f;
 				distX *= 2;
@@ -384,8 +384,8 @@ public partial class Draw : MonoBehaviour {
 		DrawTexture(instance.FullWhiteTex, blackWithTrans);
 
 		Color gray = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-		sourceRect.width = 1/(float)46;
-		sourceRect.height = 1/(float)46;
+		sourceRect.width = 1/(float)cols;
+		sourceRect.height = 1/(float)rows;
 		float focusFract = Draw.focusFractHub;
 		float sizeMin = Mathf.Min(Draw.screenWidth, Draw.screenHeight)*focusFract;
 		float sizeW = sizeMin;
@@ -400,9 +400,9 @@ public partial class Draw : MonoBehaviour {
 			for(int i=0; i<showBlocks.Length; i++) {
 				ShowBlock sb = showBlocks[i];
 				SetDrawRect(cornerX + sb.x*sizeW, cornerY + sb.y*sizeH, sb.w*sizeW, sb.h*sizeH);
-				sourceRect.x = (i % 46)/(float)46;
-				float yInt = Mathf.FloorToInt(i / 46);
-				sourceRect.y = (46 - 1 - yInt)/(float)46;
+				sourceRect.x = (i % cols)/(float)cols;
+				float yInt = Mathf.FloorToInt(i / cols);
+				sourceRect.y = (rows - 1 - yInt)/(float)rows;
 				if(show == S.Title && i == showBlocks.Length - 1) {
 					sourceRect = Draw.sourceRectFull;
 					DrawTexture(instance.ShowPlayerTex, gray);
@@ -522,8 +522,8 @@ public partial class Draw : MonoBehaviour {
 		for(int i=0; i<numBlocks; i++) {
 			ShowBlock sb = showBlocks[i];
 			int index = shuffleTo[i];
-			int x = index % 46;
-			int y = Mathf.FloorToInt(index / 46);
+			int x = index % cols;
+			int y = Mathf.FloorToInt(index / cols);
 			sb.xTo = intCoordToFloatPos(x);
 			sb.yTo = intCoordToFloatPos(y);
 			sb.xStart = sb.xTo;
