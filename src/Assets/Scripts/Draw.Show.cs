@@ -386,8 +386,7 @@ public partial class Draw : MonoBehaviour {
 		Color gray = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 		sourceRect.width = 1/(float)cols;
 		sourceRect.height = 1/(float)rows;
-		float focusFract = Draw.focusFractHub;
-		float sizeMin = Mathf.Min(Draw.screenWidth, Draw.screenHeight)*focusFract;
+		float sizeMin = Mathf.Min(Draw.screenWidth, Draw.screenHeight)*Draw.focusFractHub;
 		float sizeW = sizeMin;
 		float sizeH = sizeW;
 		float hubXOffset = 0f;
