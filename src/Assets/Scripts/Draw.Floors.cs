@@ -67,8 +67,7 @@ public partial class Draw : MonoBehaviour
 				tex = instance.WallTiles[block.WallTileIndex];
 			}
 		}
-		Color color = shadowColor;
-		DrawTexture(tex, color);
+		DrawTexture(tex, shadowColor);
 	}
 	static void DrawPortalShadow(double centerX, double centerY, double width, double height, Floor floor,
 		bool flipH, double staticWidth, double staticHeight)
@@ -291,8 +290,7 @@ public partial class Draw : MonoBehaviour
 			{
 				float oscillate = Util.QuadOscillate(portalFlashT * 0.5f);
 				float s = Mathf.Lerp(width * 0.25f, width * focusFractSmall, oscillate);
-				float s2 = s;
-				SetDrawRect(centerX - width * focusFractSmall - s / 2, centerY - height * focusFractSmall - s2 / 2, s, s2);
+				SetDrawRect(centerX - width * focusFractSmall - s / 2, centerY - height * focusFractSmall - s / 2, s, s);
 				DrawTexture(instance.FullWhiteTex, Color.white);
 			}
 		}
@@ -652,8 +650,6 @@ public partial class Draw : MonoBehaviour
 		double yc = ticket.y - ticket.height / 2 + cellHeight / 2;
 		Color glyphColor = blackColor;
 		glyphColor.a = 0.35f;
-		Color shadowColor = blackColor;
-		shadowColor.a = glyphColor.a * 2;
 
 		if (World.showAttemptOrder)
 		{
