@@ -117,21 +117,21 @@ public partial class Draw : MonoBehaviour
 			return;
 		}
 		Block exitBlock = floor.OuterLevel.GetExitBlock();
-		Color leftCol;
+		Color buttonCol;
 		if (infoButton)
 		{
-			leftCol = infoColor;
+			buttonCol = infoColor;
 			if (floor.hundredPercent)
 			{
-				leftCol.r *= 1.75f;
-				leftCol.g *= 1.75f;
-				leftCol.b *= 1.75f;
+				buttonCol.r *= 1.75f;
+				buttonCol.g *= 1.75f;
+				buttonCol.b *= 1.75f;
 			}
 		}
 		else if (playerButton && World.InHub() && !World.ButtonsSatisfied)
 		{
 			double fractionOfScreenAvg = (width * floor.OuterLevel.width + height * floor.OuterLevel.height) / 2 / screenHeight;
-			leftCol = LineColor(floor.OuterLevel.GetExitBlock(), false, fractionOfScreenAvg);
+			buttonCol = LineColor(floor.OuterLevel.GetExitBlock(), false, fractionOfScreenAvg);
 		}
 		else
 		{
@@ -153,7 +153,7 @@ public partial class Draw : MonoBehaviour
 				}
 				alpha = Mathf.Lerp(0.2f, 0.6f, oscillate);
 			}
-			leftCol = HSVToRGBGUI(hue, sat, val, alpha);
+			buttonCol = HSVToRGBGUI(hue, sat, val, alpha);
 		}
 		float borderThicknessX = 0.0664f * width;
 		float borderThicknessY = 0.0664f * height;
@@ -176,29 +176,29 @@ public partial class Draw : MonoBehaviour
 		float rectInnerWidth = width - borderThicknessX * 2;
 		float rectInnerHeight = height - borderThicknessY * 2;
 		SetDrawRect(x, y, rectInnerWidth, stripeThicknessY);
-		DrawTexture(instance.FullWhiteTex, leftCol);
+		DrawTexture(instance.FullWhiteTex, buttonCol);
 		SetDrawRect(x, y2, rectInnerWidth, stripeThicknessY);
-		DrawTexture(instance.FullWhiteTex, leftCol);
+		DrawTexture(instance.FullWhiteTex, buttonCol);
 		SetDrawRect(x, y + stripeThicknessY, stripeThicknessX, rectInnerHeight - stripeThicknessY * 2);
-		DrawTexture(instance.FullWhiteTex, leftCol);
+		DrawTexture(instance.FullWhiteTex, buttonCol);
 		SetDrawRect(x2, y + stripeThicknessY, stripeThicknessX, rectInnerHeight - stripeThicknessY * 2);
-		DrawTexture(instance.FullWhiteTex, leftCol);
+		DrawTexture(instance.FullWhiteTex, buttonCol);
 		if (playerButton)
 		{
 			SetDrawRect(centerX - width / 2, centerY - height / 2, width, height);
 			if (width > 200)
 			{
-				DrawTexture(instance.PlayerButtonOnlyEyesTex, leftCol);
+				DrawTexture(instance.PlayerButtonOnlyEyesTex, buttonCol);
 			}
 			else
 			{
-				DrawTexture(instance.PlayerButtonOnlyEyesSmallTex, leftCol);
+				DrawTexture(instance.PlayerButtonOnlyEyesSmallTex, buttonCol);
 			}
 		}
 		if (infoButton)
 		{
 			SetDrawRect(centerX - width / 2, centerY - height / 2, width, height);
-			DrawTexture(instance.InfoFloorTex, leftCol);
+			DrawTexture(instance.InfoFloorTex, buttonCol);
 		}
 	}
 	static void DrawPortal(float centerX, float centerY, float width, float height, Floor floor)
@@ -482,11 +482,11 @@ public partial class Draw : MonoBehaviour
 		{
 			fractionOfScreen *= 0.2f;
 		}
-		float color = -Mathf.Log10(fractionOfScreen + 0.5f);
-		color += 0.18f;
-		color = Mathf.Min(color, 0.22f);
-		color *= flipIntensity(block, cloneFade);
-		Color col = new Color(1, 1, 1, color);
+		float alpha = -Mathf.Log10(fractionOfScreen + 0.5f);
+		alpha += 0.18f;
+		alpha = Mathf.Min(alpha, 0.22f);
+		alpha *= flipIntensity(block, cloneFade);
+		Color col = new Color(1, 1, 1, alpha);
 		EnableClampAndStack(xc - width / 2, yc - height / 2, width, height);
 		float t = ((block.MiscAnimT * 0.5f) + 0) % 1.3f;
 		if (World.ScreenshottingBlocks)
@@ -567,18 +567,18 @@ public partial class Draw : MonoBehaviour
 			{
 				lineColor = lineColorInactive;
 			}
-			int s0 = (int)(staticChildWidth * 0.12f);
+			int lineWidth = (int)(staticChildWidth * 0.12f);
 			if (line.thick)
 			{
-				s0 = (int)(staticChildWidth * 0.32f);
+				lineWidth = (int)(staticChildWidth * 0.32f);
 			}
 			bool thick = line.thick;
-			if (s0 < 1)
+			if (lineWidth < 1)
 			{
-				s0 = 1;
+				lineWidth = 1;
 			}
-			int sm = s0 / 2;
-			int sp = s0 - sm;
+			int sm = lineWidth / 2;
+			int sp = lineWidth - sm;
 			if (line.shape == Floor.LS.Straight)
 			{
 				DrawPortalLine(fromX, fromY, toX, toY, sm, sp, lineColor, thick);
