@@ -575,7 +575,7 @@ public partial class Draw : MonoBehaviour {
             postInitAlpha = (World.QuitFadeOutT / World.QuitFadeOutLength) / 2.0f;
         }
         if (World.PostCreditsFadeT > 0) {
-            postInitAlpha = (float)World.PostCreditsFadeT / 2f;
+            postInitAlpha = World.PostCreditsFadeT / 2f;
         }
         if (postInitAlpha > 0.0f) {
             Color col = blackColor;
