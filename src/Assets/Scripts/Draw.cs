@@ -601,15 +601,15 @@ public partial class Draw : MonoBehaviour {
         }
 
         if (TestLocalization.active) {
-            string used = "";
-            string you = string.Format("Language: {0} ({1}/{2})\nTest Index: {3}/{4}\n\nStrings used: {5}/{6}\n\nLocalization Test Mode\nN: next\nP: previous\nHold Shift+N Shift+P: Rapid movement\nC: Change language\nT: Return to start\nL+C: exit localization test mode\n\nUnused strings:\n{7}",
+            string unused = "";
+            string testModeText = string.Format("Language: {0} ({1}/{2})\nTest Index: {3}/{4}\n\nStrings used: {5}/{6}\n\nLocalization Test Mode\nN: next\nP: previous\nHold Shift+N Shift+P: Rapid movement\nC: Change language\nT: Return to start\nL+C: exit localization test mode\n\nUnused strings:\n{7}",
             Prefs.Language, TestLocalization.curLangIndex + 1,
             Localization.Languages.Count,
-            TestLocalization.index, 79,
+            TestLocalization.index, TestLocalization.maxIndex,
             Localization.TestUsed.Count,
             Localization.Languages["EN"].Count,
-            used);
-            GUI.Label(new Rect(20, 10, 300, screenHeight), you);
+            unused);
+            GUI.Label(new Rect(20, 10, 300, screenHeight), testModeText);
         }
 
         if (World.ShowMode) {
