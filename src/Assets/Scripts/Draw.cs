@@ -613,8 +613,8 @@ public partial class Draw : MonoBehaviour {
         }
 
         if (World.ShowMode) {
-            float remain = 120 - World.ShowModeIdleTime;
-            if (remain <= 20) {
+            float remain = World.ShowModeIdleCutoff - World.ShowModeIdleTime;
+            if (remain <= World.ShowModeIdleWarning) {
                 int size = (int)(Mathf.Min(screenWidth, screenHeight) * 0.05f);
                 SetDrawRect(0, 0, screenWidth, screenHeight);
                 Draw.DrawText("Idle demo reset in " + Mathf.Ceil(remain).ToString(), Color.white, TextAnchor.LowerCenter, size, SquareFont.Main);
