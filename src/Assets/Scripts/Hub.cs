@@ -64,19 +64,19 @@ public class Hub
     public static void LoadPuzzleData()
     {
         List<string> tempNameStore = new List<string>();
-        string[] puzzleLines = (Resources.Load("puzzle_data") as TextAsset).text.Replace("\r", "").Split('\n');
-        foreach (string line in puzzleLines)
+        string[] puzzleDataLines = (Resources.Load("puzzle_data") as TextAsset).text.Replace("\r", "").Split('\n');
+        foreach (string line in puzzleDataLines)
         {
             if (line == "") continue;
-            string[] numbersBackwards = line.Split(' ');
-            string sceneName = numbersBackwards[0];
-            int music = int.Parse(numbersBackwards[1]);
-            int musicArea = int.Parse(numbersBackwards[2]);
-            int palette = int.Parse(numbersBackwards[3]);
-            int hard = int.Parse(numbersBackwards[4]);
-            bool eyesJump = ParseBool(numbersBackwards[5]);
-            string referenceName = numbersBackwards[6].Substring(1);
-            string referenceNameWithOldLetter = numbersBackwards[6];
+            string[] parts = line.Split(' ');
+            string sceneName = parts[0];
+            int music = int.Parse(parts[1]);
+            int musicArea = int.Parse(parts[2]);
+            int palette = int.Parse(parts[3]);
+            int hard = int.Parse(parts[4]);
+            bool eyesJump = ParseBool(parts[5]);
+            string referenceName = parts[6].Substring(1);
+            string referenceNameWithOldLetter = parts[6];
             puzzleData[sceneName] = new PuzzleData
             {
                 music = music, 
