@@ -232,21 +232,21 @@ public class Hub
             {
                 if (!SaveFile.Current.UnlockPuzzles && !SaveFile.Current.NexusUnlocked)
                 {
-                    bool flag = false;
-                    bool flag2 = false;
+                    bool hasPortal = false;
+                    bool anyUnlocked = false;
                     foreach (Floor floor in block.SubLevel.floorList)
                     {
                         if (floor.Type == Floor.FloorType.LevelPortal)
                         {
-                            flag = true;
+                            hasPortal = true;
                             if (floor.Unlocked)
                             {
-                                flag2 = true;
+                                anyUnlocked = true;
                                 break;
                             }
                         }
                     }
-                    if (flag && !flag2)
+                    if (hasPortal && !anyUnlocked)
                     {
                         World.UnlockAllRepositionAreaName = null;
                         SaveFile.Current.RecentArea = "Area_Intro";
@@ -276,8 +276,7 @@ public class Hub
         }
         if (World.RecentPuzzle != null)
         {
-            List<Floor> array = World.floors;
-            foreach (Floor floor2 in array) {
+            foreach (Floor floor2 in World.floors) {
                 if (!(floor2.SceneName != World.RecentPuzzle)) {
                     ComputeDelta(floor2);
                     World.TransitionXPosOffset = dx;
