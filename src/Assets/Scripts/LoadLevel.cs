@@ -118,8 +118,8 @@ public class LoadLevel : World
 			ProcessRefLine(refLines.Dequeue());
 		}
 		World.ComputeBlockLists();
-		List<Block> list2 = World.FindPlayerBlocks();
-		CheckDesignMistakes(list2);
+		List<Block> players = World.FindPlayerBlocks();
+		CheckDesignMistakes(players);
 		foreach (Level level in World.levels)
 		{
 			MaybeFillDonut(level);
@@ -128,17 +128,17 @@ public class LoadLevel : World
 		if (World.InHub())
 		{
 			DoHubModifications();
-			Hub.PositionPlayerOnHubStart(list2[0]);
+			Hub.PositionPlayerOnHubStart(players[0]);
 			Draw.receptionPerformanceHack = World.FindPlayerBlock().OuterLevel.hubAreaName == "Area_Reception";
 		}
 		World.ComputeBlockLists();
 		World.UpdateButtonsPressed();
 		World.UpdateCoveringButtonSounds(false);
-		Movement.DetectInfExitPreviews(list2[0]);
+		Movement.DetectInfExitPreviews(players[0]);
 		Autotile.DoAutotile();
-		foreach (Level level2 in World.levels)
+		foreach (Level level in World.levels)
 		{
-			ComputeLevelBorders(level2);
+			ComputeLevelBorders(level);
 		}
 		if (World.currentLevelName == "palettes")
 		{
@@ -147,12 +147,12 @@ public class LoadLevel : World
 		}
 		else if (randomize)
 		{
-			int num = UnityEngine.Random.Range(0, 10);
-			while (num == 5)
+			int paletteIndex = UnityEngine.Random.Range(0, 10);
+			while (paletteIndex == 5)
 			{
-				num = UnityEngine.Random.Range(0, 10);
+				paletteIndex = UnityEngine.Random.Range(0, 10);
 			}
-			ApplyPalette(num);
+			ApplyPalette(paletteIndex);
 		}
 		else if (World.currentLevelName == "custom_level")
 		{
@@ -176,7 +176,7 @@ public class LoadLevel : World
 		Particle.PreWarm();
 		if (World.InHub())
 		{
-			Block exitBlock = list2[0].OuterLevel.GetExitBlock();
+			Block exitBlock = players[0].OuterLevel.GetExitBlock();
 			if (exitBlock.OuterLevel != null)
 			{
 				Particle.lastFrameFocusLevel = exitBlock.OuterLevel;
