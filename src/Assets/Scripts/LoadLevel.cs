@@ -304,25 +304,25 @@ public class LoadLevel : World
 		return num;
 	}
 
-	private static void SetRandomization(List<string[]> argss)
+	private static void SetRandomization(List<string[]> lines)
 	{
 		randomize = (SaveFile.Current.Randomize && !World.InHub());
-		bool flag = false;
-		for (int i = 0; i < argss.Count; i++)
+		bool anyFlipH = false;
+		for (int i = 0; i < lines.Count; i++)
 		{
-			string[] array = argss[i];
+			string[] array = lines[i];
 			string text = array[0].TrimStart('\t');
 			if (!(text == "Block"))
 			{
 				if (text == "Ref" && Util.ParseBool(array[13]))
 				{
-					flag = true;
+					anyFlipH = true;
 					break;
 				}
 			}
 			else if (Util.ParseBool(array[14]))
 			{
-				flag = true;
+				anyFlipH = true;
 				break;
 			}
 		}
@@ -331,7 +331,7 @@ public class LoadLevel : World
 			do
 			{
 				transformFlipH = (UnityEngine.Random.Range(0, 2) == 1);
-				if (flag)
+				if (anyFlipH)
 				{
 					transformRotation = ((UnityEngine.Random.Range(0, 2) == 1) ? 2 : 0);
 				}
