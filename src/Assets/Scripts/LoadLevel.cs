@@ -398,16 +398,16 @@ public class LoadLevel : World
 			}
 			return false;
 		}
-		int num = 0;
+		int depth = 0;
 		for (int i = 0; i < args[0].Length; i++)
 		{
 			if (args[0][i] != '\t')
 			{
 				break;
 			}
-			num++;
+			depth++;
 		}
-		while (num < blockStack.Count)
+		while (depth < blockStack.Count)
 		{
 			blockStack.Pop();
 		}
@@ -431,14 +431,14 @@ public class LoadLevel : World
 			int playerOrder2 = int.Parse(args[num5++]);
 			bool flipH = Util.ParseBool(args[num5++]);
 			bool infZone = Util.ParseBool(args[num5++]);
-			int num6 = int.Parse(args[num5++]);
+			int specialEffect = int.Parse(args[num5++]);
 			Block block2 = new Block();
 			Level level = new Level();
 			level.Init(width, height);
 			level.CamZoomFactor = camZoomFactor;
 			if (blockStack.Count == 0)
 			{
-				if (num6 == 9)
+				if (specialEffect == 9)
 				{
 					Block block3 = LoadLevel.CreateInfZone();
 					block2.Init(block3.SubLevel.width / 2, block3.SubLevel.height / 2, block3.SubLevel, level);
@@ -454,14 +454,14 @@ public class LoadLevel : World
 				Draw.MultiplePlayerFocusBlockForScreenshot = block2;
 				block2.SokobanReferenceColors = (World.currentLevelName == "sokoban");
 			}
-			else if (num6 == 6)
+			else if (specialEffect == 6)
 			{
 				block2.Init(0, 0, null, level);
 				level.hubAreaName = "Area_Intro";
 			}
 			else if (infZone)
 			{
-				if (num6 == 11)
+				if (specialEffect == 11)
 				{
 					block2.Init(0, 0, null, level);
 				}
@@ -474,10 +474,10 @@ public class LoadLevel : World
 			else
 			{
 				Level subLevel2 = blockStack.Peek().SubLevel;
-				Transform(ref x, ref y, subLevel2.width, subLevel2.height, num);
+				Transform(ref x, ref y, subLevel2.width, subLevel2.height, depth);
 				block2.Init(x, y, subLevel2, level);
 			}
-			if (num6 == 12)
+			if (specialEffect == 12)
 			{
 				Draw.MultiplePlayerFocusBlock = block2;
 			}
@@ -496,12 +496,12 @@ public class LoadLevel : World
 			block2.FlipH = flipH;
 			block2.FlipHStart = flipH;
 			block2.Possessable = possessable2;
-			block2.SpecialEffect = num6;
+			block2.SpecialEffect = specialEffect;
 			if (fillWithWalls)
 			{
 				LoadLevel.FillLevelWithWalls(level);
 			}
-			if (World.InHub() && num == 1)
+			if (World.InHub() && depth == 1)
 			{
 				level.tempFTXpos = x;
 				level.tempFTYpos = y;
@@ -511,25 +511,25 @@ public class LoadLevel : World
 		else if (text == "Wall")
 		{
 			int num2 = 1;
-			int num3 = int.Parse(args[num2++]);
-			int num4 = int.Parse(args[num2++]);
+			int x = int.Parse(args[num2++]);
+			int y = int.Parse(args[num2++]);
 			bool isPlayer = Util.ParseBool(args[num2++]);
 			bool possessable = Util.ParseBool(args[num2++]);
 			int playerOrder = int.Parse(args[num2++]);
-			string text2 = null;
+			string unlockerScene = null;
 			if (World.InHub())
 			{
-				text2 = args[num2++];
-				if (text2 == "_")
+				unlockerScene = args[num2++];
+				if (unlockerScene == "_")
 				{
-					text2 = null;
+					unlockerScene = null;
 				}
 			}
 			Level subLevel = blockStack.Peek().SubLevel;
-			Transform(ref num3, ref num4, subLevel.width, subLevel.height, num);
+			Transform(ref x, ref y, subLevel.width, subLevel.height, depth);
 			Block block = new Block();
-			block.Init(num3, num4, subLevel, null);
-			block.unlockerScene = text2;
+			block.Init(x, y, subLevel, null);
+			block.unlockerScene = unlockerScene;
 			block.Possessable = possessable;
 			block.IsPlayer = isPlayer;
 			block.IsPlayerStart = isPlayer;
@@ -544,7 +544,7 @@ public class LoadLevel : World
 			int num9 = int.Parse(args[num7++]);
 			string text3 = args[num7++];
 			Level subLevel3 = blockStack.Peek().SubLevel;
-			Transform(ref num8, ref num9, subLevel3.width, subLevel3.height, num);
+			Transform(ref num8, ref num9, subLevel3.width, subLevel3.height, depth);
 			if (text3 == "Button")
 			{
 				Floor floor = new Floor();
@@ -644,7 +644,7 @@ public class LoadLevel : World
 			{
 				args = args,
 				parentBlock = blockStack.Peek(),
-				depth = num
+				depth = depth
 			});
 		}
 		return false;
