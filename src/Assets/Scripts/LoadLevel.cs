@@ -655,32 +655,32 @@ public class LoadLevel : World
 		string[] args = line.args;
 		Block parentBlock = line.parentBlock;
 		int num = 1;
-		int num2 = int.Parse(args[num++]);
-		int num3 = int.Parse(args[num++]);
-		int num4 = int.Parse(args[num++]);
+		int x = int.Parse(args[num++]);
+		int y = int.Parse(args[num++]);
+		int levelID = int.Parse(args[num++]);
 		bool shouldReplaceExitBlock = Util.ParseBool(args[num++]);
 		bool isSomeInfExitBlock = Util.ParseBool(args[num++]);
 		int infExitNum = int.Parse(args[num++]);
 		bool isSomeInfEnterBlock = Util.ParseBool(args[num++]);
 		int someInfEnterNum = int.Parse(args[num++]);
-		int num5 = int.Parse(args[num++]);
+		int infEnterLevelID = int.Parse(args[num++]);
 		bool isPlayer = Util.ParseBool(args[num++]);
 		bool possessable = Util.ParseBool(args[num++]);
 		int playerOrder = int.Parse(args[num++]);
 		bool flipH = Util.ParseBool(args[num++]);
 		bool infZone = Util.ParseBool(args[num++]);
-		int num6 = int.Parse(args[num++]);
-		string text = null;
+		int specialEffect = int.Parse(args[num++]);
+		string hubAreaName = null;
 		if (World.InHub())
 		{
-			text = args[num++];
-			if (text == "_")
+			hubAreaName = args[num++];
+			if (hubAreaName == "_")
 			{
-				text = null;
+				hubAreaName = null;
 			}
 		}
-		Level level = LoadLevel.levelIDs[num4];
-		if (num6 == 10 && !SaveFile.Current.NexusUnlocked && !SaveFile.Current.UnlockPuzzles)
+		Level level = LoadLevel.levelIDs[levelID];
+		if (specialEffect == 10 && !SaveFile.Current.NexusUnlocked && !SaveFile.Current.UnlockPuzzles)
 		{
 			infZone = true;
 		}
@@ -693,10 +693,10 @@ public class LoadLevel : World
 		else
 		{
 			Level subLevel = parentBlock.SubLevel;
-			Transform(ref num2, ref num3, subLevel.width, subLevel.height, line.depth);
-			block.Init(num2, num3, subLevel, level);
+			Transform(ref x, ref y, subLevel.width, subLevel.height, line.depth);
+			block.Init(x, y, subLevel, level);
 		}
-		if (num6 == 12)
+		if (specialEffect == 12)
 		{
 			Draw.MultiplePlayerFocusBlock = block;
 		}
@@ -706,7 +706,7 @@ public class LoadLevel : World
 		block.startHue = block.hue;
 		block.startSat = block.sat;
 		block.startVal = block.val;
-		if (num6 == 6)
+		if (specialEffect == 6)
 		{
 			shouldReplaceExitBlock = SaveFile.Current.NexusUnlocked;
 		}
@@ -736,7 +736,7 @@ public class LoadLevel : World
 		}
 		if (isSomeInfEnterBlock)
 		{
-			Level level2 = LoadLevel.levelIDs[num5];
+			Level level2 = LoadLevel.levelIDs[infEnterLevelID];
 			level.InfEffect = true;
 			while (level2.infEnterBlocks.Count < someInfEnterNum + 1)
 			{
@@ -759,11 +759,11 @@ public class LoadLevel : World
 		block.DrawIsPlayer = isPlayer;
 		block.PlayerOrder = playerOrder;
 		block.PlayerOrderStart = playerOrder;
-		block.SpecialEffect = num6;
-		if (text != null)
+		block.SpecialEffect = specialEffect;
+		if (hubAreaName != null)
 		{
-			block.SubLevel.hubAreaName = text;
-			block.SubLevel.indexDisplayName = text;
+			block.SubLevel.hubAreaName = hubAreaName;
+			block.SubLevel.indexDisplayName = hubAreaName;
 		}
 	}
 
