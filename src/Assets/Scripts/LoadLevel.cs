@@ -931,8 +931,8 @@ public class LoadLevel : World
 		for (int i = level.blockList.Count - 1; i >= 0; i--)
 		{
 			Block block = level.blockList[i];
-			bool flag = block.xpos == 0 || block.ypos == 0 || block.xpos == level.width - 1 || block.ypos == level.height - 1;
-			if (block.SubLevel != null || !flag || block.Possessable || block.IsPlayer)
+			bool onEdge = block.xpos == 0 || block.ypos == 0 || block.xpos == level.width - 1 || block.ypos == level.height - 1;
+			if (block.SubLevel != null || !onEdge || block.Possessable || block.IsPlayer)
 			{
 				return;
 			}
@@ -941,8 +941,8 @@ public class LoadLevel : World
 		{
 			for (int k = 0; k < level.height; k++)
 			{
-				bool flag2 = j == 0 || k == 0 || j == level.width - 1 || k == level.height - 1;
-				if (flag2 && level.blocks[j, k] == null)
+				bool onEdge = j == 0 || k == 0 || j == level.width - 1 || k == level.height - 1;
+				if (onEdge && level.blocks[j, k] == null)
 				{
 					return;
 				}
