@@ -1094,13 +1094,13 @@ public class LoadLevel : World
 			World.fastTravelFloors.Remove(eb);
 		}
 
-		bool flag = false;
+		bool firstHubLoad = false;
 		if (!World.hubLoaded)
 		{
 			World.wallUnlockAnimPlayed.Clear();
 			World.celebrationPlayed.Clear();
 			World.hubLoaded = true;
-			flag = true;
+			firstHubLoad = true;
 		}
 		Dictionary<string, Floor> dictionary = new Dictionary<string, Floor>();
 		List<Floor> list = new List<Floor>();
@@ -1122,29 +1122,29 @@ public class LoadLevel : World
 		{
 			if (level4.hubAreaName != null)
 			{
-				bool flag3 = true;
-				bool flag4 = false;
+				bool areaWon = true;
+				bool hasPortal = false;
 				foreach (Floor floor2 in level4.floorList)
 				{
 					if (floor2.Type == Floor.FloorType.LevelPortal)
 					{
-						flag4 = true;
+						hasPortal = true;
 						if (!SaveFile.IsLevelWon(floor2.SceneName))
 						{
-							flag3 = false;
+							areaWon = false;
 							break;
 						}
 					}
 				}
-				if (!flag4)
+				if (!hasPortal)
 				{
-					flag3 = false;
+					areaWon = false;
 				}
-				if (flag3)
+				if (areaWon)
 				{
 					level4.hubShortcutWon = true;
 					World.numAreasAllWon++;
-					if (!World.celebrationPlayed.ContainsKey(level4.hubAreaName) && !flag)
+					if (!World.celebrationPlayed.ContainsKey(level4.hubAreaName) && !firstHubLoad)
 					{
 						World.celebration = true;
 						World.celebrationLevel = level4;
@@ -1196,34 +1196,34 @@ public class LoadLevel : World
 				level3.hubShortcutWon = true;
 			}
 		}
-		bool flag5 = false;
+		bool centerWallUnlocking = false;
 		for (int k = World.blocks.Count - 1; k >= 0; k--)
 		{
 			Block block = World.blocks[k];
 			if (block.SubLevel == null && block.unlockerScene != null)
 			{
-				bool flag6;
-				bool flag7 = false;
+				bool open;
+				bool specialUnlocker = false;
 				if (block.unlockerScene == "*clear")
 				{
-					flag6 = SaveFile.Current.NexusUnlocked;
-					flag7 = true;
+					open = SaveFile.Current.NexusUnlocked;
+					specialUnlocker = true;
 				}
 				else if (block.unlockerScene == "*clear_or_unlock_all")
 				{
-					flag6 = (SaveFile.Current.NexusUnlocked || SaveFile.Current.UnlockPuzzles);
-					flag7 = true;
+					open = (SaveFile.Current.NexusUnlocked || SaveFile.Current.UnlockPuzzles);
+					specialUnlocker = true;
 				}
 				else if (block.unlockerScene == "*all")
 				{
-					flag6 = allWon;
-					flag7 = true;
+					open = allWon;
+					specialUnlocker = true;
 					block.numRequired = Hub.puzzleData.Count;
 					block.numSolved = SaveFile.Current.LevelWon.Count;
 				}
 				else if (SaveFile.Current.UnlockPuzzles)
 				{
-					flag6 = true;
+					open = true;
 				}
 				else
 				{
@@ -1258,24 +1258,24 @@ public class LoadLevel : World
 					{
 						num2 = num;
 					}
-					flag6 = (num2 >= num);
+					open = (num2 >= num);
 					block.numRequired = num;
 					block.numSolved = num2;
 				}
-				bool flag8 = block.OuterLevel.hubAreaName == "Area_Center";
-				if (flag6)
+				bool inCenterArea = block.OuterLevel.hubAreaName == "Area_Center";
+				if (open)
 				{
-					if ((!World.wallUnlockAnimPlayed.ContainsKey(block.OuterLevel.hubAreaName) || (flag8 && flag5)) && !SaveFile.Current.UnlockPuzzles && !flag && !flag7)
+					if ((!World.wallUnlockAnimPlayed.ContainsKey(block.OuterLevel.hubAreaName) || (inCenterArea && centerWallUnlocking)) && !SaveFile.Current.UnlockPuzzles && !firstHubLoad && !specialUnlocker)
 					{
 						block.Unlocking = true;
 						World.unlocking = true;
-						if (flag8)
+						if (inCenterArea)
 						{
-							if (flag5)
+							if (centerWallUnlocking)
 							{
 								block.UnlockingSuppressSound = true;
 							}
-							flag5 = true;
+							centerWallUnlocking = true;
 						}
 					}
 					else
@@ -1298,7 +1298,7 @@ public class LoadLevel : World
 				{
 					wallX = block.xpos,
 					wallY = block.ypos,
-					open = flag6
+					open = open
 				});
 			}
 		}
