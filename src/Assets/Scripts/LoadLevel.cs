@@ -839,11 +839,9 @@ public class LoadLevel : World
 
 	public static Block CreateInfZone()
 	{
-		int num = 7;
-		int num2 = 7;
 		Level level = new Level();
 		Block block = new Block();
-		level.Init(num, num2);
+		level.Init(7, 7);
 		level.InfEffect = true;
 		level.InfZone = true;
 		block.Init(0, 0, null, level);
