@@ -5,7 +5,7 @@ using System.Linq;
 public partial class Draw : MonoBehaviour
 {
     static void ProcessTicket(DrawTicket ticket) {
-        bool murdered = false;
+        bool wallsOnly = false;
         if (ticket.depth >= 15) {
             return;
         }
@@ -124,7 +124,7 @@ public partial class Draw : MonoBehaviour
         // only draw particles when there is enough time whatever
         // it might be an in level above, but still draw its particles
         // because most of the time they are zoomed in
-        if (!(Controls.devShrinkScreenDown || DrawStyle == DS.QUICK_ANIM || murdered || panicking || shrinkingPerformanceHack) && !Prefs.DisableParticles)
+        if (!(Controls.devShrinkScreenDown || DrawStyle == DS.QUICK_ANIM || wallsOnly || panicking || shrinkingPerformanceHack) && !Prefs.DisableParticles)
         {
             if (!receptionPerformanceHack || (
                 ((subLevel.hubAreaName != "Area_Index")) &&
@@ -171,7 +171,7 @@ public partial class Draw : MonoBehaviour
                 // and then when the possession has not happend yet, we still have this new thing glued to
                 // the cursor and it ends up drawn over the player block because things here are always drawn
                 // under
-                if (murdered && block2.SubLevel != null)
+                if (wallsOnly && block2.SubLevel != null)
                     continue;
 
                 // #block shadows are better, but only really work for walls
@@ -282,7 +282,7 @@ public partial class Draw : MonoBehaviour
         {
             var block2 = subLevel.blockList[l];
 
-            if (murdered && block2.SubLevel != null)
+            if (wallsOnly && block2.SubLevel != null)
                 continue;
 
 
@@ -463,7 +463,7 @@ public partial class Draw : MonoBehaviour
             }
         }
 
-        if (!(DrawStyle == DS.QUICK_ANIM || murdered || panicking)) {
+        if (!(DrawStyle == DS.QUICK_ANIM || wallsOnly || panicking)) {
             // WALLS AND THINGS walls there are the phantoms and so forth, not part of the source
             // although for issue of cloning not being the source, maybe should include this too
             foreach (var phant in subLevel.phantoms)
@@ -683,12 +683,12 @@ public partial class Draw : MonoBehaviour
                     cloneFade = ticket.cloneFade,
                 };
 
-                bool duringFastTravel = ticket.block.DrawIsPlayer && !Controls.devShrinkScreenDown;
+                bool drawnAsPlayer = ticket.block.DrawIsPlayer && !Controls.devShrinkScreenDown;
                 if (ticket.phantom)
                 {
                     qPhantFace.Enqueue(newTicket);
                 }
-                else if (duringFastTravel)
+                else if (drawnAsPlayer)
                 {
                     qFace.Enqueue(newTicket);
                 }
