@@ -65,7 +65,7 @@ public partial class Draw : MonoBehaviour
             colorFrom = LineColor(ticket.block, false, minScale);
         }
         if (blocksPerTileInChildLevelScaleX >= minDrawSize || blocksPerTileInChildLevelScaleY >= minDrawSize) {
-            for (int pp = 0; pp <= 1; pp++) {
+            for (int pass = 0; pass <= 1; pass++) {
                 foreach (Floor floor in subLevel.floorList) {
                     if (floor.Type == Floor.FloorType.LevelPortal && floor.UnlockLines.Length > 0) {
                         int lx = floor.xpos;
@@ -76,7 +76,7 @@ public partial class Draw : MonoBehaviour
 
                         double childXD = leftEdge + (lx + 0.5f) * blocksPerTileInChildLevelScaleX;
                         double childYD = topEdge - (ly + 0.5f) * blocksPerTileInChildLevelScaleY;
-                        DrawPortalLines(floor, childXD, childYD, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY, lx, ly, colorTo, colorFrom, pp == 1);
+                        DrawPortalLines(floor, childXD, childYD, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY, lx, ly, colorTo, colorFrom, pass == 1);
                     }
                 }
             }
@@ -86,15 +86,15 @@ public partial class Draw : MonoBehaviour
         {
             for (int k = 0; k <= 1; k++)
             {
-                foreach (var floor2 in subLevel.floorList)
+                foreach (var floor in subLevel.floorList)
                 {
-                    if ((floor2.Type != Floor.FloorType.LevelPortal || (!floor2.Unlocked || floor2.Won)) != (k == 0))
+                    if ((floor.Type != Floor.FloorType.LevelPortal || (!floor.Unlocked || floor.Won)) != (k == 0))
                     {
                         continue;
                     }
 
-                    int floorX = floor2.xpos;
-                    int floorY = floor2.ypos;
+                    int floorX = floor.xpos;
+                    int floorY = floor.ypos;
 
                     if (ticket.flipH)
                         floorX = subLevel.width - 1 - floorX;
@@ -105,7 +105,7 @@ public partial class Draw : MonoBehaviour
                     double drawWidth = blocksPerTileInChildLevelScaleX;
                     double drawHeight = blocksPerTileInChildLevelScaleY;
 
-                    if (floor2.Type == Floor.FloorType.LevelPortal)
+                    if (floor.Type == Floor.FloorType.LevelPortal)
                     {
                         drawWidth *= 2;
                         drawHeight *= 2;
@@ -116,7 +116,7 @@ public partial class Draw : MonoBehaviour
                         continue;
                     }
 
-                    DrawOrEnqueueFloor(floor2, floorChildX, childYD, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY, ticket);
+                    DrawOrEnqueueFloor(floor, floorChildX, childYD, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY, ticket);
                 }
             }
         }
@@ -130,15 +130,15 @@ public partial class Draw : MonoBehaviour
                 ((subLevel.hubAreaName != "Area_Index")) &&
                 (ticket.block.OuterLevel == null || ticket.block.OuterLevel.hubAreaName != "Area_Index")))
             {
-                foreach (var particle2 in subLevel.particles)
+                foreach (var particle in subLevel.particles)
                 {
                     // particles that show up afterwards, not part of the drawing, just rendering nicety
                     // e.g. crescendo
-                    if (particle2.celebration)
+                    if (particle.celebration)
                         continue;
 
-                    double particleWidth = ticket.width * particle2.size;
-                    double particleHeight = ticket.height * particle2.size;
+                    double particleWidth = ticket.width * particle.size;
+                    double particleHeight = ticket.height * particle.size;
 
 
 
@@ -146,14 +146,14 @@ public partial class Draw : MonoBehaviour
                         continue;
 
 
-                    double particleX2 = ticket.width * particle2.x;
-                    double particleY2 = ticket.height * particle2.y;
+                    double particleX = ticket.width * particle.x;
+                    double particleY = ticket.height * particle.y;
 
                     if (ticket.flipH)
-                        particleX2 *= -1;
+                        particleX *= -1;
 
-                    SetDrawRect(ticket.x - particleWidth / 2 + particleX2, ticket.y - particleHeight / 2 + particleY2, particleWidth, particleHeight);
-                    DrawTexture(instance.FullWhiteTex, particle2.color);
+                    SetDrawRect(ticket.x - particleWidth / 2 + particleX, ticket.y - particleHeight / 2 + particleY, particleWidth, particleHeight);
+                    DrawTexture(instance.FullWhiteTex, particle.color);
                 }
             }
         }
@@ -264,11 +264,11 @@ public partial class Draw : MonoBehaviour
 
         EnableTicketClamp(ticket);
 
-        double minScale2 = (blocksPerTileInChildLevelScaleX + blocksPerTileInChildLevelScaleY) / 2 / screenHeight;
+        double cellFractionOfScreen = (blocksPerTileInChildLevelScaleX + blocksPerTileInChildLevelScaleY) / 2 / screenHeight;
         if (World.ScreenshottingBlocks)
-            minScale2 *= 0.7f;
+            cellFractionOfScreen *= 0.7f;
 
-        Color wallColor = ComputeWallColor(ticket.block, minScale2, ticket.depth, ticket.cloneFade);
+        Color wallColor = ComputeWallColor(ticket.block, cellFractionOfScreen, ticket.depth, ticket.cloneFade);
 
         //this is a hack if eyes jump exists here it will not be rendered.  Only if it is possessed, only in a certain version of shrinking, etc.
         //basically just blocking it from drawing from inside another shrink?  As if that was possible?
