@@ -207,8 +207,8 @@ public partial class Draw : MonoBehaviour
                             scaleX = blocksPerTileInChildLevelScaleX;
                             scaleY = blocksPerTileInChildLevelScaleY;
 
-                            float xs2 = 1.0f;
-                            float ys2 = 1.0f;
+                            float xs = 1.0f;
+                            float ys = 1.0f;
 
                             bool slideX = block2.xpos == 0 || block2.xpos == subLevel.width - 1;
                             bool slideY = block2.ypos == 0 || block2.ypos == subLevel.height - 1;
@@ -236,7 +236,7 @@ public partial class Draw : MonoBehaviour
 
                                 childShadowX += offsetX;
 
-                                SquishySlideX(out xs2, out ys2, AnimT / AnimLength);
+                                SquishySlideX(out xs, out ys, AnimT / AnimLength);
                             }
 
                             if (slideY && block2.DrawYOffset != 0)
@@ -249,12 +249,12 @@ public partial class Draw : MonoBehaviour
 
                                 childShadowY += offsetY;
 
-                                SquishySlideY(out xs2, out ys2, AnimT / AnimLength);
+                                SquishySlideY(out xs, out ys, AnimT / AnimLength);
 
                             }
 
-                            scaleX *= xs2;
-                            scaleY *= ys2;
+                            scaleX *= xs;
+                            scaleY *= ys;
                         }
                         DrawBlockShadow(childShadowX, childShadowY, scaleX, scaleY, block2, ticket.flipH, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY);
                     }
@@ -332,8 +332,8 @@ public partial class Draw : MonoBehaviour
                 scaleX2 = blocksPerTileInChildLevelScaleX;
                 scaleY2 = blocksPerTileInChildLevelScaleY;
 
-                float xs2 = 1.0f;
-                float ys2 = 1.0f;
+                float xs = 1.0f;
+                float ys = 1.0f;
 
                 bool slideX = block2.xpos == 0 || block2.xpos == subLevel.width - 1;
                 bool slideY = block2.ypos == 0 || block2.ypos == subLevel.height - 1;
@@ -355,13 +355,13 @@ public partial class Draw : MonoBehaviour
 
                     // move block by width times how offset it was
                     // and times 1-animt/animlength
-                    double offsetX2 = Mathf.Lerp(Mathf.Sign(block2.DrawXOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleX;
+                    double offsetX = Mathf.Lerp(Mathf.Sign(block2.DrawXOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleX;
                     if (ticket.flipH)
-                        offsetX2 *= -1;
+                        offsetX *= -1;
 
-                    childX += offsetX2;
+                    childX += offsetX;
 
-                    SquishySlideX(out xs2, out ys2, AnimT / AnimLength);
+                    SquishySlideX(out xs, out ys, AnimT / AnimLength);
                 }
 
                 if (slideY && block2.DrawYOffset != 0)
@@ -374,12 +374,12 @@ public partial class Draw : MonoBehaviour
 
                     childY += offsetY;
 
-                    SquishySlideY(out xs2, out ys2, AnimT / AnimLength);
+                    SquishySlideY(out xs, out ys, AnimT / AnimLength);
 
                 }
 
-                scaleX2 *= xs2;
-                scaleY2 *= ys2;
+                scaleX2 *= xs;
+                scaleY2 *= ys;
             }
 
             // goal blocks and player blocks without levels do get drawn here
@@ -504,8 +504,8 @@ public partial class Draw : MonoBehaviour
                     scaleX3 = blocksPerTileInChildLevelScaleX;
                     scaleY3 = blocksPerTileInChildLevelScaleY;
 
-                    float xs3 = 1.0f;
-                    float ys3 = 1.0f;
+                    float xs = 1.0f;
+                    float ys = 1.0f;
 
                     if (phant.exitingDX != 0)
                     {
@@ -514,27 +514,27 @@ public partial class Draw : MonoBehaviour
                         phantChildX -= offX;
                         phantChildY -= offY;
 
-                        double offsetX3 = Mathf.Lerp(0, Mathf.Sign(phant.xTo), phant.animT / phant.animLength) * blocksPerTileInChildLevelScaleX;
+                        double offsetX = Mathf.Lerp(0, Mathf.Sign(phant.xTo), phant.animT / phant.animLength) * blocksPerTileInChildLevelScaleX;
                         if (ticket.flipH)
-                            offsetX3 *= -1;
-                        phantChildX += offsetX3;
+                            offsetX *= -1;
+                        phantChildX += offsetX;
 
-                        SquishySlideX(out xs3, out ys3, AnimT / AnimLength);
+                        SquishySlideX(out xs, out ys, AnimT / AnimLength);
                     }
                     if (phant.exitingDY != 0)
                     {
                         phantChildX -= offX;
                         phantChildY -= offY;
 
-                        double offsetY2 = Mathf.Lerp(0, Mathf.Sign(phant.yTo), phant.animT / phant.animLength) * blocksPerTileInChildLevelScaleY;
+                        double offsetY = Mathf.Lerp(0, Mathf.Sign(phant.yTo), phant.animT / phant.animLength) * blocksPerTileInChildLevelScaleY;
 
-                        phantChildY += offsetY2;
+                        phantChildY += offsetY;
 
-                        SquishySlideY(out xs3, out ys3, AnimT / AnimLength);
+                        SquishySlideY(out xs, out ys, AnimT / AnimLength);
                     }
 
-                    scaleX3 *= xs3;
-                    scaleY3 *= ys3;
+                    scaleX3 *= xs;
+                    scaleY3 *= ys;
                 }
 
                 if (phant.face)
