@@ -264,9 +264,9 @@ public partial class Draw : MonoBehaviour {
     float cellSizeX = fontSize * Draw.cellYToX;
     float cellSizeY = fontSize * Draw.cellYToH;
 
-    bool transitionToEretic = Mathf.Floor(tuiAnimT*2) % 4 == 1;
-    bool transitionFromEretic = Mathf.Floor(tuiAnimT*2) % 4 == 3;
-    bool transitionIfFlipped = Mathf.Floor(tuiAnimT*2) % 4 == 2;
+    bool showPossessableMark = Mathf.Floor(tuiAnimT*2) % 4 == 1;
+    bool showFlipMark = Mathf.Floor(tuiAnimT*2) % 4 == 3;
+    bool showInfMark = Mathf.Floor(tuiAnimT*2) % 4 == 2;
 
     for (int i = 0; i < level.width; i++) {
       for (int j = 0; j < level.height; j++) {
@@ -293,8 +293,8 @@ public partial class Draw : MonoBehaviour {
             if(bl.IsPlayer) {
               c = "p";
             }
-            int tempIndex = tuiLevels.IndexOf(bl.SubLevel);
-            if(tempIndex != -1) {
+            int subLevelIndex = tuiLevels.IndexOf(bl.SubLevel);
+            if(subLevelIndex != -1) {
               c = levelChar(bl.SubLevel);
             }
             if(bl.SubLevel.GetExitBlock() != bl) {
@@ -307,14 +307,14 @@ public partial class Draw : MonoBehaviour {
               }
             }
 
-            if(bl.FlipH && tempIndex != -1) {
-              if(transitionFromEretic) {
+            if(bl.FlipH && subLevelIndex != -1) {
+              if(showFlipMark) {
                 c = "/";
               }
             }
 
-            if((bl.IsSomeInfEnterBlock || bl.SubLevel.infExitBlocks.Contains(bl)) && tempIndex != -1) {
-              if(transitionIfFlipped) {
+            if((bl.IsSomeInfEnterBlock || bl.SubLevel.infExitBlocks.Contains(bl)) && subLevelIndex != -1) {
+              if(showInfMark) {
                 c = "i";
               }
             }
@@ -322,7 +322,7 @@ public partial class Draw : MonoBehaviour {
 
           //If it's possessable and can be possessed
           if(bl.Possessable && !bl.IsPlayer) {
-            if(transitionToEretic) {
+            if(showPossessableMark) {
               c = ":";
             }
           }
@@ -899,8 +899,8 @@ public partial class Draw : MonoBehaviour {
     double subDrawBlockHeight = height / lo.height;
     bool receptionPerfHackForUpAndDown = receptionPerformanceHack && block.OuterLevel != null &&
                                            block.OuterLevel.hubAreaName == "Area_Index";
-    bool leftWall = lo.upWall | receptionPerfHackForUpAndDown;
-    bool rightWall = lo.downWall | receptionPerfHackForUpAndDown;
+    bool upWall = lo.upWall | receptionPerfHackForUpAndDown;
+    bool downWall = lo.downWall | receptionPerfHackForUpAndDown;
     if (!infBorders) {
       for (int j = 0; j < lo.height; j++) {
         Block subBlock = lo.blocks[0, j];
@@ -930,7 +930,7 @@ public partial class Draw : MonoBehaviour {
       }
       for (int i = 0; i < lo.width; i++) {
         Block subBlock = lo.blocks[i, lo.height - 1];
-        if (!leftWall && subBlock != null && subBlock.SubLevel == null) {
+        if (!upWall && subBlock != null && subBlock.SubLevel == null) {
           if (!subBlock.Moving || subBlock.Anim != Block.AnimType.ENTER_EXIT) {
             double newXLoc = centerX - width / 2.0 + subDrawBlockWidth * i;
             if (flipH) {
@@ -942,7 +942,7 @@ public partial class Draw : MonoBehaviour {
           }
         }
         subBlock = lo.blocks[i, 0];
-        if (!rightWall && subBlock != null && subBlock.SubLevel == null) {
+        if (!downWall && subBlock != null && subBlock.SubLevel == null) {
           if (!subBlock.Moving || subBlock.Anim != Block.AnimType.ENTER_EXIT) {
             double newXLoc = centerX - width / 2.0 + subDrawBlockWidth * i;
             if (flipH) {
@@ -971,11 +971,11 @@ public partial class Draw : MonoBehaviour {
       SetDrawRect(newXLoc, centerY - height / 2.0, borderThickness, height);
       DrawTexture(instance.FullWhiteTex, borderColor);
     }
-    if (leftWall || infBorders || block.SubLevel.hubShortcutWon) {
+    if (upWall || infBorders || block.SubLevel.hubShortcutWon) {
       SetDrawRect(centerX - width / 2.0, centerY - height / 2.0, width, borderThickness);
       DrawTexture(instance.FullWhiteTex, borderColor);
     }
-    if (rightWall || infBorders || block.SubLevel.hubShortcutWon) {
+    if (downWall || infBorders || block.SubLevel.hubShortcutWon) {
       SetDrawRect(centerX - width / 2.0, centerY + height / 2.0 - borderThickness, width, borderThickness);
       DrawTexture(instance.FullWhiteTex, borderColor);
     }
