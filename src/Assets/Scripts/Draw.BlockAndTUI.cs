@@ -168,7 +168,7 @@ public partial class Draw : MonoBehaviour {
 
     int finalTotalWidth = 0;
     int finalfittingFontSize = 0;
-    int finalTotalWidthSoFar = 0;
+    int finalMaxAreaWidthSoFar = 0;
     int finalMaxAreaHeightSoFar = 0;
 
     //We're going to loop over potential ways to split the levels into rows,
@@ -204,7 +204,7 @@ public partial class Draw : MonoBehaviour {
       if(!(fittingFontSize * maxAreaHeightSoFar > maxHeight) && fittingFontSize >= finalfittingFontSize) {
         finalfittingFontSize = fittingFontSize;
         finalTotalWidth = totalWidth;
-        finalTotalWidthSoFar = maxAreaWidthSoFar;
+        finalMaxAreaWidthSoFar = maxAreaWidthSoFar;
         finalMaxAreaHeightSoFar = maxAreaHeightSoFar;
       }
 
@@ -214,7 +214,7 @@ public partial class Draw : MonoBehaviour {
       if(!(fittingFontSize * maxAreaWidthSoFar * cellYToX > maxWidth) && fittingFontSize >= finalfittingFontSize) {
         finalfittingFontSize = fittingFontSize;
         finalTotalWidth = totalWidth;
-        finalTotalWidthSoFar = maxAreaWidthSoFar;
+        finalMaxAreaWidthSoFar = maxAreaWidthSoFar;
         finalMaxAreaHeightSoFar = maxAreaHeightSoFar;
       }
     }
@@ -223,11 +223,11 @@ public partial class Draw : MonoBehaviour {
     int fontSize = finalfittingFontSize;
     float cSize = fontSize * Draw.cellYToX;
     float rSize = fontSize * Draw.cellYToH;
-    float iSize = (screenWidth - cSize * finalTotalWidthSoFar) / 2.0f;
-    float jSize = (screenHeight - rSize * finalMaxAreaHeightSoFar) / 2.0f;
+    float startX = (screenWidth - cSize * finalMaxAreaWidthSoFar) / 2.0f;
+    float startY = (screenHeight - rSize * finalMaxAreaHeightSoFar) / 2.0f;
 
-    float x = iSize;
-    float y = jSize;
+    float x = startX;
+    float y = startY;
     int tempWidth = 0;
     int tempHeight = 0;
     int tempTotalHeightInRow = 0;
@@ -240,7 +240,7 @@ public partial class Draw : MonoBehaviour {
       tempTotalHeightInRow = (int)Mathf.Max(tempTotalHeightInRow, level.height + 1);
       if (tempWidth >= finalTotalWidth) {
         tempWidth = 0;
-        x = iSize;
+        x = startX;
         tempHeight += tempTotalHeightInRow;
         y += tempTotalHeightInRow * rSize;
         tempTotalHeightInRow = 0;
@@ -256,9 +256,9 @@ public partial class Draw : MonoBehaviour {
   
   private static void TUIDrawLevel(Level level, float leftX, float topY, int fontSize) {
     //Set drawing parameters
-    Color bc = whiteColor;
+    Color levelColor = whiteColor;
     if (DrawStyle == DS.TUI_COLOR) {
-      bc = TUILevelColor(level);
+      levelColor = TUILevelColor(level);
     }
 
     float cellSizeX = fontSize * Draw.cellYToX;
@@ -271,7 +271,7 @@ public partial class Draw : MonoBehaviour {
     for (int i = 0; i < level.width; i++) {
       for (int j = 0; j < level.height; j++) {
         string c = ".";
-        Color c1 = bc;
+        Color c1 = levelColor;
         Color c2 = Color.clear;
         bool drawShadow = false;
 
@@ -388,7 +388,7 @@ public partial class Draw : MonoBehaviour {
     SetDrawRect(leftX, topY + (level.height/2 * cellSizeY), cellSizeX, cellSizeY);
     drawRect.height = cellSizeY * 2;
     drawRect.y -= cellSizeY;
-    DrawText(levelString, bc, TextAnchor.LowerCenter, fontSize, SquareFont.FixedWidth);
+    DrawText(levelString, levelColor, TextAnchor.LowerCenter, fontSize, SquareFont.FixedWidth);
   }
 
   private static string levelChar(Level level) {
@@ -685,19 +685,19 @@ public partial class Draw : MonoBehaviour {
       val -= 0.075f;
       float t = cloneIntensity(block, ticket.cloneFade);
       val += Mathf.Lerp(0.0f, 0.075f, t);
-      Color borderColor2 = HSVToRGBGUI(hue, sat, val, 1);
+      Color gridCellBorderColor = HSVToRGBGUI(hue, sat, val, 1);
       if (block.SubLevel.InfZone) { //Draw infzone only grid
-        borderColor2 = Color.white;
-        borderColor2.a = 0.1f;
+        gridCellBorderColor = Color.white;
+        gridCellBorderColor.a = 0.1f;
       }
       //Gridlines
       for (int i = 1; i < (int)lo.height; i++) {
         SetDrawRect(x - width / 2.0, y - height / 2.0 + height * ((float)i / (float)lo.height), width, gridCellBorderThickness);
-        DrawTexture(instance.FullWhiteTex, borderColor2);
+        DrawTexture(instance.FullWhiteTex, gridCellBorderColor);
       }
       for (int i = 1; i < (int)lo.width; i++) {
         SetDrawRect(x - width / 2.0 + width * ((float)i / (float)lo.width), y - height / 2.0, gridCellBorderThickness, height);
-        DrawTexture(instance.FullWhiteTex, borderColor2);
+        DrawTexture(instance.FullWhiteTex, gridCellBorderColor);
       }
     }
     if (BordersEnabled || Block.CoveringButton(block)) {
