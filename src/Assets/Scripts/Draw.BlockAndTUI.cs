@@ -186,9 +186,9 @@ public partial class Draw : MonoBehaviour {
       //have enough remaining space.
       foreach (Level level in tuiLevels) {
         totalWidthSoFar += level.width + 3; //Each Level needs to be separated by a space and have a border.
-        maxAreaHeightInRowSoFar = (int)Mathf.Max(maxAreaHeightInRowSoFar, level.height + 1); //Ensure the row has enough height for this level.
-        maxAreaWidthSoFar = (int)Mathf.Max(maxAreaWidthSoFar, totalWidthSoFar - 1); 
-        maxAreaHeightSoFar = (int)Mathf.Max(maxAreaHeightSoFar, totalHeightSoFar + maxAreaHeightInRowSoFar - 1);
+        maxAreaHeightInRowSoFar = Mathf.Max(maxAreaHeightInRowSoFar, level.height + 1); //Ensure the row has enough height for this level.
+        maxAreaWidthSoFar = Mathf.Max(maxAreaWidthSoFar, totalWidthSoFar - 1); 
+        maxAreaHeightSoFar = Mathf.Max(maxAreaHeightSoFar, totalHeightSoFar + maxAreaHeightInRowSoFar - 1);
 
         //If we have filled up a row, start a new one and accumulate the height we've done.
         if (totalWidthSoFar >= totalWidth) { //Fits
@@ -237,7 +237,7 @@ public partial class Draw : MonoBehaviour {
       TUIDrawLevel(level, x, y, fontSize);
       tempWidth += level.width + 3;
       x += cSize * (level.width + 3);
-      tempTotalHeightInRow = (int)Mathf.Max(tempTotalHeightInRow, level.height + 1);
+      tempTotalHeightInRow = Mathf.Max(tempTotalHeightInRow, level.height + 1);
       if (tempWidth >= finalTotalWidth) {
         tempWidth = 0;
         x = startX;
@@ -691,11 +691,11 @@ public partial class Draw : MonoBehaviour {
         gridCellBorderColor.a = 0.1f;
       }
       //Gridlines
-      for (int i = 1; i < (int)lo.height; i++) {
+      for (int i = 1; i < lo.height; i++) {
         SetDrawRect(x - width / 2.0, y - height / 2.0 + height * ((float)i / (float)lo.height), width, gridCellBorderThickness);
         DrawTexture(instance.FullWhiteTex, gridCellBorderColor);
       }
-      for (int i = 1; i < (int)lo.width; i++) {
+      for (int i = 1; i < lo.width; i++) {
         SetDrawRect(x - width / 2.0 + width * ((float)i / (float)lo.width), y - height / 2.0, gridCellBorderThickness, height);
         DrawTexture(instance.FullWhiteTex, gridCellBorderColor);
       }
