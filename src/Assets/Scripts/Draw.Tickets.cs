@@ -845,22 +845,22 @@ public partial class Draw : MonoBehaviour
         time = Util.QuadParabola(time);
 
         var margin_width = 0.2f;
-        var new_ys = Mathf.Lerp(1, 1 - margin_width, time);
-        var new_xs = Mathf.Lerp(1, 1 + (margin_width / 2), time);
+        var squash = Mathf.Lerp(1, 1 - margin_width, time);
+        var stretch = Mathf.Lerp(1, 1 + (margin_width / 2), time);
 
-        xs = new_xs;
-        ys = new_ys;
+        xs = stretch;
+        ys = squash;
     }
 
     static void SquishySlideY(out float xs, out float ys, float time) {
         time = Util.QuadParabola(time);
 
         var margin_width = 0.2f;
-        var new_ys = Mathf.Lerp(1, 1 - margin_width, time);
-        var new_xs = Mathf.Lerp(1, 1 + (margin_width / 2), time);
+        var squash = Mathf.Lerp(1, 1 - margin_width, time);
+        var stretch = Mathf.Lerp(1, 1 + (margin_width / 2), time);
 
-        xs = new_ys;
-        ys = new_xs;
+        xs = squash;
+        ys = stretch;
     }
 
 
