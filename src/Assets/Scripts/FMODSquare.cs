@@ -190,13 +190,13 @@ public class FMODSquare : MonoBehaviour
     {
         if (!DoFMODLogic)
             return;
-        float questOutT = 1;
+        float quitOutT = 1;
         if (World.QuitFadeOut)
-            questOutT = 1 - World.QuitFadeOutT / World.QuitFadeOutLength;
-        if (questOutT < 0)
-            questOutT = 0;
+            quitOutT = 1 - World.QuitFadeOutT / World.QuitFadeOutLength;
+        if (quitOutT < 0)
+            quitOutT = 0;
 
-        float musicVol = Mathf.Min(Prefs.MusicVolume / 100f, questOutT);
+        float musicVol = Mathf.Min(Prefs.MusicVolume / 100f, quitOutT);
         musicVol *= musicVol;
         Music.setVolume(musicVol);
 
