@@ -203,9 +203,9 @@ public class UndoManager : MonoBehaviour
             else
             {
                 UndoManager.Turn curTurn = past.Peek();
-                foreach(PlayerSwitch m in curTurn.playerSwitches)
+                foreach(PlayerSwitch ps in curTurn.playerSwitches)
                 {
-                    if(m.to == b)
+                    if(ps.to == b)
                     {
                         b.eyeXOffsetTo = 0.0f;
                         b.eyeYOffsetTo = 0.0f;
