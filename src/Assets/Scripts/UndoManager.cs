@@ -220,8 +220,8 @@ public class UndoManager : MonoBehaviour
                     {
                         if(m.block == b)
                         {
-                            b.eyeXOffsetTo = m.dx * 0.08f;
-                            b.eyeYOffsetTo = -m.dy * 0.08f;
+                            b.eyeXOffsetTo = m.dx * Block.moveEyeOffset;
+                            b.eyeYOffsetTo = -m.dy * Block.moveEyeOffset;
                             b.LookAnimT = 0.0f;
                         }
                     }
@@ -342,8 +342,8 @@ public class UndoManager : MonoBehaviour
 
             if(m.block.IsPlayer)
             {
-                m.block.eyeXOffsetTo = (m.dx * 0.08f);
-                m.block.eyeYOffsetTo = -(m.dy * 0.08f);
+                m.block.eyeXOffsetTo = (m.dx * Block.moveEyeOffset);
+                m.block.eyeYOffsetTo = -(m.dy * Block.moveEyeOffset);
                 m.block.LookAnimT = 0.0f;
                 if(m.fromFlipH != m.toFlipH)
                 {
