@@ -499,12 +499,12 @@ public class Block
             {
                 if (Mathf.Floor(old) != Mathf.Floor(CountingT))
                 {
-                    float val = (float) (numSolved - CountingDelta) / (numRequired - 1);
+                    float popT = (float) (numSolved - CountingDelta) / (numRequired - 1);
                     if (numRequired == 1)
-                        val = 1f;
+                        popT = 1f;
                     
                     if (!UnlockingSuppressSound)
-                        FMODSquare.PlayCelebrationPop(val);
+                        FMODSquare.PlayCelebrationPop(popT);
 
                     CountingScaleT = 1f;
                     CountingDelta--;
