@@ -251,9 +251,9 @@ public class Block
         }
         if (IsPlayer || Possessable)
         {
-            float num = Time.deltaTime * 13f;
-            eyeXOffset = Mathf.Lerp(eyeXOffset, eyeXOffsetTo, num);
-            eyeYOffset = Mathf.Lerp(eyeYOffset, eyeYOffsetTo, num);
+            float eyeLerpT = Time.deltaTime * 13f;
+            eyeXOffset = Mathf.Lerp(eyeXOffset, eyeXOffsetTo, eyeLerpT);
+            eyeYOffset = Mathf.Lerp(eyeYOffset, eyeYOffsetTo, eyeLerpT);
         }
 
         if (Moving)
