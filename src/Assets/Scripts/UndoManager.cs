@@ -161,7 +161,7 @@ public class UndoManager : MonoBehaviour
             foreach(Move m in t.moves)
             {
                 bool horiz = m.dx != 0;
-                Projection.DoSquishInPlace(m.block, horiz, 0.125f);
+                Projection.DoSquishInPlace(m.block, horiz, Projection.UndoSquishLength);
             }
         }
 
@@ -306,7 +306,7 @@ public class UndoManager : MonoBehaviour
                 if(Draw.DrawStyle == Draw.DS.QUICK_ANIM)
                 {
                     bool horiz = Mathf.Abs(m.dx) > Mathf.Abs(m.dy);
-                    Projection.DoSquishInPlace(m.block, horiz, 0.6f);
+                    Projection.DoSquishInPlace(m.block, horiz, Projection.QuickAnimSquishLength);
                     if(m.block.IsPlayer)
                     {
                         firstPlayerQuickAnimXOffset = m.AnimXOffset;
@@ -376,7 +376,7 @@ public class UndoManager : MonoBehaviour
             foreach(Move m in t.moves)
             {
                 bool horiz = m.dx != 0;
-                Projection.DoSquishInPlace(m.block, horiz, 0.125f);
+                Projection.DoSquishInPlace(m.block, horiz, Projection.UndoSquishLength);
             }
         }
 
