@@ -35,7 +35,7 @@ public class FastTravel
         Block FastTravelBlock = World.FindPlayerBlock();
         eyeXOffsetFrom = FastTravelBlock.eyeXOffset;
         eyeYOffsetFrom = FastTravelBlock.eyeYOffset;
-        eyeXOffsetTo = 0.08f;
+        eyeXOffsetTo = Block.moveEyeOffset;
         eyeYOffsetTo = 0;
     }
     public static void Update()

@@ -185,8 +185,8 @@ public class Movement {
             if (!World.MultiplePlayers()) {
                 Movement.WaitForMoveDirChange = true;
             }
-            playerBlock.eyeXOffsetTo = dx * 0.08f;
-            playerBlock.eyeYOffsetTo = -dy * 0.08f;
+            playerBlock.eyeXOffsetTo = dx * Block.moveEyeOffset;
+            playerBlock.eyeYOffsetTo = -dy * Block.moveEyeOffset;
             playerBlock.LookAnimT = 0;
             playerBlock.FaceAnimT = 0;
 
@@ -1372,8 +1372,8 @@ public class Movement {
             block.DrawXOffsetStart = offsetX;
             block.DrawYOffsetStart = offsetY;
 
-            block.eyeXOffsetTo = dx * 0.08f;
-            block.eyeYOffsetTo = -dy * 0.08f;
+            block.eyeXOffsetTo = dx * Block.moveEyeOffset;
+            block.eyeYOffsetTo = -dy * Block.moveEyeOffset;
             block.LookAnimT = 0;
         }
 
