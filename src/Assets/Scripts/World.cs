@@ -337,14 +337,14 @@ public class World : MonoBehaviour
 				Debug.LogWarning("Number of colors found: " + foundColors.Count);
 				
 				// sort by number (low)
-				List<HSV> highestToLowest = new List<HSV>();
+				List<HSV> lowestToHighest = new List<HSV>();
 				foreach (HSV hsv in foundColors.Keys)
 				{
-					highestToLowest.Add(hsv);
+					lowestToHighest.Add(hsv);
 				}
-				highestToLowest.Sort((a, b) => foundColors[a].CompareTo(foundColors[b]));
+				lowestToHighest.Sort((a, b) => foundColors[a].CompareTo(foundColors[b]));
 				
-				foreach (HSV hsv in highestToLowest)
+				foreach (HSV hsv in lowestToHighest)
 				{
 					int c = foundColors[hsv];
 					string s = colorScenes[hsv];
@@ -415,13 +415,13 @@ public class World : MonoBehaviour
 		}
 		
 		Block player = FindPlayerBlock();
-		bool na = Hub.puzzleData[currentLevelName].eyesJump;
-		bool nb = (player.SubLevel == null || !player.SubLevel.FilledWithWalls);
-		if (na && !nb)
+		bool eyesJumpSet = Hub.puzzleData[currentLevelName].eyesJump;
+		bool eyesJumpNeeded = (player.SubLevel == null || !player.SubLevel.FilledWithWalls);
+		if (eyesJumpSet && !eyesJumpNeeded)
 		{
 			Debug.LogWarning("eyesJump should not be set in " + currentLevelName);
 		}
-		else if (!na && nb)
+		else if (!eyesJumpSet && eyesJumpNeeded)
 		{
 			Debug.LogWarning("eyesJump should be set in " + currentLevelName);
 		}
