@@ -104,23 +104,23 @@ public class Level
     {
         if (World.InHub())
         {
-            bool flag = World.tempLevelPlayerIn == this;
-            if (hubAreaName == "Area_Index" && !flag && indexDisplayName != "Area_Index")
+            bool showName = World.tempLevelPlayerIn == this;
+            if (hubAreaName == "Area_Index" && !showName && indexDisplayName != "Area_Index")
             {
                 indexDisplayName = "Area_Index";
                 hubAreaNameT = 0f;
                 hubAreaNameTAtFull = 0f;
             }
-            if (flag)
+            if (showName)
             {
                 World.NexusAreaCameFrom = hubAreaName;
             }
             if (World.EndZoom && World.State != World.WS.Credits || (hubAreaName == "Area_Index" && indexDisplayName != "Area_Index"))
             {
                 hubAreaNameTAtFull = 0f;
-                flag = true;
+                showName = true;
             }
-            if (flag && hubAreaNameTAtFull < 1.8f)
+            if (showName && hubAreaNameTAtFull < 1.8f)
             {
                 hubAreaNameT += UnityEngine.Time.deltaTime * 1f;
                 if (hubAreaNameT > 1f)
@@ -141,7 +141,7 @@ public class Level
                     hubAreaNameT = 0f;
                 }
             }
-            if (!flag)
+            if (!showName)
             {
                 hubAreaNameTAtFull = 0f;
             }
