@@ -32,23 +32,23 @@ public class FastTravel
         moveT = 0;
         inputT = 0.0001f;
         ComputeNextAndPrevious();
-        Block FastTravelBlock = World.FindPlayerBlock();
-        eyeXOffsetFrom = FastTravelBlock.eyeXOffset;
-        eyeYOffsetFrom = FastTravelBlock.eyeYOffset;
+        Block player = World.FindPlayerBlock();
+        eyeXOffsetFrom = player.eyeXOffset;
+        eyeYOffsetFrom = player.eyeYOffset;
         eyeXOffsetTo = Block.moveEyeOffset;
         eyeYOffsetTo = 0;
     }
     public static void Update()
     {
-        Block FastTravelBlock = World.FindPlayerBlock();
+        Block player = World.FindPlayerBlock();
         moveT += Time.deltaTime * 1;
         if (moveT > 1)
             moveT = 1;
 
-        FastTravelBlock.eyeXOffsetTo = Mathf.Lerp(eyeXOffsetFrom, eyeXOffsetTo, moveT);
-        FastTravelBlock.eyeYOffsetTo = Mathf.Lerp(eyeYOffsetFrom, eyeYOffsetTo, moveT);
-        FastTravelBlock.eyeXOffset = FastTravelBlock.eyeXOffsetTo;
-        FastTravelBlock.eyeYOffset = FastTravelBlock.eyeYOffsetTo;
+        player.eyeXOffsetTo = Mathf.Lerp(eyeXOffsetFrom, eyeXOffsetTo, moveT);
+        player.eyeYOffsetTo = Mathf.Lerp(eyeYOffsetFrom, eyeYOffsetTo, moveT);
+        player.eyeXOffset = player.eyeXOffsetTo;
+        player.eyeYOffset = player.eyeYOffsetTo;
 
         if (Controls.confirmPressed || Controls.rightPressed)
         {
@@ -60,28 +60,28 @@ public class FastTravel
             }
             FMODSquare.PlayMenuSelect();
             State = WS.Playing;
-            FastTravelBlock.eyeXOffsetTo = 0;
-            FastTravelBlock.eyeYOffsetTo = 0;
-            FastTravelBlock.eyeXOffset = 0;
-            FastTravelBlock.eyeYOffset = 0;
-            FastTravelBlock.OuterLevel.hubAreaNameT = 0;
-            FastTravelBlock.OuterLevel.hubAreaNameTAtFull = 1000;
+            player.eyeXOffsetTo = 0;
+            player.eyeYOffsetTo = 0;
+            player.eyeXOffset = 0;
+            player.eyeYOffset = 0;
+            player.OuterLevel.hubAreaNameT = 0;
+            player.OuterLevel.hubAreaNameTAtFull = 1000;
             if (UndoManager.past.Count > 0)
             {
                 UndoManager.Move pastMove = UndoManager.past.Peek().moves[0];
-                if (FastTravelBlock.OuterLevel != pastMove.toLevel)
+                if (player.OuterLevel != pastMove.toLevel)
                 {
                     UndoManager.RegisterMove(new UndoManager.Move
                     {
-                        block = FastTravelBlock,
+                        block = player,
                         fromLevel = pastMove.toLevel,
                         fromX = pastMove.toX,
                         fromY = pastMove.toY,
                         fromFlipH = pastMove.toFlipH,
-                        toLevel = FastTravelBlock.OuterLevel,
-                        toX = FastTravelBlock.xpos,
-                        toY = FastTravelBlock.ypos,
-                        toFlipH = FastTravelBlock.FlipH,
+                        toLevel = player.OuterLevel,
+                        toX = player.xpos,
+                        toY = player.ypos,
+                        toFlipH = player.FlipH,
                         dx = 0,
                         dy = 0,
                         Nudge = true,
@@ -89,7 +89,7 @@ public class FastTravel
                         AnimYScale = 1,
                         AnimXOffset = 0,
                         AnimYOffset = 0,
-                        MovedSinceRestart = FastTravelBlock.MovedSinceRestart
+                        MovedSinceRestart = player.MovedSinceRestart
                     });
                     MoveCount++;
                     UndoManager.TurnCompletedDontPerform();
@@ -127,13 +127,13 @@ public class FastTravel
             if (dirs.Contains(Dir.Down))
                 dirs.Remove(Dir.Down);
         }
-        int dd = 0;
+        int dy = 0;
         if (dirs.Count > 0)
         {
             if (dirs[dirs.Count - 1] == Dir.Down)
-                dd = 1;
+                dy = 1;
             else if (dirs[dirs.Count - 1] == Dir.Up)
-                dd = -1;
+                dy = -1;
         }
         else
             inputT = 0;
@@ -143,23 +143,23 @@ public class FastTravel
             if (inputT >= max)
                 inputT -= max;
             else
-                dd = 0;
+                dy = 0;
         }
         if (dirs.Count > 0)
             inputT += Time.deltaTime;
-        if ((dd == -1 && upIndex != -1) || (dd == 1 && downIndex != -1))
+        if ((dy == -1 && upIndex != -1) || (dy == 1 && downIndex != -1))
         {
-            if (dd == -1)
+            if (dy == -1)
                 FTIndex = upIndex;
-            else if (dd == 1)
+            else if (dy == 1)
                 FTIndex = downIndex;
             MovePlayerToFTIndex();
-            if (dd < 0)
+            if (dy < 0)
                 FMODSquare.PlayMenuUp();
-            if (dd > 0)
+            if (dy > 0)
                 FMODSquare.PlayMenuDown();
             ComputeNextAndPrevious();
-            SaveFile.Current.RecentArea = FastTravelBlock.OuterLevel.hubAreaName;
+            SaveFile.Current.RecentArea = player.OuterLevel.hubAreaName;
         }
     }
     static void ComputeNextAndPrevious()
