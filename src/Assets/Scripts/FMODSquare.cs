@@ -204,10 +204,10 @@ public class FMODSquare : MonoBehaviour
         soundVol *= soundVol;
         SFX.setVolume(soundVol);
 
-        bool fastTravelThing = Draw.CameraMode == Draw.CM.Title && Draw.TitleStuck;
+        bool onTitle = Draw.CameraMode == Draw.CM.Title && Draw.TitleStuck;
         bool paused = World.State == World.WS.Paused
             && !PauseMenu.InBreakMenu()
-            && !fastTravelThing
+            && !onTitle
             && PauseMenu.Menu != PauseMenu.M.LanguageStartup;
         if (paused && !pause)
         {
@@ -227,14 +227,14 @@ public class FMODSquare : MonoBehaviour
         FMOD.Studio.System sys = RuntimeManager.StudioSystem;
         sys.setParameterByName("Reverse", World.AudioUndoMode ? 1 : 0);
 
-        bool creditsB = (World.State == World.WS.Credits || World.EndZoom) && !fastTravelThing && !paused;
-        if (creditsB && !credits)
+        bool inCredits = (World.State == World.WS.Credits || World.EndZoom) && !onTitle && !paused;
+        if (inCredits && !credits)
         {
             credits = true;
             Credits = RuntimeManager.CreateInstance(stringToGUID[CreditsRef]);
             Credits.start();
         }
-        else if (!creditsB && credits)
+        else if (!inCredits && credits)
         {
             credits = false;
             Credits.stop(STOP_MODE.ALLOWFADEOUT);
@@ -242,7 +242,7 @@ public class FMODSquare : MonoBehaviour
         }
 
         bool fastTravel = World.State == World.WS.FastTravel;
-        bool menuOpen = paused || creditsB;
+        bool menuOpen = paused || inCredits;
 
         string recentArea = SaveFile.Current.RecentArea ?? "Area_Intro";
         if (!AreaNameToFMODIndex.TryGetValue(recentArea, out int area))
@@ -259,13 +259,13 @@ public class FMODSquare : MonoBehaviour
             area = -1;
         }
 
-        if (fastTravelThing)
+        if (onTitle)
             area = 0;
         if (World.State == World.WS.Paused
             && PauseMenu.Menu == PauseMenu.M.LanguageStartup
             && !World.LanguageStartupAnim)
             area = -1;
-        if (creditsB)
+        if (inCredits)
             area = -1;
         if (World.currentLevelName == "custom_level")
             area = World.customLevelMusic;
@@ -297,7 +297,7 @@ public class FMODSquare : MonoBehaviour
         {
             AreaParams param = areaParams[currentArea];
             bool breaks = World.State == World.WS.Break || PauseMenu.InBreakMenu();
-            bool inPuzzle = !World.InHub() || fastTravelThing || fastTravel || breaks;
+            bool inPuzzle = !World.InHub() || onTitle || fastTravel || breaks;
             bool challengePuzzle = Hub.puzzleData.ContainsKey(World.currentLevelName) && Hub.puzzleData[World.currentLevelName].hard == 1;
             if (World.InHub() && SaveFile.Current.RecentArea == "Area_Challenge" && World.challengeMusicArea == -1 && Draw.CameraMode != Draw.CM.Title)
             {
@@ -305,13 +305,13 @@ public class FMODSquare : MonoBehaviour
                 challengePuzzle = true;
             }
             Area.setParameterByID(param.InPuzzle, inPuzzle ? 1 : 0.05f);
-            Area.setParameterByID(param.PlayerOutside, World.PlayerOutside || fastTravelThing || fastTravel ? 1 : 0);
+            Area.setParameterByID(param.PlayerOutside, World.PlayerOutside || onTitle || fastTravel ? 1 : 0);
             bool inVoid = World.WentToInfZone;
             Area.setParameterByID(param.Paused, menuOpen || inVoid ? 1 : 0);
             Area.setParameterByID(param.ChallengePuzzle, challengePuzzle ? 1 : 0);
             Area.setParameterByID(param.InTheVoid, inVoid ? 1 : 0);
             if (currentArea == 0)
-                Area.setParameterByID(Area0Title, fastTravelThing ? 1 : 0);
+                Area.setParameterByID(Area0Title, onTitle ? 1 : 0);
         }
 
         SetAreaPaused(menuOpen);
@@ -359,10 +359,10 @@ public class FMODSquare : MonoBehaviour
     }
     public static void PlayHopIn(int hard)
     {
-        string re = HopIntoPuzzleRef;
-        if (hard == 1) re = ChallengeOneShotRef;
-        if (hard == 2) re = SpecialOneShotRef;
-        StartAndRelease(re);
+        string eventRef = HopIntoPuzzleRef;
+        if (hard == 1) eventRef = ChallengeOneShotRef;
+        if (hard == 2) eventRef = SpecialOneShotRef;
+        StartAndRelease(eventRef);
     }
     public static void PlayHopOut()
     {
