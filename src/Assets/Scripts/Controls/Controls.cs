@@ -132,10 +132,10 @@ public class Controls
     public static void Update()
     {
         // Save past frame values so that we can detect a keypress and whether it was pressed or held
-        bool upPrevius = up;
-        bool downPrevius = down;
-        bool leftPrevius = left;
-        bool rightPrevius = right;
+        bool upPrevious = up;
+        bool downPrevious = down;
+        bool leftPrevious = left;
+        bool rightPrevious = right;
         // Rebindable
         up = ReadValue(upR) || ReadValue(upN);
         upPressed = upR.triggered || upN.triggered;
@@ -171,22 +171,22 @@ public class Controls
             if (ang < 0) ang += 360;
             if (ang == 0)
             {
-                if (!rightPrevius) rightPressed = true;
+                if (!rightPrevious) rightPressed = true;
                 right = true;
             }
             else if (ang == 90)
             {
-                if (!downPrevius) downPressed = true;
+                if (!downPrevious) downPressed = true;
                 down = true;
             }
             else if (ang == 180)
             {
-                if (!leftPrevius) leftPressed = true;
+                if (!leftPrevious) leftPressed = true;
                 left = true;
             }
             else if (ang == 270)
             {
-                if (!upPrevius) upPressed = true;
+                if (!upPrevious) upPressed = true;
                 up = true;
             }
         }
