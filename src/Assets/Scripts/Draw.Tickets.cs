@@ -163,7 +163,7 @@ public partial class Draw : MonoBehaviour
         {
             for (int l = 0; l < subLevel.blockList.Count; l++)
             {
-                var block2 = subLevel.blockList[l];
+                var child = subLevel.blockList[l];
 
                 // we must filter out the block we just possessed
                 // this currently happens every time we possess something
@@ -171,7 +171,7 @@ public partial class Draw : MonoBehaviour
                 // and then when the possession has not happend yet, we still have this new thing glued to
                 // the cursor and it ends up drawn over the player block because things here are always drawn
                 // under
-                if (wallsOnly && block2.SubLevel != null)
+                if (wallsOnly && child.SubLevel != null)
                     continue;
 
                 // #block shadows are better, but only really work for walls
@@ -180,19 +180,19 @@ public partial class Draw : MonoBehaviour
                 // its position never changes (but its height / width does change)
                 // in the interest of shipping faster, we approximate the above by 
                 // just determining if a wall is going to get drawn
-                if (block2.DrawIsPlayer && World.State == World.WS.FastTravel)
+                if (child.DrawIsPlayer && World.State == World.WS.FastTravel)
                     continue;
 
-                if (block2.SubLevel != null || !WallShadowCull(block2))
+                if (child.SubLevel != null || !WallShadowCull(child))
                 {
-                    double scaleX = blocksPerTileInChildLevelScaleX * block2.DrawXScale;
-                    double scaleY = blocksPerTileInChildLevelScaleY * block2.DrawYScale;
+                    double scaleX = blocksPerTileInChildLevelScaleX * child.DrawXScale;
+                    double scaleY = blocksPerTileInChildLevelScaleY * child.DrawYScale;
                     if (scaleX >= minDrawSize || scaleY >= minDrawSize)
                     {
-                        int bx = block2.xpos;
-                        int by = block2.ypos;
-                        double drawOffsetX = block2.DrawXOffset * blocksPerTileInChildLevelScaleX;
-                        double drawOffsetY = block2.DrawYOffset * blocksPerTileInChildLevelScaleY;
+                        int bx = child.xpos;
+                        int by = child.ypos;
+                        double drawOffsetX = child.DrawXOffset * blocksPerTileInChildLevelScaleX;
+                        double drawOffsetY = child.DrawYOffset * blocksPerTileInChildLevelScaleY;
                         if (ticket.flipH)
                         {
                             bx = subLevel.width - 1 - bx;
@@ -202,7 +202,7 @@ public partial class Draw : MonoBehaviour
                         double childShadowX = leftEdge + (bx + 0.5f) * blocksPerTileInChildLevelScaleX + drawOffsetX;
                         double childShadowY = topEdge - (by + 0.5f) * blocksPerTileInChildLevelScaleY + drawOffsetY;
 
-                        if (ShouldSimpleSlide(ticket, block2))
+                        if (ShouldSimpleSlide(ticket, child))
                         {
                             scaleX = blocksPerTileInChildLevelScaleX;
                             scaleY = blocksPerTileInChildLevelScaleY;
@@ -210,18 +210,18 @@ public partial class Draw : MonoBehaviour
                             float xs = 1.0f;
                             float ys = 1.0f;
 
-                            bool slideX = block2.xpos == 0 || block2.xpos == subLevel.width - 1;
-                            bool slideY = block2.ypos == 0 || block2.ypos == subLevel.height - 1;
+                            bool slideX = child.xpos == 0 || child.xpos == subLevel.width - 1;
+                            bool slideY = child.ypos == 0 || child.ypos == subLevel.height - 1;
 
                             if (slideX && slideY)
                             {
-                                if (Mathf.Abs(block2.DrawXOffset) > Mathf.Abs(block2.DrawYOffset))
+                                if (Mathf.Abs(child.DrawXOffset) > Mathf.Abs(child.DrawYOffset))
                                     slideY = false;
                                 else
                                     slideX = false;
                             }
 
-                            if (slideX && block2.DrawXOffset != 0)
+                            if (slideX && child.DrawXOffset != 0)
                             {
                                 // the scale is sitting on the wall behind so 
                                 // get rid of all offset
@@ -230,7 +230,7 @@ public partial class Draw : MonoBehaviour
 
                                 // move block by width times how offset it was
                                 // and times 1-animt/animlength
-                                double offsetX = Mathf.Lerp(Mathf.Sign(block2.DrawXOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleX;
+                                double offsetX = Mathf.Lerp(Mathf.Sign(child.DrawXOffsetStart), 0f, child.AnimT / child.AnimLength) * blocksPerTileInChildLevelScaleX;
                                 if (ticket.flipH)
                                     offsetX *= -1;
 
@@ -239,13 +239,13 @@ public partial class Draw : MonoBehaviour
                                 SquishySlideX(out xs, out ys, AnimT / AnimLength);
                             }
 
-                            if (slideY && block2.DrawYOffset != 0)
+                            if (slideY && child.DrawYOffset != 0)
                             {
                                 // the scale is sitting on the wall behind
                                 childShadowX -= drawOffsetX;
                                 childShadowY -= drawOffsetY;
 
-                                double offsetY = Mathf.Lerp(Mathf.Sign(block2.DrawYOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleY;
+                                double offsetY = Mathf.Lerp(Mathf.Sign(child.DrawYOffsetStart), 0f, child.AnimT / child.AnimLength) * blocksPerTileInChildLevelScaleY;
 
                                 childShadowY += offsetY;
 
@@ -256,7 +256,7 @@ public partial class Draw : MonoBehaviour
                             scaleX *= xs;
                             scaleY *= ys;
                         }
-                        DrawBlockShadow(childShadowX, childShadowY, scaleX, scaleY, block2, ticket.flipH, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY);
+                        DrawBlockShadow(childShadowX, childShadowY, scaleX, scaleY, child, ticket.flipH, blocksPerTileInChildLevelScaleX, blocksPerTileInChildLevelScaleY);
                     }
                 }
             }
@@ -280,31 +280,31 @@ public partial class Draw : MonoBehaviour
         // WALLS
         for (int l = 0; l < subLevel.blockList.Count; l++)
         {
-            var block2 = subLevel.blockList[l];
+            var child = subLevel.blockList[l];
 
-            if (wallsOnly && block2.SubLevel != null)
+            if (wallsOnly && child.SubLevel != null)
                 continue;
 
 
             //to hide eyes jump
-            if ((Controls.devShrinkScreenDown && !World.ScreenshottingBlocks && block2.DrawIsPlayer && block2.PlayerOrder == 0 && block2.SubLevel != null && block2.SubLevel.FilledWithWalls && eyesJumpHack) && (FocusBlock == null || !FocusBlock.IsPlayer || World.ScreenshottingBlocks))
+            if ((Controls.devShrinkScreenDown && !World.ScreenshottingBlocks && child.DrawIsPlayer && child.PlayerOrder == 0 && child.SubLevel != null && child.SubLevel.FilledWithWalls && eyesJumpHack) && (FocusBlock == null || !FocusBlock.IsPlayer || World.ScreenshottingBlocks))
                 continue;
 
 
 
-            if (panicking & block2.Moving)
+            if (panicking & child.Moving)
                 continue;
 
-            double scaleX2 = blocksPerTileInChildLevelScaleX * block2.DrawXScale;
-            double scaleY2 = blocksPerTileInChildLevelScaleY * block2.DrawYScale;
+            double scaleX2 = blocksPerTileInChildLevelScaleX * child.DrawXScale;
+            double scaleY2 = blocksPerTileInChildLevelScaleY * child.DrawYScale;
 
             if (scaleX2 < minDrawSize && scaleY2 < minDrawSize)
                 continue;
 
-            int moveX = block2.xpos;
-            int moveY = block2.ypos;
-            double moveOffsetX = block2.DrawXOffset * blocksPerTileInChildLevelScaleX;
-            double moveOffsetY = block2.DrawYOffset * blocksPerTileInChildLevelScaleY;
+            int moveX = child.xpos;
+            int moveY = child.ypos;
+            double moveOffsetX = child.DrawXOffset * blocksPerTileInChildLevelScaleX;
+            double moveOffsetY = child.DrawYOffset * blocksPerTileInChildLevelScaleY;
             if (ticket.flipH)
             {
                 moveX = subLevel.width - 1 - moveX;
@@ -326,7 +326,7 @@ public partial class Draw : MonoBehaviour
             if (clamp && !(childX + scaleX2 / 2 > clampRect.xMin - 2 && childX - scaleX2 / 2 < clampRect.xMax + 2 && childY + scaleY2 / 2 > clampRect.yMin - 2 && childY - scaleY2 / 2 < clampRect.yMax + 2))
                 continue;
 
-            bool simpleSlide = ShouldSimpleSlide(ticket, block2);
+            bool simpleSlide = ShouldSimpleSlide(ticket, child);
             if (simpleSlide)
             {
                 scaleX2 = blocksPerTileInChildLevelScaleX;
@@ -335,18 +335,18 @@ public partial class Draw : MonoBehaviour
                 float xs = 1.0f;
                 float ys = 1.0f;
 
-                bool slideX = block2.xpos == 0 || block2.xpos == subLevel.width - 1;
-                bool slideY = block2.ypos == 0 || block2.ypos == subLevel.height - 1;
+                bool slideX = child.xpos == 0 || child.xpos == subLevel.width - 1;
+                bool slideY = child.ypos == 0 || child.ypos == subLevel.height - 1;
 
                 if (slideX && slideY)
                 {
-                    if (Mathf.Abs(block2.DrawXOffset) > Mathf.Abs(block2.DrawYOffset))
+                    if (Mathf.Abs(child.DrawXOffset) > Mathf.Abs(child.DrawYOffset))
                         slideY = false;
                     else
                         slideX = false;
                 }
 
-                if (slideX && block2.DrawXOffset != 0)
+                if (slideX && child.DrawXOffset != 0)
                 {
                     // the scale is sitting on the wall behind so 
                     // get rid of all offset
@@ -355,7 +355,7 @@ public partial class Draw : MonoBehaviour
 
                     // move block by width times how offset it was
                     // and times 1-animt/animlength
-                    double offsetX = Mathf.Lerp(Mathf.Sign(block2.DrawXOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleX;
+                    double offsetX = Mathf.Lerp(Mathf.Sign(child.DrawXOffsetStart), 0f, child.AnimT / child.AnimLength) * blocksPerTileInChildLevelScaleX;
                     if (ticket.flipH)
                         offsetX *= -1;
 
@@ -364,13 +364,13 @@ public partial class Draw : MonoBehaviour
                     SquishySlideX(out xs, out ys, AnimT / AnimLength);
                 }
 
-                if (slideY && block2.DrawYOffset != 0)
+                if (slideY && child.DrawYOffset != 0)
                 {
                     // the scale is sitting on the wall behind
                     childX -= moveOffsetX;
                     childY -= moveOffsetY;
 
-                    double offsetY = Mathf.Lerp(Mathf.Sign(block2.DrawYOffsetStart), 0f, block2.AnimT / block2.AnimLength) * blocksPerTileInChildLevelScaleY;
+                    double offsetY = Mathf.Lerp(Mathf.Sign(child.DrawYOffsetStart), 0f, child.AnimT / child.AnimLength) * blocksPerTileInChildLevelScaleY;
 
                     childY += offsetY;
 
@@ -384,7 +384,7 @@ public partial class Draw : MonoBehaviour
 
             // goal blocks and player blocks without levels do get drawn here
             // also covers walls
-            if (block2.SubLevel == null)
+            if (child.SubLevel == null)
             {
                 // simple slide is true when sliding and entirely static, not spikes etc
                 if (simpleSlide)
@@ -394,14 +394,14 @@ public partial class Draw : MonoBehaviour
                     EnableClampAndStack(ticket.x - ticket.width / 2, ticket.y - ticket.height / 2, ticket.width, ticket.height);
                 }
 
-                DrawWall(childX, childY, scaleX2, scaleY2, block2, ticket.flipH, wallColor);
+                DrawWall(childX, childY, scaleX2, scaleY2, child, ticket.flipH, wallColor);
 
                 // draw goal faces that are the non moving kind,
                 // note there is a separate bit for the faces on the sliding walls because
                 // they need to show up on top of the walls
-                if (block2.Possessable || block2.IsPlayer)
+                if (child.Possessable || child.IsPlayer)
                 {
-                    DrawFace((float)childX, (float)childY, (float)scaleX2, (float)scaleY2, block2, ticket.flipH, false, false);
+                    DrawFace((float)childX, (float)childY, (float)scaleX2, (float)scaleY2, child, ticket.flipH, false, false);
                 }
 
                 if (simpleSlide)
@@ -412,14 +412,14 @@ public partial class Draw : MonoBehaviour
                 DrawTicket newTicket = new DrawTicket
                 {
                     type = DrawTicketType.BlockBacking,
-                    block = block2,
+                    block = child,
                     x = childX,
                     y = childY,
                     width = scaleX2,
                     height = scaleY2,
                     staticWidth = blocksPerTileInChildLevelScaleX,
                     staticHeight = blocksPerTileInChildLevelScaleY,
-                    flipH = !(ticket.flipH == block2.FlipH),
+                    flipH = !(ticket.flipH == child.FlipH),
                     phantom = ticket.phantom,
                     depth = ticket.depth + 1,
                     clamp = ticket.clamp,
@@ -437,17 +437,17 @@ public partial class Draw : MonoBehaviour
                     StackClampTicket(ref newTicket, ticket.x, ticket.y, ticket.width, ticket.height);
                 }
 
-                if (block2.Moving && block2.Anim == Block.AnimType.BUMP)
+                if (child.Moving && child.Anim == Block.AnimType.BUMP)
                 {
                     qBump.Enqueue(newTicket);
                 }
-                else if (block2.Moving)
+                else if (child.Moving)
                 {
                     if (newTicket.phantom)
                     {
                         qPhantMove.Enqueue(newTicket);
                     }
-                    else if (block2.DrawXScaleStart < 1)
+                    else if (child.DrawXScaleStart < 1)
                     {
                         qMoveSmall.Enqueue(newTicket);
                     }
