@@ -295,10 +295,10 @@ public partial class Draw : MonoBehaviour
             if (panicking & child.Moving)
                 continue;
 
-            double scaleX2 = blocksPerTileInChildLevelScaleX * child.DrawXScale;
-            double scaleY2 = blocksPerTileInChildLevelScaleY * child.DrawYScale;
+            double scaleX = blocksPerTileInChildLevelScaleX * child.DrawXScale;
+            double scaleY = blocksPerTileInChildLevelScaleY * child.DrawYScale;
 
-            if (scaleX2 < minDrawSize && scaleY2 < minDrawSize)
+            if (scaleX < minDrawSize && scaleY < minDrawSize)
                 continue;
 
             int moveX = child.xpos;
@@ -314,23 +314,23 @@ public partial class Draw : MonoBehaviour
             double childX = leftEdge + (moveX + 0.5f) * blocksPerTileInChildLevelScaleX + moveOffsetX;
             double childY = topEdge - (moveY + 0.5f) * blocksPerTileInChildLevelScaleY + moveOffsetY;
 
-            if (!RectOnScreen(childX, childY, scaleX2 * 3, scaleY2 * 3))
+            if (!RectOnScreen(childX, childY, scaleX * 3, scaleY * 3))
                 continue;
 
             if (subLevel.width % 2 == 0 && moveX == subLevel.width / 2 - 1)
-                scaleX2 += 0.5f;
+                scaleX += 0.5f;
 
             if (subLevel.height % 2 == 0 && moveY == subLevel.height / 2 - 1)
-                scaleY2 += 0.5f;
+                scaleY += 0.5f;
 
-            if (clamp && !(childX + scaleX2 / 2 > clampRect.xMin - 2 && childX - scaleX2 / 2 < clampRect.xMax + 2 && childY + scaleY2 / 2 > clampRect.yMin - 2 && childY - scaleY2 / 2 < clampRect.yMax + 2))
+            if (clamp && !(childX + scaleX / 2 > clampRect.xMin - 2 && childX - scaleX / 2 < clampRect.xMax + 2 && childY + scaleY / 2 > clampRect.yMin - 2 && childY - scaleY / 2 < clampRect.yMax + 2))
                 continue;
 
             bool simpleSlide = ShouldSimpleSlide(ticket, child);
             if (simpleSlide)
             {
-                scaleX2 = blocksPerTileInChildLevelScaleX;
-                scaleY2 = blocksPerTileInChildLevelScaleY;
+                scaleX = blocksPerTileInChildLevelScaleX;
+                scaleY = blocksPerTileInChildLevelScaleY;
 
                 float xs = 1.0f;
                 float ys = 1.0f;
@@ -378,8 +378,8 @@ public partial class Draw : MonoBehaviour
 
                 }
 
-                scaleX2 *= xs;
-                scaleY2 *= ys;
+                scaleX *= xs;
+                scaleY *= ys;
             }
 
             // goal blocks and player blocks without levels do get drawn here
@@ -394,14 +394,14 @@ public partial class Draw : MonoBehaviour
                     EnableClampAndStack(ticket.x - ticket.width / 2, ticket.y - ticket.height / 2, ticket.width, ticket.height);
                 }
 
-                DrawWall(childX, childY, scaleX2, scaleY2, child, ticket.flipH, wallColor);
+                DrawWall(childX, childY, scaleX, scaleY, child, ticket.flipH, wallColor);
 
                 // draw goal faces that are the non moving kind,
                 // note there is a separate bit for the faces on the sliding walls because
                 // they need to show up on top of the walls
                 if (child.Possessable || child.IsPlayer)
                 {
-                    DrawFace((float)childX, (float)childY, (float)scaleX2, (float)scaleY2, child, ticket.flipH, false, false);
+                    DrawFace((float)childX, (float)childY, (float)scaleX, (float)scaleY, child, ticket.flipH, false, false);
                 }
 
                 if (simpleSlide)
@@ -415,8 +415,8 @@ public partial class Draw : MonoBehaviour
                     block = child,
                     x = childX,
                     y = childY,
-                    width = scaleX2,
-                    height = scaleY2,
+                    width = scaleX,
+                    height = scaleY,
                     staticWidth = blocksPerTileInChildLevelScaleX,
                     staticHeight = blocksPerTileInChildLevelScaleY,
                     flipH = !(ticket.flipH == child.FlipH),
