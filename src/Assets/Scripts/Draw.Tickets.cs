@@ -472,10 +472,10 @@ public partial class Draw : MonoBehaviour
                 if (phant.exitedFrom == ticket.block && DrawStyle != DS.GRID)
                     continue;
 
-                double scaleX3 = blocksPerTileInChildLevelScaleX * phant.xScale;
-                double scaleY3 = blocksPerTileInChildLevelScaleY * phant.yScale;
+                double scaleX = blocksPerTileInChildLevelScaleX * phant.xScale;
+                double scaleY = blocksPerTileInChildLevelScaleY * phant.yScale;
 
-                if (scaleX3 < minDrawSize && scaleY3 < minDrawSize)
+                if (scaleX < minDrawSize && scaleY < minDrawSize)
                     continue;
 
                 int phantX = phant.xpos;
@@ -491,18 +491,18 @@ public partial class Draw : MonoBehaviour
                 double phantChildX = leftEdge + (phantX + 0.5f) * blocksPerTileInChildLevelScaleX + offX;
                 double phantChildY = topEdge - (phantY + 0.5f) * blocksPerTileInChildLevelScaleY + offY;
 
-                if (!RectOnScreen(phantChildX, phantChildY, scaleX3 * 3, scaleY3 * 3))
+                if (!RectOnScreen(phantChildX, phantChildY, scaleX * 3, scaleY * 3))
                     continue;
 
-                if (clamp && !(phantChildX + scaleX3 / 2 > clampRect.xMin - 2 && phantChildX - scaleX3 / 2 < clampRect.xMax + 2 && phantChildY + scaleY3 / 2 > clampRect.yMin - 2 && phantChildY - scaleY3 / 2 < clampRect.yMax + 2))
+                if (clamp && !(phantChildX + scaleX / 2 > clampRect.xMin - 2 && phantChildX - scaleX / 2 < clampRect.xMax + 2 && phantChildY + scaleY / 2 > clampRect.yMin - 2 && phantChildY - scaleY / 2 < clampRect.yMax + 2))
                     continue;
 
                 bool simpleSlide = phant.exiting || (phant.face && phant.faceBlockForJustEnteredArray != null && phant.faceBlockForJustEnteredArray.justEnteredArray != null && phant.faceBlockForJustEnteredArray.justEnteredArray[0] != ticket.block);
 
                 if (simpleSlide)
                 {
-                    scaleX3 = blocksPerTileInChildLevelScaleX;
-                    scaleY3 = blocksPerTileInChildLevelScaleY;
+                    scaleX = blocksPerTileInChildLevelScaleX;
+                    scaleY = blocksPerTileInChildLevelScaleY;
 
                     float xs = 1.0f;
                     float ys = 1.0f;
@@ -533,8 +533,8 @@ public partial class Draw : MonoBehaviour
                         SquishySlideY(out xs, out ys, AnimT / AnimLength);
                     }
 
-                    scaleX3 *= xs;
-                    scaleY3 *= ys;
+                    scaleX *= xs;
+                    scaleY *= ys;
                 }
 
                 if (phant.face)
@@ -546,8 +546,8 @@ public partial class Draw : MonoBehaviour
                         block = phant.block,
                         x = phantChildX,
                         y = phantChildY,
-                        width = scaleX3,
-                        height = scaleY3,
+                        width = scaleX,
+                        height = scaleY,
                         flipH = !(!(ticket.flipH == phant.block.FlipH) == phant.block.FlipH),
                         facePhantom = true,
                         depth = ticket.depth + 1,
@@ -574,10 +574,10 @@ public partial class Draw : MonoBehaviour
                             // so just redraw a backing
                             EnableClampAndStack(ticket.x - ticket.width / 2, ticket.y - ticket.height / 2, ticket.width, ticket.height);
                         }
-                        DrawWall(phantChildX, phantChildY, scaleX3, scaleY3, phant.block, ticket.flipH, wallColor);
+                        DrawWall(phantChildX, phantChildY, scaleX, scaleY, phant.block, ticket.flipH, wallColor);
                         if (phant.block.Possessable || phant.block.IsPlayer)
                         {
-                            DrawFace((float)phantChildX, (float)phantChildY, (float)scaleX3, (float)scaleY3, phant.block, ticket.flipH, false, false);
+                            DrawFace((float)phantChildX, (float)phantChildY, (float)scaleX, (float)scaleY, phant.block, ticket.flipH, false, false);
                         }
 
                         if (simpleSlide)
@@ -591,8 +591,8 @@ public partial class Draw : MonoBehaviour
                             block = phant.block,
                             x = phantChildX,
                             y = phantChildY,
-                            width = scaleX3,
-                            height = scaleY3,
+                            width = scaleX,
+                            height = scaleY,
                             staticWidth = blocksPerTileInChildLevelScaleX,
                             staticHeight = blocksPerTileInChildLevelScaleY,
                             flipH = !(ticket.flipH == !(phant.block.FlipH == phant.block.FadeFlipH)), // has to alter FlipH but not FadeFlipH -- for some reason
