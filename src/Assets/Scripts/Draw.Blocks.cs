@@ -151,7 +151,7 @@ public partial class Draw : MonoBehaviour {
         }
 
 
-        bool exitBlockFound = AnimT/AnimLength < 0.5f;
+        bool firstHalfOfAnim = AnimT/AnimLength < 0.5f;
         var playerBlock = World.FindPlayerBlock();
         var focusedOnNewBlock = false;
         if (World.trailerEndPlayer) {
@@ -190,7 +190,7 @@ public partial class Draw : MonoBehaviour {
         && playerBlock.justEnteredArray[0] != playerBlock.justEnteredArray[0].SubLevel.GetExitBlock()
         ) {
             focusedOnNewBlock = true;
-            if (exitBlockFound && World.State == World.WS.Playing) {
+            if (firstHalfOfAnim && World.State == World.WS.Playing) {
                 FocusBlock = playerBlock.justEnteredArray[0];
             } else {
                 FocusBlock = playerBlock.OuterLevel.GetExitBlock();
@@ -553,7 +553,7 @@ public partial class Draw : MonoBehaviour {
                 && prevBlock.justEnteredArray[levelsUp - i].SubLevel == oldLevelObject
                 && prevBlock.justEnteredArray[levelsUp - i] != prevBlock.justEnteredArray[levelsUp - i].SubLevel.GetExitBlock()
                 ) {
-                    if (exitBlockFound) {
+                    if (firstHalfOfAnim) {
                         currentBlock = prevBlock.justEnteredArray[levelsUp - i];
                     } else {
                         currentBlock = oldLevelObject.GetExitBlock();
@@ -584,7 +584,7 @@ public partial class Draw : MonoBehaviour {
                 && playerBlock.justEnteredArray[levelsUp+1].SubLevel == oldLevelObject
                 && playerBlock.justEnteredArray[levelsUp+1] != playerBlock.justEnteredArray[levelsUp+1].SubLevel.GetExitBlock()
                 ) {
-                    if (exitBlockFound) {
+                    if (firstHalfOfAnim) {
                         currentBlock = playerBlock.justEnteredArray[levelsUp+1];
                     } else {
                         currentBlock = oldLevelObject.GetExitBlock();
