@@ -107,9 +107,9 @@ public partial class Draw : MonoBehaviour {
                 }
             }
             var gridBlockSize = gridMaxBlockSize;
-            var gridBlockSizeX = gridMaxBlockSize;
+            var gridBlockSizeY = gridMaxBlockSize;
             tuiX += (tuiW - gridBlockSize*gridMaxCols)/2;
-            tuiY += (tuiH - gridBlockSizeX*gridMaxRows)/2;
+            tuiY += (tuiH - gridBlockSizeY*gridMaxRows)/2;
 
             var columnNum = 0;
             var rowNum = 0;
@@ -118,11 +118,11 @@ public partial class Draw : MonoBehaviour {
                     type = DrawTicketType.BlockBacking,
                     block = level.GetExitBlock(),
                     x = tuiX - tuiW/2 + columnNum*gridBlockSize + gridBlockSize/2,
-                    y = tuiY - tuiH/2 + rowNum*gridBlockSizeX + gridBlockSizeX/2,
+                    y = tuiY - tuiH/2 + rowNum*gridBlockSizeY + gridBlockSizeY/2,
                     width = gridBlockSize*0.8f,
-                    height = gridBlockSizeX*0.8f,
+                    height = gridBlockSizeY*0.8f,
                     staticWidth = gridBlockSize*0.8f,
-                    staticHeight = gridBlockSizeX*0.8f,
+                    staticHeight = gridBlockSizeY*0.8f,
                     flipH = false,
                     depth = 0,
                     parents = new Block[0],
@@ -798,7 +798,7 @@ public partial class Draw : MonoBehaviour {
 
         if (World.State == World.WS.Break || PauseMenu.InBreakMenu()) {
             var breakBlockSize = Mathf.Min(screenWidth, screenHeight)*Break.blockSize;
-            var breakBlockXSize = breakBlockSize;
+            var breakBlockYSize = breakBlockSize;
 
             for (int i = 0; i < Break.breakBlocks.Count; i += 1) {
                 if (Break.transitionT < 0.5f) {
@@ -808,9 +808,9 @@ public partial class Draw : MonoBehaviour {
                 var visible = breakBlock.visible;
                 if (visible) {
                     var width = breakBlockSize*breakBlock.w;
-                    var height = breakBlockXSize*breakBlock.h;
+                    var height = breakBlockYSize*breakBlock.h;
                     var x = screenWidth/2 + (breakBlock.x - Break.camX)*breakBlockSize;
-                    var y = screenHeight/2 + (breakBlock.y - Break.camY)*breakBlockXSize;
+                    var y = screenHeight/2 + (breakBlock.y - Break.camY)*breakBlockYSize;
                     var ticket = new DrawTicket {
                         x = x,
                         y = y,
@@ -862,9 +862,9 @@ public partial class Draw : MonoBehaviour {
                 block = block.OuterLevel.GetExitBlock();
             }
             var x3 = screenWidth/2 + (Break.playerX - Break.camX)*breakBlockSize;
-            var y3 = screenHeight/2 + (Break.playerY - Break.camY)*breakBlockXSize;
+            var y3 = screenHeight/2 + (Break.playerY - Break.camY)*breakBlockYSize;
             var width3 = breakBlockSize*Break.playerW;
-            var height3 = breakBlockXSize*Break.playerH;
+            var height3 = breakBlockYSize*Break.playerH;
             if (Break.bigMode) {
                 width3 *= 2;
                 height3 *= 2;
