@@ -832,9 +832,9 @@ public partial class Draw : MonoBehaviour {
                     qStill.Enqueue(ticket);
                 }
             }
-            DrawTicket ticket2;
-            while ((ticket2 = Dequeue()) != null) {
-                ProcessTicket(ticket2);
+            DrawTicket queued;
+            while ((queued = Dequeue()) != null) {
+                ProcessTicket(queued);
                 DisableClamp();
             }
 
@@ -861,36 +861,36 @@ public partial class Draw : MonoBehaviour {
             if (block.SubLevel == null) {
                 block = block.OuterLevel.GetExitBlock();
             }
-            var x3 = screenWidth/2 + (Break.playerX - Break.camX)*breakBlockSize;
-            var y3 = screenHeight/2 + (Break.playerY - Break.camY)*breakBlockYSize;
-            var width3 = breakBlockSize*Break.playerW;
-            var height3 = breakBlockYSize*Break.playerH;
+            var playerX = screenWidth/2 + (Break.playerX - Break.camX)*breakBlockSize;
+            var playerY = screenHeight/2 + (Break.playerY - Break.camY)*breakBlockYSize;
+            var playerW = breakBlockSize*Break.playerW;
+            var playerH = breakBlockYSize*Break.playerH;
             if (Break.bigMode) {
-                width3 *= 2;
-                height3 *= 2;
+                playerW *= 2;
+                playerH *= 2;
             }
             var breakAnim = Break.transitionT;
             breakAnim = Util.SmoothStep(breakAnim);
-            x3 = Mathf.Lerp(Break.blockXFrom, (float)x3, breakAnim);
-            y3 = Mathf.Lerp(Break.blockYFrom, (float)y3, breakAnim);
-            width3 = Mathf.Lerp(Break.blockWFrom, (float)width3, breakAnim);
-            height3 = Mathf.Lerp(Break.blockHFrom, (float)height3, breakAnim);
-            DrawTicket ticket3 = new DrawTicket {
+            playerX = Mathf.Lerp(Break.blockXFrom, playerX, breakAnim);
+            playerY = Mathf.Lerp(Break.blockYFrom, playerY, breakAnim);
+            playerW = Mathf.Lerp(Break.blockWFrom, playerW, breakAnim);
+            playerH = Mathf.Lerp(Break.blockHFrom, playerH, breakAnim);
+            DrawTicket playerTicket = new DrawTicket {
                 type = DrawTicketType.BlockBacking,
                 block = block,
-                x = x3,
-                y = y3,
-                width = width3,
-                height = height3,
+                x = playerX,
+                y = playerY,
+                width = playerW,
+                height = playerH,
                 flipH = false,
                 depth = depth,
                 parents = new Block[0],
             };
-            ClampTicketSelfBounds(ref ticket3);
-            qStill.Enqueue(ticket3);
+            ClampTicketSelfBounds(ref playerTicket);
+            qStill.Enqueue(playerTicket);
 
-            while ((ticket3 = Dequeue()) != null) {
-                ProcessTicket(ticket3);
+            while ((playerTicket = Dequeue()) != null) {
+                ProcessTicket(playerTicket);
                 DisableClamp();
             }
 
