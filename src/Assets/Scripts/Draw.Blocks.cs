@@ -653,14 +653,14 @@ public partial class Draw : MonoBehaviour {
                 depth = lastDepth,
                 parents = new Block[0],
             };
-            float yA = firstTicketExitBlockFlipH ? -1 : 1;
+            float flipSign = firstTicketExitBlockFlipH ? -1 : 1;
             if (p.dy == 1) {
                 ClampTicketMinMax(ref ticket, 0, 0, screenWidth, blockY - blockH/2);
             } else if (p.dy == -1) {
                 ClampTicketMinMax(ref ticket, 0, blockY + blockH/2, screenWidth, screenHeight);
-            } else if (p.dx*yA == -1) {
+            } else if (p.dx*flipSign == -1) {
                 ClampTicketMinMax(ref ticket, 0, 0, blockX - blockW/2, screenHeight);
-            } else if (p.dx*yA == 1) {
+            } else if (p.dx*flipSign == 1) {
                 ClampTicketMinMax(ref ticket, blockX + blockW/2, 0, screenWidth, screenHeight);
             }
             qStill.Enqueue(ticket);
