@@ -258,10 +258,10 @@ public partial class Draw : MonoBehaviour {
             }
 
         } else if (World.State == World.WS.Credits) {
-            float scrollTime = 6;
+            float scrollTime = shrinkDurationCredits;
             float zoomTime = 0;
             if (World.CreditsFromPause) {
-                scrollTime = 2;
+                scrollTime = shrinkDurationCreditsPause;
                 zoomTime = 0;
             }
             float creditsFocusFractNormal = 0.15f;
