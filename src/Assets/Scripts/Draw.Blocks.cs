@@ -460,7 +460,7 @@ public partial class Draw : MonoBehaviour {
                 if (World.State == World.WS.Gallery) {
                     float galT = Gallery.galleryT;
                     galT = Util.SmoothStep(galT);
-                    x = Mathf.Lerp(x, -2.25f, galT);
+                    x = Mathf.Lerp(x, -galleryOffset, galT);
                 }
 
                 blockWLast = blockSize * xScale;
@@ -708,7 +708,7 @@ public partial class Draw : MonoBehaviour {
 
 
         if (World.State == World.WS.Gallery) {
-            var pauseMenuX = blockX + blockW*2.25;
+            var pauseMenuX = blockX + blockW*galleryOffset;
             for (var i = -2; i <= 2; i += 1) {
                 if (Gallery.index + i >= 0 && Gallery.index + i < Gallery.images.Length) {
                     var galleryImage = Gallery.images[Gallery.index + i];
