@@ -141,10 +141,10 @@ public partial class Draw : MonoBehaviour
 
     static string PlaytimeString(float playtime)
     {
-        int frames = (int)playtime;
-        int seconds = frames / 60;
-        int hours = seconds / 60;
-        int minutes = seconds - hours * 60;
+        int totalSeconds = (int)playtime;
+        int totalMinutes = totalSeconds / 60;
+        int hours = totalMinutes / 60;
+        int minutes = totalMinutes - hours * 60;
         return string.Format("{0:D2}:{1:D2}", hours, minutes);
     }
 
