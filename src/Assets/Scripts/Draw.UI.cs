@@ -451,8 +451,6 @@ public partial class Draw : MonoBehaviour
 
             float size = UnityEngine.Random.Range(7, 30) * screenSmallestDimension / 800;
 
-            float size2 = size;
-
             if (World.State == World.WS.Break && Break.transitionT > 0.5f)
             {
                 pos.x += camOffsetX;
@@ -461,8 +459,8 @@ public partial class Draw : MonoBehaviour
 
             float x = pos.x;
             float y = pos.y;
-            x = (Util.ModPositive(x, screenWidth + size2)) - size2 / 2f;
-            y = (Util.ModPositive(y, screenHeight + size2)) - size2 / 2f;
+            x = (Util.ModPositive(x, screenWidth + size)) - size / 2f;
+            y = (Util.ModPositive(y, screenHeight + size)) - size / 2f;
 
             SetDrawRect(x - (size / 2f), y - (size / 2f), size, size);
             DrawTexture(instance.FullWhiteTex, voidColor);
