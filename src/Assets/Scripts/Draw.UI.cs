@@ -421,10 +421,7 @@ public partial class Draw : MonoBehaviour
             VoidParticle vp = voidParticles[i];
             float size = vp.size * screenSmallestDimension;
 
-            float posX = vp.x;
-            float posY = vp.y;
-
-            SetDrawRect(posX - (size / 2f), posY - (size / 2f), size, size);
+            SetDrawRect(vp.x - (size / 2f), vp.y - (size / 2f), size, size);
             DrawTexture(instance.FullWhiteTex, vp.color);
         }
     }
