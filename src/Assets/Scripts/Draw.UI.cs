@@ -367,8 +367,8 @@ public partial class Draw : MonoBehaviour
             VoidParticle vp = voidParticles[i];
             if (resolutionChanged)
             {
-                vp.x = Mathf.Lerp(0f, (float)screenWidth, Mathf.InverseLerp(0f, screenWidthLast, vp.x));
-                vp.y = Mathf.Lerp(0f, (float)screenHeight, Mathf.InverseLerp(0f, screenHeightLast, vp.y));
+                vp.x = Mathf.Lerp(0f, screenWidth, Mathf.InverseLerp(0f, screenWidthLast, vp.x));
+                vp.y = Mathf.Lerp(0f, screenHeight, Mathf.InverseLerp(0f, screenHeightLast, vp.y));
             }
 
             vp.direction += vp.dDirection * Time.deltaTime;
