@@ -95,19 +95,19 @@ public class LoadLevel : World
 		allWon = SaveFile.AllWon(SaveFile.Current);
 		Draw.DrawStyle = Draw.DS.NORMAL;
 
-		string[] array = data.Split('\n');
-		List<string[]> list = new List<string[]>();
-		for (int i = 0; i < array.Length; i++)
+		string[] lines = data.Split('\n');
+		List<string[]> lineArgs = new List<string[]>();
+		for (int i = 0; i < lines.Length; i++)
 		{
-			string text = array[i];
-			text = text.TrimEnd('\n');
-			text = text.TrimEnd('\r');
-			list.Add(text.Split(' '));
+			string line = lines[i];
+			line = line.TrimEnd('\n');
+			line = line.TrimEnd('\r');
+			lineArgs.Add(line.Split(' '));
 		}
-		SetRandomization(list);
-		for (int j = 0; j < list.Count; j++)
+		SetRandomization(lineArgs);
+		for (int j = 0; j < lineArgs.Count; j++)
 		{
-			if (ParseLine(list[j]))
+			if (ParseLine(lineArgs[j]))
 			{
 				World.GoToHub();
 				return;
