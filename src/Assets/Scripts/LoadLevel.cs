@@ -226,40 +226,40 @@ public class LoadLevel : World
 		{
 			return (a.SubLevel != null ? 0 : 1).CompareTo(b.SubLevel != null ? 0 : 1);
 		}
-		int num = BlockSortSubLevelInfEnter(a).CompareTo(BlockSortSubLevelInfEnter(b));
-		if (num != 0)
+		int comparison = BlockSortSubLevelInfEnter(a).CompareTo(BlockSortSubLevelInfEnter(b));
+		if (comparison != 0)
 		{
-			return num;
+			return comparison;
 		}
-		num = BlockSortSubLevel(a).CompareTo(BlockSortSubLevel(b));
-		if (num != 0)
+		comparison = BlockSortSubLevel(a).CompareTo(BlockSortSubLevel(b));
+		if (comparison != 0)
 		{
-			return num;
+			return comparison;
 		}
-		num = ((a == a.SubLevel.GetExitBlock()) ? 0 : 1).CompareTo((b == b.SubLevel.GetExitBlock()) ? 0 : 1);
-		if (num != 0)
+		comparison = ((a == a.SubLevel.GetExitBlock()) ? 0 : 1).CompareTo((b == b.SubLevel.GetExitBlock()) ? 0 : 1);
+		if (comparison != 0)
 		{
-			return num;
+			return comparison;
 		}
-		num = BlockSortInfExitNum(a).CompareTo(BlockSortInfExitNum(b));
-		if (num != 0)
+		comparison = BlockSortInfExitNum(a).CompareTo(BlockSortInfExitNum(b));
+		if (comparison != 0)
 		{
-			return num;
+			return comparison;
 		}
-		num = (a.PlayerOrder + ((!a.IsPlayer) ? 100 : 0)).CompareTo(b.PlayerOrder + ((!b.IsPlayer) ? 100 : 0));
-		if (num != 0)
+		comparison = (a.PlayerOrder + ((!a.IsPlayer) ? 100 : 0)).CompareTo(b.PlayerOrder + ((!b.IsPlayer) ? 100 : 0));
+		if (comparison != 0)
 		{
-			return num;
+			return comparison;
 		}
-		num = (a.Possessable ? 0 : 1).CompareTo(b.Possessable ? 0 : 1);
-		if (num != 0)
+		comparison = (a.Possessable ? 0 : 1).CompareTo(b.Possessable ? 0 : 1);
+		if (comparison != 0)
 		{
-			return num;
+			return comparison;
 		}
-		num = (a.FlipH ? 0 : 1).CompareTo(b.FlipH ? 0 : 1);
-		if (num != 0)
+		comparison = (a.FlipH ? 0 : 1).CompareTo(b.FlipH ? 0 : 1);
+		if (comparison != 0)
 		{
-			return num;
+			return comparison;
 		}
 		return a.DebugID.CompareTo(b.DebugID);
 	}
