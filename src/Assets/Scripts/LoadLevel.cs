@@ -296,12 +296,12 @@ public class LoadLevel : World
 
 	private static int BlockSortInfExitNum(Block a)
 	{
-		int num = a.SubLevel.infExitBlocks.IndexOf(a);
-		if (num == -1)
+		int index = a.SubLevel.infExitBlocks.IndexOf(a);
+		if (index == -1)
 		{
 			return a.SubLevel.infExitBlocks.Count;
 		}
-		return num;
+		return index;
 	}
 
 	private static void SetRandomization(List<string[]> lines)
