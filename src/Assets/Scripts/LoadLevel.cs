@@ -310,17 +310,17 @@ public class LoadLevel : World
 		bool anyFlipH = false;
 		for (int i = 0; i < lines.Count; i++)
 		{
-			string[] array = lines[i];
-			string text = array[0].TrimStart('\t');
-			if (!(text == "Block"))
+			string[] args = lines[i];
+			string lineType = args[0].TrimStart('\t');
+			if (!(lineType == "Block"))
 			{
-				if (text == "Ref" && Util.ParseBool(array[13]))
+				if (lineType == "Ref" && Util.ParseBool(args[13]))
 				{
 					anyFlipH = true;
 					break;
 				}
 			}
-			else if (Util.ParseBool(array[14]))
+			else if (Util.ParseBool(args[14]))
 			{
 				anyFlipH = true;
 				break;
