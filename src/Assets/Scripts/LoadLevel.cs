@@ -412,8 +412,8 @@ public class LoadLevel : World
 			blockStack.Pop();
 		}
 		args[0] = args[0].TrimStart('\t');
-		string text = args[0];
-		if (text == "Block")
+		string lineType = args[0];
+		if (lineType == "Block")
 		{
 			int num5 = 1;
 			int x = int.Parse(args[num5++]);
@@ -508,7 +508,7 @@ public class LoadLevel : World
 			}
 			blockStack.Push(block2);
 		}
-		else if (text == "Wall")
+		else if (lineType == "Wall")
 		{
 			int num2 = 1;
 			int x = int.Parse(args[num2++]);
@@ -537,7 +537,7 @@ public class LoadLevel : World
 			block.PlayerOrder = playerOrder;
 			block.PlayerOrderStart = playerOrder;
 		}
-		else if (text == "Floor")
+		else if (lineType == "Floor")
 		{
 			int num7 = 1;
 			int num8 = int.Parse(args[num7++]);
@@ -638,7 +638,7 @@ public class LoadLevel : World
 				Debug.LogWarning("Unrecognized floor type: " + text3);
 			}
 		}
-		else if (text == "Ref")
+		else if (lineType == "Ref")
 		{
 			refLines.Enqueue(new RefLine
 			{
