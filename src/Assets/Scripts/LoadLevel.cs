@@ -415,24 +415,24 @@ public class LoadLevel : World
 		string lineType = args[0];
 		if (lineType == "Block")
 		{
-			int num5 = 1;
-			int x = int.Parse(args[num5++]);
-			int y = int.Parse(args[num5++]);
-			int uid = int.Parse(args[num5++]);
-			int width = int.Parse(args[num5++]);
-			int height = int.Parse(args[num5++]);
-			float hue = Util.ParseFloat(args[num5++]);
-			float sat = Util.ParseFloat(args[num5++]);
-			float val = Util.ParseFloat(args[num5++]);
-			float camZoomFactor = Util.ParseFloat(args[num5++]);
-			bool fillWithWalls = Util.ParseBool(args[num5++]);
-			bool isPlayer2 = Util.ParseBool(args[num5++]);
-			bool possessable2 = Util.ParseBool(args[num5++]);
-			int playerOrder2 = int.Parse(args[num5++]);
-			bool flipH = Util.ParseBool(args[num5++]);
-			bool infZone = Util.ParseBool(args[num5++]);
-			int specialEffect = int.Parse(args[num5++]);
-			Block block2 = new Block();
+			int argIndex = 1;
+			int x = int.Parse(args[argIndex++]);
+			int y = int.Parse(args[argIndex++]);
+			int uid = int.Parse(args[argIndex++]);
+			int width = int.Parse(args[argIndex++]);
+			int height = int.Parse(args[argIndex++]);
+			float hue = Util.ParseFloat(args[argIndex++]);
+			float sat = Util.ParseFloat(args[argIndex++]);
+			float val = Util.ParseFloat(args[argIndex++]);
+			float camZoomFactor = Util.ParseFloat(args[argIndex++]);
+			bool fillWithWalls = Util.ParseBool(args[argIndex++]);
+			bool isPlayer = Util.ParseBool(args[argIndex++]);
+			bool possessable = Util.ParseBool(args[argIndex++]);
+			int playerOrder = int.Parse(args[argIndex++]);
+			bool flipH = Util.ParseBool(args[argIndex++]);
+			bool infZone = Util.ParseBool(args[argIndex++]);
+			int specialEffect = int.Parse(args[argIndex++]);
+			Block block = new Block();
 			Level level = new Level();
 			level.Init(width, height);
 			level.CamZoomFactor = camZoomFactor;
@@ -440,63 +440,63 @@ public class LoadLevel : World
 			{
 				if (specialEffect == 9)
 				{
-					Block block3 = LoadLevel.CreateInfZone();
-					block2.Init(block3.SubLevel.width / 2, block3.SubLevel.height / 2, block3.SubLevel, level);
+					Block zoneBlock = LoadLevel.CreateInfZone();
+					block.Init(zoneBlock.SubLevel.width / 2, zoneBlock.SubLevel.height / 2, zoneBlock.SubLevel, level);
 				}
 				else
 				{
-					block2.Init(x, y, null, level);
+					block.Init(x, y, null, level);
 				}
 				if (Draw.MultiplePlayerFocusBlock == null)
 				{
-					Draw.MultiplePlayerFocusBlock = block2;
+					Draw.MultiplePlayerFocusBlock = block;
 				}
-				Draw.MultiplePlayerFocusBlockForScreenshot = block2;
-				block2.SokobanReferenceColors = (World.currentLevelName == "sokoban");
+				Draw.MultiplePlayerFocusBlockForScreenshot = block;
+				block.SokobanReferenceColors = (World.currentLevelName == "sokoban");
 			}
 			else if (specialEffect == 6)
 			{
-				block2.Init(0, 0, null, level);
+				block.Init(0, 0, null, level);
 				level.hubAreaName = "Area_Intro";
 			}
 			else if (infZone)
 			{
 				if (specialEffect == 11)
 				{
-					block2.Init(0, 0, null, level);
+					block.Init(0, 0, null, level);
 				}
 				else
 				{
-					Block block4 = LoadLevel.CreateInfZone();
-					block2.Init(block4.SubLevel.width / 2, block4.SubLevel.height / 2, block4.SubLevel, level);
+					Block zoneBlock = LoadLevel.CreateInfZone();
+					block.Init(zoneBlock.SubLevel.width / 2, zoneBlock.SubLevel.height / 2, zoneBlock.SubLevel, level);
 				}
 			}
 			else
 			{
-				Level subLevel2 = blockStack.Peek().SubLevel;
-				Transform(ref x, ref y, subLevel2.width, subLevel2.height, depth);
-				block2.Init(x, y, subLevel2, level);
+				Level subLevel = blockStack.Peek().SubLevel;
+				Transform(ref x, ref y, subLevel.width, subLevel.height, depth);
+				block.Init(x, y, subLevel, level);
 			}
 			if (specialEffect == 12)
 			{
-				Draw.MultiplePlayerFocusBlock = block2;
+				Draw.MultiplePlayerFocusBlock = block;
 			}
 			levelIDs[uid] = level;
-			block2.hue = hue;
-			block2.sat = sat;
-			block2.val = val;
-			block2.startHue = hue;
-			block2.startSat = sat;
-			block2.startVal = val;
-			block2.IsPlayer = isPlayer2;
-			block2.IsPlayerStart = isPlayer2;
-			block2.DrawIsPlayer = isPlayer2;
-			block2.PlayerOrder = playerOrder2;
-			block2.PlayerOrderStart = playerOrder2;
-			block2.FlipH = flipH;
-			block2.FlipHStart = flipH;
-			block2.Possessable = possessable2;
-			block2.SpecialEffect = specialEffect;
+			block.hue = hue;
+			block.sat = sat;
+			block.val = val;
+			block.startHue = hue;
+			block.startSat = sat;
+			block.startVal = val;
+			block.IsPlayer = isPlayer;
+			block.IsPlayerStart = isPlayer;
+			block.DrawIsPlayer = isPlayer;
+			block.PlayerOrder = playerOrder;
+			block.PlayerOrderStart = playerOrder;
+			block.FlipH = flipH;
+			block.FlipHStart = flipH;
+			block.Possessable = possessable;
+			block.SpecialEffect = specialEffect;
 			if (fillWithWalls)
 			{
 				LoadLevel.FillLevelWithWalls(level);
@@ -506,7 +506,7 @@ public class LoadLevel : World
 				level.tempFTXpos = x;
 				level.tempFTYpos = y;
 			}
-			blockStack.Push(block2);
+			blockStack.Push(block);
 		}
 		else if (lineType == "Wall")
 		{
