@@ -510,16 +510,16 @@ public class LoadLevel : World
 		}
 		else if (lineType == "Wall")
 		{
-			int num2 = 1;
-			int x = int.Parse(args[num2++]);
-			int y = int.Parse(args[num2++]);
-			bool isPlayer = Util.ParseBool(args[num2++]);
-			bool possessable = Util.ParseBool(args[num2++]);
-			int playerOrder = int.Parse(args[num2++]);
+			int argIndex = 1;
+			int x = int.Parse(args[argIndex++]);
+			int y = int.Parse(args[argIndex++]);
+			bool isPlayer = Util.ParseBool(args[argIndex++]);
+			bool possessable = Util.ParseBool(args[argIndex++]);
+			int playerOrder = int.Parse(args[argIndex++]);
 			string unlockerScene = null;
 			if (World.InHub())
 			{
-				unlockerScene = args[num2++];
+				unlockerScene = args[argIndex++];
 				if (unlockerScene == "_")
 				{
 					unlockerScene = null;
@@ -539,10 +539,10 @@ public class LoadLevel : World
 		}
 		else if (lineType == "Floor")
 		{
-			int num7 = 1;
-			int num8 = int.Parse(args[num7++]);
-			int num9 = int.Parse(args[num7++]);
-			string text3 = args[num7++];
+			int argIndex = 1;
+			int num8 = int.Parse(args[argIndex++]);
+			int num9 = int.Parse(args[argIndex++]);
+			string text3 = args[argIndex++];
 			Level subLevel3 = blockStack.Peek().SubLevel;
 			Transform(ref num8, ref num9, subLevel3.width, subLevel3.height, depth);
 			if (text3 == "Button")
@@ -559,7 +559,7 @@ public class LoadLevel : World
 			{
 				Floor floor = new Floor();
 				floor.Init(num8, num9, subLevel3, Floor.FloorType.LevelPortal);
-				floor.SceneName = args[num7++];
+				floor.SceneName = args[argIndex++];
 				floor.portalSize = 1;
 				floor.jumpX = 3f;
 				floor.jumpY = 3f;
@@ -574,22 +574,22 @@ public class LoadLevel : World
 				{
 					Floor floor = new Floor();
 					floor.Init(num8, num9, subLevel3, Floor.FloorType.Info);
-					floor.info = args[num7++].Replace("_", " ").Replace("\\n", "\n").Replace("\\\\", "\\");
+					floor.info = args[argIndex++].Replace("_", " ").Replace("\\n", "\n").Replace("\\\\", "\\");
 				}
 				else
 				{
-					string text4 = args[num7++];
-					if ((text4 != "Sign_100Percent" || allWon) && (text4 != "Sign_Congratulations" || SaveFile.Current.NexusUnlocked))
+					string infoId = args[argIndex++];
+					if ((infoId != "Sign_100Percent" || allWon) && (infoId != "Sign_Congratulations" || SaveFile.Current.NexusUnlocked))
 					{
 						Floor floor = new Floor();
 						floor.Init(num8, num9, subLevel3, Floor.FloorType.Info);
 						floor.localizeInfo = true;
-						floor.info = text4;
-						if (text4 == "Sign_100Percent")
+						floor.info = infoId;
+						if (infoId == "Sign_100Percent")
 						{
 							floor.hundredPercent = true;
 						}
-						if (text4 == "Sign_100Percent" || text4 == "Sign_Congratulations")
+						if (infoId == "Sign_100Percent" || infoId == "Sign_Congratulations")
 						{
 							floor.star = true;
 						}
