@@ -654,26 +654,26 @@ public class LoadLevel : World
 	{
 		string[] args = line.args;
 		Block parentBlock = line.parentBlock;
-		int num = 1;
-		int x = int.Parse(args[num++]);
-		int y = int.Parse(args[num++]);
-		int levelID = int.Parse(args[num++]);
-		bool shouldReplaceExitBlock = Util.ParseBool(args[num++]);
-		bool isSomeInfExitBlock = Util.ParseBool(args[num++]);
-		int infExitNum = int.Parse(args[num++]);
-		bool isSomeInfEnterBlock = Util.ParseBool(args[num++]);
-		int someInfEnterNum = int.Parse(args[num++]);
-		int infEnterLevelID = int.Parse(args[num++]);
-		bool isPlayer = Util.ParseBool(args[num++]);
-		bool possessable = Util.ParseBool(args[num++]);
-		int playerOrder = int.Parse(args[num++]);
-		bool flipH = Util.ParseBool(args[num++]);
-		bool infZone = Util.ParseBool(args[num++]);
-		int specialEffect = int.Parse(args[num++]);
+		int argIndex = 1;
+		int x = int.Parse(args[argIndex++]);
+		int y = int.Parse(args[argIndex++]);
+		int levelID = int.Parse(args[argIndex++]);
+		bool shouldReplaceExitBlock = Util.ParseBool(args[argIndex++]);
+		bool isSomeInfExitBlock = Util.ParseBool(args[argIndex++]);
+		int infExitNum = int.Parse(args[argIndex++]);
+		bool isSomeInfEnterBlock = Util.ParseBool(args[argIndex++]);
+		int someInfEnterNum = int.Parse(args[argIndex++]);
+		int infEnterLevelID = int.Parse(args[argIndex++]);
+		bool isPlayer = Util.ParseBool(args[argIndex++]);
+		bool possessable = Util.ParseBool(args[argIndex++]);
+		int playerOrder = int.Parse(args[argIndex++]);
+		bool flipH = Util.ParseBool(args[argIndex++]);
+		bool infZone = Util.ParseBool(args[argIndex++]);
+		int specialEffect = int.Parse(args[argIndex++]);
 		string hubAreaName = null;
 		if (World.InHub())
 		{
-			hubAreaName = args[num++];
+			hubAreaName = args[argIndex++];
 			if (hubAreaName == "_")
 			{
 				hubAreaName = null;
@@ -687,8 +687,8 @@ public class LoadLevel : World
 		Block block = new Block();
 		if (infZone)
 		{
-			Block block2 = LoadLevel.CreateInfZone();
-			block.Init(block2.SubLevel.width / 2, block2.SubLevel.height / 2, block2.SubLevel, level);
+			Block zoneBlock = LoadLevel.CreateInfZone();
+			block.Init(zoneBlock.SubLevel.width / 2, zoneBlock.SubLevel.height / 2, zoneBlock.SubLevel, level);
 		}
 		else
 		{
@@ -736,20 +736,20 @@ public class LoadLevel : World
 		}
 		if (isSomeInfEnterBlock)
 		{
-			Level level2 = LoadLevel.levelIDs[infEnterLevelID];
+			Level infEnterLevel = LoadLevel.levelIDs[infEnterLevelID];
 			level.InfEffect = true;
-			while (level2.infEnterBlocks.Count < someInfEnterNum + 1)
+			while (infEnterLevel.infEnterBlocks.Count < someInfEnterNum + 1)
 			{
-				level2.infEnterBlocks.Add(null);
+				infEnterLevel.infEnterBlocks.Add(null);
 			}
-			level2.infEnterBlocks[someInfEnterNum] = block;
+			infEnterLevel.infEnterBlocks[someInfEnterNum] = block;
 			if (block.IsSomeInfEnterBlock)
 			{
 				Debug.LogWarning("Block is marked as the inf enter target for 2 levels. This is not allowed and causes visual bugs.");
 			}
 			block.IsSomeInfEnterBlock = true;
 			block.SomeInfEnterNum = someInfEnterNum;
-			level2.infEnterBlockSet = true;
+			infEnterLevel.infEnterBlockSet = true;
 		}
 		block.FlipH = flipH;
 		block.FlipHStart = flipH;
