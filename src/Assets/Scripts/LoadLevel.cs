@@ -777,24 +777,24 @@ public class LoadLevel : World
 		{
 			x = w - 1 - x;
 		}
-		int num = x;
-		int num2 = y;
+		int oldX = x;
+		int oldY = y;
 		if (transformRotation == 1)
 		{
-			x = num2;
-			y = w - 1 - num;
+			x = oldY;
+			y = w - 1 - oldX;
 			return;
 		}
 		if (transformRotation == 2)
 		{
-			x = w - 1 - num;
-			y = h - 1 - num2;
+			x = w - 1 - oldX;
+			y = h - 1 - oldY;
 			return;
 		}
 		if (transformRotation == 3)
 		{
-			x = w - 1 - num2;
-			y = num;
+			x = w - 1 - oldY;
+			y = oldX;
 		}
 	}
 
