@@ -801,23 +801,23 @@ public class LoadLevel : World
 	public static void ParseAttemptOrderStr(string order)
 	{
 		World.attemptOrder.Clear();
-		string[] array = order.Split(',');
-		for (int i = 0; i < array.Length; i++)
+		string[] attempts = order.Split(',');
+		for (int i = 0; i < attempts.Length; i++)
 		{
-			string text = array[i];
-			if (text.Contains("push"))
+			string attempt = attempts[i];
+			if (attempt.Contains("push"))
 			{
 				World.attemptOrder.Add(World.Attempt.Push);
 			}
-			else if (text.Contains("enter"))
+			else if (attempt.Contains("enter"))
 			{
 				World.attemptOrder.Add(World.Attempt.Enter);
 			}
-			else if (text.Contains("eat"))
+			else if (attempt.Contains("eat"))
 			{
 				World.attemptOrder.Add(World.Attempt.Eat);
 			}
-			else if (text.Contains("possess"))
+			else if (attempt.Contains("possess"))
 			{
 				World.attemptOrder.Add(World.Attempt.Possess);
 			}
@@ -826,7 +826,7 @@ public class LoadLevel : World
 				Debug.LogWarning(string.Concat(new string[]
 				{
 					"Unrecognized attempt ",
-					text,
+					attempt,
 					" in here: ",
 					order,
 					". Setting to default attempt order."
