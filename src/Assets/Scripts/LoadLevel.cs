@@ -853,23 +853,23 @@ public class LoadLevel : World
 
 	public static void CreateInfExitZone(Level level, int infExitNum)
 	{
-		Block block = LoadLevel.CreateInfZone();
-		Block block2 = new Block();
-		block2.Init(block.SubLevel.width / 2, block.SubLevel.height / 2, block.SubLevel, level);
+		Block zoneBlock = LoadLevel.CreateInfZone();
+		Block infExitBlock = new Block();
+		infExitBlock.Init(zoneBlock.SubLevel.width / 2, zoneBlock.SubLevel.height / 2, zoneBlock.SubLevel, level);
 		Block exitBlock = level.GetExitBlock();
-		block2.hue = exitBlock.hue;
-		block2.sat = exitBlock.sat;
-		block2.val = exitBlock.val;
-		block2.startHue = exitBlock.hue;
-		block2.startSat = exitBlock.sat;
-		block2.startVal = exitBlock.val;
+		infExitBlock.hue = exitBlock.hue;
+		infExitBlock.sat = exitBlock.sat;
+		infExitBlock.val = exitBlock.val;
+		infExitBlock.startHue = exitBlock.hue;
+		infExitBlock.startSat = exitBlock.sat;
+		infExitBlock.startVal = exitBlock.val;
 		while (level.infExitBlocks.Count < infExitNum + 1)
 		{
 			level.infExitBlocks.Add(null);
 		}
-		level.infExitBlocks[infExitNum] = block2;
-		block2.IsSomeInfExitBlock = true;
-		block2.GeneratedInf = true;
+		level.infExitBlocks[infExitNum] = infExitBlock;
+		infExitBlock.IsSomeInfExitBlock = true;
+		infExitBlock.GeneratedInf = true;
 	}
 
 	public static void CreateInfExitZones()
