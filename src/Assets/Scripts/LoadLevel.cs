@@ -886,30 +886,30 @@ public class LoadLevel : World
 
 	public static void CreateInfEnterZone(Level level, int infEnterNum)
 	{
-		Block block = LoadLevel.CreateInfZone();
-		Block block2 = new Block();
-		Level level2 = new Level();
-		level2.Init(5, 5);
-		block2.Init(block.SubLevel.width / 2, block.SubLevel.height / 2, block.SubLevel, level2);
+		Block zoneBlock = LoadLevel.CreateInfZone();
+		Block infEnterBlock = new Block();
+		Level subLevel = new Level();
+		subLevel.Init(5, 5);
+		infEnterBlock.Init(zoneBlock.SubLevel.width / 2, zoneBlock.SubLevel.height / 2, zoneBlock.SubLevel, subLevel);
 		Block exitBlock = level.GetExitBlock();
-		block2.hue = exitBlock.hue;
-		block2.sat = exitBlock.sat;
-		block2.val = exitBlock.val;
-		block2.startHue = exitBlock.hue;
-		block2.startSat = exitBlock.sat;
-		block2.startVal = exitBlock.val;
+		infEnterBlock.hue = exitBlock.hue;
+		infEnterBlock.sat = exitBlock.sat;
+		infEnterBlock.val = exitBlock.val;
+		infEnterBlock.startHue = exitBlock.hue;
+		infEnterBlock.startSat = exitBlock.sat;
+		infEnterBlock.startVal = exitBlock.val;
 		while (level.infEnterBlocks.Count < infEnterNum + 1)
 		{
 			level.infEnterBlocks.Add(null);
 		}
-		level.infEnterBlocks[infEnterNum] = block2;
-		if (block.IsSomeInfEnterBlock)
+		level.infEnterBlocks[infEnterNum] = infEnterBlock;
+		if (zoneBlock.IsSomeInfEnterBlock)
 		{
 			Debug.LogWarning("Block is marked as the inf enter target for 2 levels. This is not allowed and causes visual bugs.");
 		}
-		block2.IsSomeInfEnterBlock = true;
-		block2.SomeInfEnterNum = infEnterNum;
-		block2.GeneratedInf = true;
+		infEnterBlock.IsSomeInfEnterBlock = true;
+		infEnterBlock.SomeInfEnterNum = infEnterNum;
+		infEnterBlock.GeneratedInf = true;
 	}
 
 	public static void FillLevelWithWalls(Level level)
