@@ -1004,26 +1004,26 @@ public class LoadLevel : World
 			{
 				if (block.SubLevel != null && !block.SubLevel.InfZone)
 				{
-					Hub.HSV hSV;
+					Hub.HSV color;
 					if (block.startSat == 0f)
 					{
-						hSV = palette.root;
+						color = palette.root;
 					}
 					else if (block.startHue == 0.6f)
 					{
-						hSV = palette.blue;
+						color = palette.blue;
 					}
 					else if (block.startHue == 0.4f)
 					{
-						hSV = palette.green;
+						color = palette.green;
 					}
 					else if (block.startHue == 0.1f)
 					{
-						hSV = palette.orange;
+						color = palette.orange;
 					}
 					else if (block.startHue == 0.9f)
 					{
-						hSV = palette.player;
+						color = palette.player;
 					}
 					else
 					{
@@ -1031,11 +1031,11 @@ public class LoadLevel : World
 						{
 							continue;
 						}
-						hSV = palette.teal;
+						color = palette.teal;
 					}
-					block.hue = hSV.hue;
-					block.sat = hSV.sat;
-					block.val = hSV.val;
+					block.hue = color.hue;
+					block.sat = color.sat;
+					block.val = color.val;
 				}
 			}
 		}
