@@ -1084,12 +1084,12 @@ public class LoadLevel : World
 
 	private static void DoHubModifications()
 	{
-		void removeFastTravelFloor(Floor eb)
+		void removeFastTravelFloor(Floor floor)
 		{
-			Level outerLevel = eb.OuterLevel;
-			outerLevel.floors[eb.xpos, eb.ypos] = null;
-			outerLevel.floorList.Remove(eb);
-			World.fastTravelFloors.Remove(eb);
+			Level outerLevel = floor.OuterLevel;
+			outerLevel.floors[floor.xpos, floor.ypos] = null;
+			outerLevel.floorList.Remove(floor);
+			World.fastTravelFloors.Remove(floor);
 		}
 
 		bool firstHubLoad = false;
