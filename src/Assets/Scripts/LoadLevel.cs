@@ -1100,15 +1100,15 @@ public class LoadLevel : World
 			World.hubLoaded = true;
 			firstHubLoad = true;
 		}
-		Dictionary<string, Floor> dictionary = new Dictionary<string, Floor>();
-		List<Floor> list = new List<Floor>();
+		Dictionary<string, Floor> portalsByScene = new Dictionary<string, Floor>();
+		List<Floor> portals = new List<Floor>();
 		for (int i = 0; i < World.floors.Count; i++)
 		{
 			Floor floor = World.floors[i];
 			if (floor.Type == Floor.FloorType.LevelPortal)
 			{
-				dictionary[floor.SceneName] = floor;
-				list.Add(floor);
+				portalsByScene[floor.SceneName] = floor;
+				portals.Add(floor);
 			}
 		}
 		World.numAreasAllWon = 0;
@@ -1315,46 +1315,46 @@ public class LoadLevel : World
 			}
 			World.levelsNewlyWon = 0;
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < portals.Count; i++)
 		{
-			Floor floor3 = list[i];
-			Hub.PuzzleLineRef puzzleLineRef = Hub.puzzleLineRefs[floor3.SceneName];
+			Floor portal = portals[i];
+			Hub.PuzzleLineRef puzzleLineRef = Hub.puzzleLineRefs[portal.SceneName];
 			List<Hub.PuzzleLine> toMe = puzzleLineRef.toMe;
-			if (floor3.Won || SaveFile.Current.UnlockPuzzles)
+			if (portal.Won || SaveFile.Current.UnlockPuzzles)
 			{
-				floor3.Unlocked = true;
+				portal.Unlocked = true;
 			}
 			else if (toMe.Count > 0 && SaveFile.IsLevelWon(toMe[0].from))
 			{
-				floor3.Unlocked = true;
+				portal.Unlocked = true;
 			}
 			else
 			{
 				bool flag9 = false;
-				Block exitBlock = floor3.OuterLevel.GetExitBlock();
+				Block exitBlock = portal.OuterLevel.GetExitBlock();
 				if (exitBlock.OuterLevel != null)
 				{
 					flag9 = (exitBlock.OuterLevel.blocks[exitBlock.xpos, exitBlock.ypos + 1] == null || exitBlock.OuterLevel.blocks[exitBlock.xpos, exitBlock.ypos + 1].Unlocking);
 				}
-				if (flag9 || !(floor3.OuterLevel.hubAreaName != "Area_Intro"))
+				if (flag9 || !(portal.OuterLevel.hubAreaName != "Area_Intro"))
 				{
-					if (floor3.Hard == 1)
+					if (portal.Hard == 1)
 					{
 						if (toMe.Count == 0)
 						{
-							floor3.Unlocked = true;
+							portal.Unlocked = true;
 						}
 						else
 						{
-							floor3.Unlocked = SaveFile.IsLevelWon(toMe[0].from);
+							portal.Unlocked = SaveFile.IsLevelWon(toMe[0].from);
 						}
 					}
-					else if (floor3.Hard == 2)
+					else if (portal.Hard == 2)
 					{
 						if (toMe.Count == 0)
 						{
 							bool flag13 = false;
-							foreach (Block block3 in floor3.OuterLevel.blockList)
+							foreach (Block block3 in portal.OuterLevel.blockList)
 							{
 								if (block3.SubLevel == null && block3.unlockerScene != null && !block3.Unlocking)
 								{
@@ -1362,17 +1362,17 @@ public class LoadLevel : World
 									break;
 								}
 							}
-							floor3.Unlocked = !flag13;
+							portal.Unlocked = !flag13;
 						}
 						else
 						{
-							floor3.Unlocked = SaveFile.IsLevelWon(toMe[0].from);
+							portal.Unlocked = SaveFile.IsLevelWon(toMe[0].from);
 						}
 					}
 					else
 					{
 						int num3 = 0;
-						string text = floor3.SceneName;
+						string text = portal.SceneName;
 						while (true)
 						{
 							List<Hub.PuzzleLine> list2 = Hub.puzzleLineRefs[text].toMe;
@@ -1391,33 +1391,33 @@ public class LoadLevel : World
 							}
 						}
 						int num4 = 2;
-						if (floor3.OuterLevel.hubAreaName == "Area_Intro")
+						if (portal.OuterLevel.hubAreaName == "Area_Intro")
 						{
 							num4 = 0;
 						}
-						if (floor3.OuterLevel.hubAreaName == "Area_Priority")
+						if (portal.OuterLevel.hubAreaName == "Area_Priority")
 						{
 							num4 = 1;
 						}
-						if (floor3.OuterLevel.hubAreaName == "Area_Extrude")
+						if (portal.OuterLevel.hubAreaName == "Area_Extrude")
 						{
 							num4 = 1;
 						}
-						if (floor3.OuterLevel.hubAreaName == "Area_Push")
+						if (portal.OuterLevel.hubAreaName == "Area_Push")
 						{
 							num4 = 1;
 						}
-						floor3.Unlocked = (num3 <= num4);
-						floor3.LastUnlocked = (num3 == num4);
+						portal.Unlocked = (num3 <= num4);
+						portal.LastUnlocked = (num3 == num4);
 					}
 				}
 			}
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < portals.Count; i++)
 		{
-			Floor floor3 = list[i];
-			Hub.PuzzleLineRef puzzleLineRef = Hub.puzzleLineRefs[floor3.SceneName];
-			List<UnlockableWall> list3 = LoadLevel.unlockableWalls.ContainsKey(floor3.SceneName) ? LoadLevel.unlockableWalls[floor3.SceneName] : null;
+			Floor portal = portals[i];
+			Hub.PuzzleLineRef puzzleLineRef = Hub.puzzleLineRefs[portal.SceneName];
+			List<UnlockableWall> list3 = LoadLevel.unlockableWalls.ContainsKey(portal.SceneName) ? LoadLevel.unlockableWalls[portal.SceneName] : null;
 			List<Floor.UnlockLine> list4 = new List<Floor.UnlockLine>();
 			for (int num5 = 0; num5 <= 1; num5++)
 			{
@@ -1428,11 +1428,11 @@ public class LoadLevel : World
 						bool flag10 = Hub.puzzleData[puzzleLine.to].hard != 0;
 						if ((num5 == 0) == flag10)
 						{
-							Floor floor4 = dictionary[puzzleLine.to];
+							Floor floor4 = portalsByScene[puzzleLine.to];
 							Floor.UnlockLine unlockLine = new Floor.UnlockLine();
-							unlockLine.dx = floor4.xpos - floor3.xpos;
-							unlockLine.dy = floor4.ypos - floor3.ypos;
-							Floor.ComputeUnlockLineShape(floor3, floor4, unlockLine, false, list3);
+							unlockLine.dx = floor4.xpos - portal.xpos;
+							unlockLine.dy = floor4.ypos - portal.ypos;
+							Floor.ComputeUnlockLineShape(portal, floor4, unlockLine, false, list3);
 							unlockLine.lit = floor4.Unlocked;
 							unlockLine.thick = !flag10;
 							list4.Add(unlockLine);
@@ -1440,9 +1440,9 @@ public class LoadLevel : World
 					}
 				}
 			}
-			if (LoadLevel.unlockableWalls.ContainsKey(floor3.SceneName))
+			if (LoadLevel.unlockableWalls.ContainsKey(portal.SceneName))
 			{
-				foreach (UnlockableWall unlockableWall in LoadLevel.unlockableWalls[floor3.SceneName])
+				foreach (UnlockableWall unlockableWall in LoadLevel.unlockableWalls[portal.SceneName])
 				{
 					bool flag11 = false;
 					for (int num6 = -1; num6 <= 1; num6++)
@@ -1453,15 +1453,15 @@ public class LoadLevel : World
 							{
 								int num8 = unlockableWall.wallX + num6;
 								int num9 = unlockableWall.wallY + num7;
-								if (floor3.OuterLevel.InBounds(num8, num9))
+								if (portal.OuterLevel.InBounds(num8, num9))
 								{
-									Block block2 = floor3.OuterLevel.blocks[num8, num9];
+									Block block2 = portal.OuterLevel.blocks[num8, num9];
 									if (block2 != null && block2.SubLevel != null)
 									{
 										Floor.UnlockLine unlockLine = new Floor.UnlockLine();
-										unlockLine.dx = num8 - floor3.xpos;
-										unlockLine.dy = num9 - floor3.ypos;
-										Floor.ComputeUnlockLineShape(floor3, null, unlockLine, true, list3);
+										unlockLine.dx = num8 - portal.xpos;
+										unlockLine.dy = num9 - portal.ypos;
+										Floor.ComputeUnlockLineShape(portal, null, unlockLine, true, list3);
 										unlockLine.lit = unlockableWall.open;
 										unlockLine.thick = true;
 										list4.Add(unlockLine);
@@ -1482,18 +1482,18 @@ public class LoadLevel : World
 					}
 				}
 			}
-			string hubAreaName = floor3.OuterLevel.hubAreaName;
-			if (puzzleLineRef.toMe.Count == 0 && Hub.puzzleData[floor3.SceneName].hard == 0 && floor3.SceneName != World.FirstLevelName && hubAreaName != "Area_Challenge" && hubAreaName != "Area_Gallery" && hubAreaName != "Area_Priority" && hubAreaName != "Area_Extrude" && hubAreaName != "Area_Push")
+			string hubAreaName = portal.OuterLevel.hubAreaName;
+			if (puzzleLineRef.toMe.Count == 0 && Hub.puzzleData[portal.SceneName].hard == 0 && portal.SceneName != World.FirstLevelName && hubAreaName != "Area_Challenge" && hubAreaName != "Area_Gallery" && hubAreaName != "Area_Priority" && hubAreaName != "Area_Extrude" && hubAreaName != "Area_Push")
 			{
 				Floor.UnlockLine unlockLine = new Floor.UnlockLine();
 				unlockLine.dx = 0;
-				unlockLine.dy = floor3.OuterLevel.height - floor3.ypos;
-				Floor.ComputeUnlockLineShape(floor3, null, unlockLine, false, list3);
-				unlockLine.lit = floor3.Unlocked;
+				unlockLine.dy = portal.OuterLevel.height - portal.ypos;
+				Floor.ComputeUnlockLineShape(portal, null, unlockLine, false, list3);
+				unlockLine.lit = portal.Unlocked;
 				unlockLine.thick = true;
 				list4.Add(unlockLine);
 			}
-			if (floor3.SceneName == World.LastLevelName)
+			if (portal.SceneName == World.LastLevelName)
 			{
 				int num10 = 3;
 				int num11 = -2;
@@ -1504,7 +1504,7 @@ public class LoadLevel : World
 				};
 				unlockLine.shape = Floor.LS.VertFirstL;
 				unlockLine.lastPortal = true;
-				unlockLine.lit = floor3.Won;
+				unlockLine.lit = portal.Won;
 				unlockLine.thick = true;
 				list4.Add(unlockLine);
 				if (SaveFile.Current.NexusUnlocked)
@@ -1523,7 +1523,7 @@ public class LoadLevel : World
 					list4.Add(unlockLine);
 				}
 			}
-			floor3.UnlockLines = list4.ToArray();
+			portal.UnlockLines = list4.ToArray();
 		}
 		World.fastTravelFloors.Sort((Floor a, Floor b) => a.OuterLevel.tempFTYpos.CompareTo(b.OuterLevel.tempFTYpos));
 		World.fastTravelFloors.Reverse();
