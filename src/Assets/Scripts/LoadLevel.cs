@@ -1116,18 +1116,18 @@ public class LoadLevel : World
 		Level level2 = null;
 		Level level3 = null;
 		bool flag2 = true;
-		foreach (Level level4 in World.levels)
+		foreach (Level area in World.levels)
 		{
-			if (level4.hubAreaName != null)
+			if (area.hubAreaName != null)
 			{
 				bool areaWon = true;
 				bool hasPortal = false;
-				foreach (Floor floor2 in level4.floorList)
+				foreach (Floor floor in area.floorList)
 				{
-					if (floor2.Type == Floor.FloorType.LevelPortal)
+					if (floor.Type == Floor.FloorType.LevelPortal)
 					{
 						hasPortal = true;
-						if (!SaveFile.IsLevelWon(floor2.SceneName))
+						if (!SaveFile.IsLevelWon(floor.SceneName))
 						{
 							areaWon = false;
 							break;
@@ -1140,45 +1140,45 @@ public class LoadLevel : World
 				}
 				if (areaWon)
 				{
-					level4.hubShortcutWon = true;
+					area.hubShortcutWon = true;
 					World.numAreasAllWon++;
-					if (!World.celebrationPlayed.ContainsKey(level4.hubAreaName) && !firstHubLoad)
+					if (!World.celebrationPlayed.ContainsKey(area.hubAreaName) && !firstHubLoad)
 					{
 						World.celebration = true;
-						World.celebrationLevel = level4;
-						foreach (Floor floor2 in level4.floorList)
+						World.celebrationLevel = area;
+						foreach (Floor floor in area.floorList)
 						{
-							if (floor2.Type == Floor.FloorType.LevelPortal)
+							if (floor.Type == Floor.FloorType.LevelPortal)
 							{
 								World.celebrationNumLevels++;
-								floor2.celebrationIndex = int.Parse(Hub.puzzleData[floor2.SceneName].referenceName) - 1;
+								floor.celebrationIndex = int.Parse(Hub.puzzleData[floor.SceneName].referenceName) - 1;
 							}
 						}
 					}
-					World.celebrationPlayed[level4.hubAreaName] = true;
+					World.celebrationPlayed[area.hubAreaName] = true;
 				}
 				else
 				{
-					if (World.celebrationPlayed.ContainsKey(level4.hubAreaName))
+					if (World.celebrationPlayed.ContainsKey(area.hubAreaName))
 					{
-						World.celebrationPlayed.Remove(level4.hubAreaName);
+						World.celebrationPlayed.Remove(area.hubAreaName);
 					}
-					if (level4.hubAreaName == "Area_Priority" || level4.hubAreaName == "Area_Extrude" || level4.hubAreaName == "Area_Push")
+					if (area.hubAreaName == "Area_Priority" || area.hubAreaName == "Area_Extrude" || area.hubAreaName == "Area_Push")
 					{
 						flag2 = false;
 					}
 				}
-				if (level4.hubAreaName == "Area_Appendix")
+				if (area.hubAreaName == "Area_Appendix")
 				{
-					level = level4;
+					level = area;
 				}
-				if (level4.hubAreaName == "Area_Index")
+				if (area.hubAreaName == "Area_Index")
 				{
-					level2 = level4;
+					level2 = area;
 				}
-				if (level4.hubAreaName == "Area_Reception")
+				if (area.hubAreaName == "Area_Reception")
 				{
-					level3 = level4;
+					level3 = area;
 				}
 			}
 		}
