@@ -1225,8 +1225,8 @@ public class LoadLevel : World
 				}
 				else
 				{
-					int num = 0;
-					int num2 = 0;
+					int numRequired = 0;
+					int numSolved = 0;
 					Level outerLevel = block.OuterLevel;
 					for (int j = 0; j < outerLevel.floorList.Count; j++)
 					{
@@ -1235,30 +1235,30 @@ public class LoadLevel : World
 						{
 							if (Hub.puzzleData[floor.SceneName].hard == 0)
 							{
-								num++;
+								numRequired++;
 							}
 							if (floor.Won)
 							{
-								num2++;
+								numSolved++;
 							}
 						}
 					}
 					if (block.OuterLevel.hubAreaName == "Area_Swap")
 					{
-						num--;
+						numRequired--;
 					}
 					if (block.OuterLevel.hubAreaName == "Area_Wall")
 					{
-						num--;
+						numRequired--;
 					}
-					block.numSolvedUncapped = num2;
-					if (num2 > num)
+					block.numSolvedUncapped = numSolved;
+					if (numSolved > numRequired)
 					{
-						num2 = num;
+						numSolved = numRequired;
 					}
-					open = (num2 >= num);
-					block.numRequired = num;
-					block.numSolved = num2;
+					open = (numSolved >= numRequired);
+					block.numRequired = numRequired;
+					block.numSolved = numSolved;
 				}
 				bool inCenterArea = block.OuterLevel.hubAreaName == "Area_Center";
 				if (open)
