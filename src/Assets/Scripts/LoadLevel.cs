@@ -1330,13 +1330,13 @@ public class LoadLevel : World
 			}
 			else
 			{
-				bool flag9 = false;
+				bool areaEntranceOpen = false;
 				Block exitBlock = portal.OuterLevel.GetExitBlock();
 				if (exitBlock.OuterLevel != null)
 				{
-					flag9 = (exitBlock.OuterLevel.blocks[exitBlock.xpos, exitBlock.ypos + 1] == null || exitBlock.OuterLevel.blocks[exitBlock.xpos, exitBlock.ypos + 1].Unlocking);
+					areaEntranceOpen = (exitBlock.OuterLevel.blocks[exitBlock.xpos, exitBlock.ypos + 1] == null || exitBlock.OuterLevel.blocks[exitBlock.xpos, exitBlock.ypos + 1].Unlocking);
 				}
-				if (flag9 || !(portal.OuterLevel.hubAreaName != "Area_Intro"))
+				if (areaEntranceOpen || !(portal.OuterLevel.hubAreaName != "Area_Intro"))
 				{
 					if (portal.Hard == 1)
 					{
@@ -1353,16 +1353,16 @@ public class LoadLevel : World
 					{
 						if (toMe.Count == 0)
 						{
-							bool flag13 = false;
-							foreach (Block block3 in portal.OuterLevel.blockList)
+							bool anyWallLocked = false;
+							foreach (Block block in portal.OuterLevel.blockList)
 							{
-								if (block3.SubLevel == null && block3.unlockerScene != null && !block3.Unlocking)
+								if (block.SubLevel == null && block.unlockerScene != null && !block.Unlocking)
 								{
-									flag13 = true;
+									anyWallLocked = true;
 									break;
 								}
 							}
-							portal.Unlocked = !flag13;
+							portal.Unlocked = !anyWallLocked;
 						}
 						else
 						{
@@ -1371,44 +1371,44 @@ public class LoadLevel : World
 					}
 					else
 					{
-						int num3 = 0;
-						string text = portal.SceneName;
+						int numUnwonBefore = 0;
+						string sceneName = portal.SceneName;
 						while (true)
 						{
-							List<Hub.PuzzleLine> list2 = Hub.puzzleLineRefs[text].toMe;
-							if (list2.Count == 0)
+							List<Hub.PuzzleLine> linesIn = Hub.puzzleLineRefs[sceneName].toMe;
+							if (linesIn.Count == 0)
 							{
 								break;
 							}
-							text = list2[0].from;
-							if (!SaveFile.IsLevelWon(text))
+							sceneName = linesIn[0].from;
+							if (!SaveFile.IsLevelWon(sceneName))
 							{
-								num3++;
+								numUnwonBefore++;
 							}
-							if (Hub.puzzleData[text].hard != 0)
+							if (Hub.puzzleData[sceneName].hard != 0)
 							{
-								Debug.LogWarning("Invariant broken: non-core puzzle found as a requirement of core puzzle. " + text);
+								Debug.LogWarning("Invariant broken: non-core puzzle found as a requirement of core puzzle. " + sceneName);
 							}
 						}
-						int num4 = 2;
+						int allowedUnwon = 2;
 						if (portal.OuterLevel.hubAreaName == "Area_Intro")
 						{
-							num4 = 0;
+							allowedUnwon = 0;
 						}
 						if (portal.OuterLevel.hubAreaName == "Area_Priority")
 						{
-							num4 = 1;
+							allowedUnwon = 1;
 						}
 						if (portal.OuterLevel.hubAreaName == "Area_Extrude")
 						{
-							num4 = 1;
+							allowedUnwon = 1;
 						}
 						if (portal.OuterLevel.hubAreaName == "Area_Push")
 						{
-							num4 = 1;
+							allowedUnwon = 1;
 						}
-						portal.Unlocked = (num3 <= num4);
-						portal.LastUnlocked = (num3 == num4);
+						portal.Unlocked = (numUnwonBefore <= allowedUnwon);
+						portal.LastUnlocked = (numUnwonBefore == allowedUnwon);
 					}
 				}
 			}
