@@ -1417,25 +1417,25 @@ public class LoadLevel : World
 		{
 			Floor portal = portals[i];
 			Hub.PuzzleLineRef puzzleLineRef = Hub.puzzleLineRefs[portal.SceneName];
-			List<UnlockableWall> list3 = LoadLevel.unlockableWalls.ContainsKey(portal.SceneName) ? LoadLevel.unlockableWalls[portal.SceneName] : null;
-			List<Floor.UnlockLine> list4 = new List<Floor.UnlockLine>();
-			for (int num5 = 0; num5 <= 1; num5++)
+			List<UnlockableWall> portalWalls = LoadLevel.unlockableWalls.ContainsKey(portal.SceneName) ? LoadLevel.unlockableWalls[portal.SceneName] : null;
+			List<Floor.UnlockLine> unlockLines = new List<Floor.UnlockLine>();
+			for (int pass = 0; pass <= 1; pass++)
 			{
 				foreach (Hub.PuzzleLine puzzleLine in puzzleLineRef.fromMe)
 				{
 					if (!puzzleLine.immediate)
 					{
-						bool flag10 = Hub.puzzleData[puzzleLine.to].hard != 0;
-						if ((num5 == 0) == flag10)
+						bool toHardPuzzle = Hub.puzzleData[puzzleLine.to].hard != 0;
+						if ((pass == 0) == toHardPuzzle)
 						{
-							Floor floor4 = portalsByScene[puzzleLine.to];
+							Floor toPortal = portalsByScene[puzzleLine.to];
 							Floor.UnlockLine unlockLine = new Floor.UnlockLine();
-							unlockLine.dx = floor4.xpos - portal.xpos;
-							unlockLine.dy = floor4.ypos - portal.ypos;
-							Floor.ComputeUnlockLineShape(portal, floor4, unlockLine, false, list3);
-							unlockLine.lit = floor4.Unlocked;
-							unlockLine.thick = !flag10;
-							list4.Add(unlockLine);
+							unlockLine.dx = toPortal.xpos - portal.xpos;
+							unlockLine.dy = toPortal.ypos - portal.ypos;
+							Floor.ComputeUnlockLineShape(portal, toPortal, unlockLine, false, portalWalls);
+							unlockLine.lit = toPortal.Unlocked;
+							unlockLine.thick = !toHardPuzzle;
+							unlockLines.Add(unlockLine);
 						}
 					}
 				}
@@ -1444,39 +1444,39 @@ public class LoadLevel : World
 			{
 				foreach (UnlockableWall unlockableWall in LoadLevel.unlockableWalls[portal.SceneName])
 				{
-					bool flag11 = false;
-					for (int num6 = -1; num6 <= 1; num6++)
+					bool foundBlock = false;
+					for (int dx = -1; dx <= 1; dx++)
 					{
-						for (int num7 = -1; num7 <= 1; num7++)
+						for (int dy = -1; dy <= 1; dy++)
 						{
-							if (Mathf.Abs(num6) != Mathf.Abs(num7))
+							if (Mathf.Abs(dx) != Mathf.Abs(dy))
 							{
-								int num8 = unlockableWall.wallX + num6;
-								int num9 = unlockableWall.wallY + num7;
-								if (portal.OuterLevel.InBounds(num8, num9))
+								int x = unlockableWall.wallX + dx;
+								int y = unlockableWall.wallY + dy;
+								if (portal.OuterLevel.InBounds(x, y))
 								{
-									Block block2 = portal.OuterLevel.blocks[num8, num9];
-									if (block2 != null && block2.SubLevel != null)
+									Block neighbour = portal.OuterLevel.blocks[x, y];
+									if (neighbour != null && neighbour.SubLevel != null)
 									{
 										Floor.UnlockLine unlockLine = new Floor.UnlockLine();
-										unlockLine.dx = num8 - portal.xpos;
-										unlockLine.dy = num9 - portal.ypos;
-										Floor.ComputeUnlockLineShape(portal, null, unlockLine, true, list3);
+										unlockLine.dx = x - portal.xpos;
+										unlockLine.dy = y - portal.ypos;
+										Floor.ComputeUnlockLineShape(portal, null, unlockLine, true, portalWalls);
 										unlockLine.lit = unlockableWall.open;
 										unlockLine.thick = true;
-										list4.Add(unlockLine);
-										flag11 = true;
+										unlockLines.Add(unlockLine);
+										foundBlock = true;
 										break;
 									}
 								}
 							}
 						}
-						if (flag11)
+						if (foundBlock)
 						{
 							break;
 						}
 					}
-					if (!flag11)
+					if (!foundBlock)
 					{
 						Debug.LogWarning("unlockable wall could not find nearby block. this should not happen");
 					}
@@ -1488,10 +1488,10 @@ public class LoadLevel : World
 				Floor.UnlockLine unlockLine = new Floor.UnlockLine();
 				unlockLine.dx = 0;
 				unlockLine.dy = portal.OuterLevel.height - portal.ypos;
-				Floor.ComputeUnlockLineShape(portal, null, unlockLine, false, list3);
+				Floor.ComputeUnlockLineShape(portal, null, unlockLine, false, portalWalls);
 				unlockLine.lit = portal.Unlocked;
 				unlockLine.thick = true;
-				list4.Add(unlockLine);
+				unlockLines.Add(unlockLine);
 			}
 			if (portal.SceneName == World.LastLevelName)
 			{
@@ -1506,7 +1506,7 @@ public class LoadLevel : World
 				unlockLine.lastPortal = true;
 				unlockLine.lit = portal.Won;
 				unlockLine.thick = true;
-				list4.Add(unlockLine);
+				unlockLines.Add(unlockLine);
 				if (SaveFile.Current.NexusUnlocked)
 				{
 					num10 = 4;
@@ -1520,10 +1520,10 @@ public class LoadLevel : World
 					unlockLine.finishToReception = true;
 					unlockLine.lit = true;
 					unlockLine.thick = true;
-					list4.Add(unlockLine);
+					unlockLines.Add(unlockLine);
 				}
 			}
-			portal.UnlockLines = list4.ToArray();
+			portal.UnlockLines = unlockLines.ToArray();
 		}
 		World.fastTravelFloors.Sort((Floor a, Floor b) => a.OuterLevel.tempFTYpos.CompareTo(b.OuterLevel.tempFTYpos));
 		World.fastTravelFloors.Reverse();
