@@ -1495,12 +1495,10 @@ public class LoadLevel : World
 			}
 			if (portal.SceneName == World.LastLevelName)
 			{
-				int num10 = 3;
-				int num11 = -2;
 				Floor.UnlockLine unlockLine = new Floor.UnlockLine
 				{
-					dx = num10,
-					dy = num11
+					dx = 3,
+					dy = -2
 				};
 				unlockLine.shape = Floor.LS.VertFirstL;
 				unlockLine.lastPortal = true;
@@ -1509,12 +1507,10 @@ public class LoadLevel : World
 				unlockLines.Add(unlockLine);
 				if (SaveFile.Current.NexusUnlocked)
 				{
-					num10 = 4;
-					num11 = -1;
 					unlockLine = new Floor.UnlockLine
 					{
-						dx = num10,
-						dy = num11
+						dx = 4,
+						dy = -1
 					};
 					unlockLine.shape = Floor.LS.HorizFirstL;
 					unlockLine.finishToReception = true;
