@@ -1523,37 +1523,37 @@ public class LoadLevel : World
 		}
 		World.fastTravelFloors.Sort((Floor a, Floor b) => a.OuterLevel.tempFTYpos.CompareTo(b.OuterLevel.tempFTYpos));
 		World.fastTravelFloors.Reverse();
-		int num12 = 0;
-		for (int j2 = World.fastTravelFloors.Count - 1; j2 >= 0; j2--)
+		int numUnlockedAreas = 0;
+		for (int i = World.fastTravelFloors.Count - 1; i >= 0; i--)
 		{
-			Floor floor5 = World.fastTravelFloors[j2];
-			Level outerLevel2 = floor5.OuterLevel;
-			bool flag12 = false;
-			foreach (Floor floor6 in outerLevel2.floorList)
+			Floor fastTravelFloor = World.fastTravelFloors[i];
+			Level area = fastTravelFloor.OuterLevel;
+			bool anyUnlocked = false;
+			foreach (Floor floor in area.floorList)
 			{
-				if (floor6.Type == Floor.FloorType.LevelPortal && floor6.Unlocked)
+				if (floor.Type == Floor.FloorType.LevelPortal && floor.Unlocked)
 				{
-					flag12 = true;
+					anyUnlocked = true;
 				}
 			}
-			if (flag12)
+			if (anyUnlocked)
 			{
-				num12++;
+				numUnlockedAreas++;
 			}
-			if (!flag12 && (outerLevel2.hubAreaName != "Area_Reception" || (!SaveFile.Current.NexusUnlocked && !SaveFile.Current.UnlockPuzzles)))
+			if (!anyUnlocked && (area.hubAreaName != "Area_Reception" || (!SaveFile.Current.NexusUnlocked && !SaveFile.Current.UnlockPuzzles)))
 			{
-				removeFastTravelFloor(floor5);
+				removeFastTravelFloor(fastTravelFloor);
 			}
 			else
 			{
-				floor5.OuterLevel.hubShowInTUI = true;
+				fastTravelFloor.OuterLevel.hubShowInTUI = true;
 			}
 		}
-		if (num12 < 3 && !SaveFile.Current.NexusUnlocked)
+		if (numUnlockedAreas < 3 && !SaveFile.Current.NexusUnlocked)
 		{
-			for (int num13 = World.fastTravelFloors.Count - 1; num13 >= 0; num13--)
+			for (int i = World.fastTravelFloors.Count - 1; i >= 0; i--)
 			{
-				removeFastTravelFloor(World.fastTravelFloors[num13]);
+				removeFastTravelFloor(World.fastTravelFloors[i]);
 			}
 			World.fastTravelFloors.Clear();
 		}
