@@ -216,11 +216,11 @@ public class Hub
         if (World.UnlockAllRepositionAreaName != null)
         {
             Block block = null;
-            foreach (Block block2 in World.blocks)
+            foreach (Block candidate in World.blocks)
             {
-                if (block2.SubLevel != null && block2.SubLevel.hubAreaName == World.UnlockAllRepositionAreaName)
+                if (candidate.SubLevel != null && candidate.SubLevel.hubAreaName == World.UnlockAllRepositionAreaName)
                 {
-                    block = block2;
+                    block = candidate;
                     break;
                 }
             }
@@ -276,12 +276,12 @@ public class Hub
         }
         if (World.RecentPuzzle != null)
         {
-            foreach (Floor floor2 in World.floors) {
-                if (!(floor2.SceneName != World.RecentPuzzle)) {
-                    ComputeDelta(floor2);
+            foreach (Floor floor in World.floors) {
+                if (!(floor.SceneName != World.RecentPuzzle)) {
+                    ComputeDelta(floor);
                     World.TransitionXPosOffset = dx;
                     World.TransitionYPosOffset = dy;
-                    Movement.MoveBlock(player, floor2.OuterLevel, floor2.xpos + dx, floor2.ypos + dy);
+                    Movement.MoveBlock(player, floor.OuterLevel, floor.xpos + dx, floor.ypos + dy);
                     player.xposStart = player.xpos;
                     player.yposStart = player.ypos;
                     player.OuterLevelStart = player.OuterLevel;
