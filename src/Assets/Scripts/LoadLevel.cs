@@ -540,25 +540,25 @@ public class LoadLevel : World
 		else if (lineType == "Floor")
 		{
 			int argIndex = 1;
-			int num8 = int.Parse(args[argIndex++]);
-			int num9 = int.Parse(args[argIndex++]);
-			string text3 = args[argIndex++];
-			Level subLevel3 = blockStack.Peek().SubLevel;
-			Transform(ref num8, ref num9, subLevel3.width, subLevel3.height, depth);
-			if (text3 == "Button")
+			int x = int.Parse(args[argIndex++]);
+			int y = int.Parse(args[argIndex++]);
+			string floorType = args[argIndex++];
+			Level subLevel = blockStack.Peek().SubLevel;
+			Transform(ref x, ref y, subLevel.width, subLevel.height, depth);
+			if (floorType == "Button")
 			{
 				Floor floor = new Floor();
-				floor.Init(num8, num9, subLevel3, Floor.FloorType.Button);
+				floor.Init(x, y, subLevel, Floor.FloorType.Button);
 			}
-			else if (text3 == "PlayerButton")
+			else if (floorType == "PlayerButton")
 			{
 				Floor floor = new Floor();
-				floor.Init(num8, num9, subLevel3, Floor.FloorType.PlayerButton);
+				floor.Init(x, y, subLevel, Floor.FloorType.PlayerButton);
 			}
-			else if (text3 == "Portal")
+			else if (floorType == "Portal")
 			{
 				Floor floor = new Floor();
-				floor.Init(num8, num9, subLevel3, Floor.FloorType.LevelPortal);
+				floor.Init(x, y, subLevel, Floor.FloorType.LevelPortal);
 				floor.SceneName = args[argIndex++];
 				floor.portalSize = 1;
 				floor.jumpX = 3f;
@@ -568,12 +568,12 @@ public class LoadLevel : World
 				floor.Hard = Hub.puzzleData[floor.SceneName].hard;
 				floor.Won = SaveFile.IsLevelWon(floor.SceneName);
 			}
-			else if (text3 == "Info")
+			else if (floorType == "Info")
 			{
 				if (World.currentLevelName == "custom_level")
 				{
 					Floor floor = new Floor();
-					floor.Init(num8, num9, subLevel3, Floor.FloorType.Info);
+					floor.Init(x, y, subLevel, Floor.FloorType.Info);
 					floor.info = args[argIndex++].Replace("_", " ").Replace("\\n", "\n").Replace("\\\\", "\\");
 				}
 				else
@@ -582,7 +582,7 @@ public class LoadLevel : World
 					if ((infoId != "Sign_100Percent" || allWon) && (infoId != "Sign_Congratulations" || SaveFile.Current.NexusUnlocked))
 					{
 						Floor floor = new Floor();
-						floor.Init(num8, num9, subLevel3, Floor.FloorType.Info);
+						floor.Init(x, y, subLevel, Floor.FloorType.Info);
 						floor.localizeInfo = true;
 						floor.info = infoId;
 						if (infoId == "Sign_100Percent")
@@ -596,46 +596,46 @@ public class LoadLevel : World
 					}
 				}
 			}
-			else if (text3 == "Break")
+			else if (floorType == "Break")
 			{
 				Floor floor = new Floor();
-				floor.Init(num8, num9, subLevel3, Floor.FloorType.BreakFloor);
+				floor.Init(x, y, subLevel, Floor.FloorType.BreakFloor);
 			}
-			else if (text3 == "FastTravel")
+			else if (floorType == "FastTravel")
 			{
 				Floor floor = new Floor();
-				floor.Init(num8, num9, subLevel3, Floor.FloorType.FastTravel);
+				floor.Init(x, y, subLevel, Floor.FloorType.FastTravel);
 				World.fastTravelFloors.Add(floor);
 			}
-			else if (text3 == "Gallery")
+			else if (floorType == "Gallery")
 			{
 				Floor floor = new Floor();
-				floor.Init(num8, num9, subLevel3, Floor.FloorType.GalleryFloor);
+				floor.Init(x, y, subLevel, Floor.FloorType.GalleryFloor);
 			}
-			else if (text3 == "DemoEnd")
+			else if (floorType == "DemoEnd")
 			{
 				Floor floor = new Floor();
-				floor.Init(num8, num9, subLevel3, Floor.FloorType.DemoEnd);
+				floor.Init(x, y, subLevel, Floor.FloorType.DemoEnd);
 			}
-			else if (text3 == "Smile")
+			else if (floorType == "Smile")
 			{
 				if (allWon)
 				{
 					Floor floor = new Floor();
-					floor.Init(num8, num9, subLevel3, Floor.FloorType.Smile);
+					floor.Init(x, y, subLevel, Floor.FloorType.Smile);
 				}
 			}
-			else if (text3 == "Show")
+			else if (floorType == "Show")
 			{
 				if (allWon)
 				{
 					Floor floor = new Floor();
-					floor.Init(num8, num9, subLevel3, Floor.FloorType.Show);
+					floor.Init(x, y, subLevel, Floor.FloorType.Show);
 				}
 			}
 			else
 			{
-				Debug.LogWarning("Unrecognized floor type: " + text3);
+				Debug.LogWarning("Unrecognized floor type: " + floorType);
 			}
 		}
 		else if (lineType == "Ref")
