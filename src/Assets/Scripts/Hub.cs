@@ -338,22 +338,22 @@ public class Hub
         if (SaveFile.Current.RecentArea != null) {
             foreach (Level level in World.levels) {
                 if (!(level.hubAreaName != SaveFile.Current.RecentArea)) {
-                    int num = level.width / 2;
-                    int num2 = level.height - 2;
+                    int x = level.width / 2;
+                    int y = level.height - 2;
                     if (level.hubAreaName == "_Demo_End") {
-                        num2 = level.height - 3;
+                        y = level.height - 3;
                     }
                     if (level.hubAreaName == "_Area_Tips") {
-                        num2 = 1;
+                        y = 1;
                     }
-                    if (level.blocks[num, num2] != null) {
-                        if (level.blocks[num, num2].IsPlayer) {
+                    if (level.blocks[x, y] != null) {
+                        if (level.blocks[x, y].IsPlayer) {
                             break;
                         }
                         Debug.LogWarning("RecentArea placement location had a block there. Level design should not have put one here.");
                         break;
                     }
-                    Movement.MoveBlock(player, level, num, num2);
+                    Movement.MoveBlock(player, level, x, y);
                     player.xposStart = player.xpos;
                     player.yposStart = player.ypos;
                     player.OuterLevelStart = player.OuterLevel;

@@ -1112,10 +1112,10 @@ public class LoadLevel : World
 			}
 		}
 		World.numAreasAllWon = 0;
-		Level level = null;
-		Level level2 = null;
-		Level level3 = null;
-		bool flag2 = true;
+		Level appendixArea = null;
+		Level indexArea = null;
+		Level receptionArea = null;
+		bool appendixAreasWon = true;
 		foreach (Level area in World.levels)
 		{
 			if (area.hubAreaName != null)
@@ -1165,33 +1165,33 @@ public class LoadLevel : World
 					}
 					if (area.hubAreaName == "Area_Priority" || area.hubAreaName == "Area_Extrude" || area.hubAreaName == "Area_Push")
 					{
-						flag2 = false;
+						appendixAreasWon = false;
 					}
 				}
 				if (area.hubAreaName == "Area_Appendix")
 				{
-					level = area;
+					appendixArea = area;
 				}
 				if (area.hubAreaName == "Area_Index")
 				{
-					level2 = area;
+					indexArea = area;
 				}
 				if (area.hubAreaName == "Area_Reception")
 				{
-					level3 = area;
+					receptionArea = area;
 				}
 			}
 		}
 		if (!World.Demo)
 		{
-			if (flag2)
+			if (appendixAreasWon)
 			{
-				level.hubShortcutWon = true;
+				appendixArea.hubShortcutWon = true;
 			}
 			if (allWon)
 			{
-				level2.hubShortcutWon = true;
-				level3.hubShortcutWon = true;
+				indexArea.hubShortcutWon = true;
+				receptionArea.hubShortcutWon = true;
 			}
 		}
 		bool centerWallUnlocking = false;
