@@ -443,21 +443,21 @@ public class FMODSquare : MonoBehaviour
         {
             if (!blocks.ContainsKey(move.block))
                 blocks[move.block] = new BlockMove();
-            BlockMove obj = blocks[move.block];
+            BlockMove blockMove = blocks[move.block];
 
             if (move.moveType == Movement.MoveType.Enter)
             {
-                obj.enter = true;
-                obj.depthChange++;
+                blockMove.enter = true;
+                blockMove.depthChange++;
                 if (move.infEnterNum != -1)
-                    obj.inf = true;
+                    blockMove.inf = true;
             }
             else if (move.moveType == Movement.MoveType.Exit)
             {
-                obj.exit = true;
-                obj.depthChange--;
+                blockMove.exit = true;
+                blockMove.depthChange--;
                 if (move.infExitNum != -1)
-                    obj.inf = true;
+                    blockMove.inf = true;
             }
 
             if (move.block != playerBlock)
@@ -469,23 +469,23 @@ public class FMODSquare : MonoBehaviour
         bool aEnterInf = false, aExitInf = false, aBothInf = false;
         foreach (KeyValuePair<Block, BlockMove> par in blocks)
         {
-            BlockMove obj = par.Value;
-            if (obj.enter && !obj.exit)
+            BlockMove blockMove = par.Value;
+            if (blockMove.enter && !blockMove.exit)
             {
                 aEnter = true;
-                if (obj.inf)
+                if (blockMove.inf)
                     aEnterInf = true;
             }
-            else if (!obj.enter && obj.exit)
+            else if (!blockMove.enter && blockMove.exit)
             {
                 aExit = true;
-                if (obj.inf)
+                if (blockMove.inf)
                     aExitInf = true;
             }
-            else if (obj.enter && obj.exit)
+            else if (blockMove.enter && blockMove.exit)
             {
                 aBoth = true;
-                if (obj.inf)
+                if (blockMove.inf)
                     aBothInf = true;
             }
         }
